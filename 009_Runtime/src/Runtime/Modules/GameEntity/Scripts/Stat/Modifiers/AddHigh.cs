@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace EVLETEC.Wonderland.Modifier
+{
+    [System.Serializable]
+    public class AddHigh : StatModifier
+    {
+        public override int Priority { get => 2; }
+        public override bool UseApply { get => false; }
+        public override bool UseApplyAll { get => true; }
+
+        public float Value;
+
+        public AddHigh(float value)
+        {
+            Value = value;
+        }
+
+        public override int ApplyAll(int value, List<StatModifier> sms)
+        {
+            return Mathf.RoundToInt(ApplyAll((float) value, sms));
+        }
+
+        public override float ApplyAll(float value, List<StatModifier> sms)
+        {
+            var modifiedValue = Value;
+
+            foreach (var sm in sms)
+            {
+                if(sm is AddHigh am)
+                {
+                    modifiedValue = Mathf.Max(am.Value, modifiedValue);
+                }
+            }
+
+            return value + modifiedValue;
+        }
+
+        public override string ToString()
+        {
+            return "> + " + Value;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace EVLETEC.Wonderland
+{
+    [AddComponentMenu("Wonderland/GameEntity/Stats/Velocity")]
+    public class VelocityStat : StatBase<float>
+    { }
+}

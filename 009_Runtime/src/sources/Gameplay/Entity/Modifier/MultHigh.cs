@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace EVLETEC.Wonderland.Modifier
+{
+    [System.Serializable]
+    public class MultHigh: StatModifier
+    {
+        public float Value;
+
+        public MultHigh(float value)
+        {
+            Value = value;
+        }
+
+        public override int Priority        { get { return 5;                           }   }
+        public override bool UseApply       { get { return false;                       }   }
+        public override bool UseApplyAll    { get { return true;                        }   }
+
+        public override int ApplyAll(int value, List<StatModifier> sms)
+        { 
+            return Mathf.RoundToInt(ApplyAll((float)value, sms));
+        }
+        public override float ApplyAll(float value, List<StatModifier> sms)
+        {
+            float val = Value;
+
+            foreach (StatModifier sm in sms)
+                if (sm is MultHigh smt)
+                    val = Mathf.Max(smt.Value, val);
+
+            return value * val; 
+        }
+
+        public override string ToString()
+        {
+            return "> x " + Value;
+        }
+    }
+}

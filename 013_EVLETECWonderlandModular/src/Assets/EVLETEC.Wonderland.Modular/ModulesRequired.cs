@@ -1,0 +1,26 @@
+using System;
+
+namespace EVLETEC.Wonderland
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public class RequireModuleAttribute : Attribute
+    {
+        public Type[] Types { get; protected set; }
+
+        public RequireModuleAttribute(params Type[] types)
+        {
+            Types = types;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public class RequireOptionnalModuleAttribute : Attribute
+    {
+        public Type[] Types { get; protected set; }
+
+        public RequireOptionnalModuleAttribute(params Type[] types)
+        {
+            Types = types;
+        }
+    }
+}

@@ -1,0 +1,520 @@
+using UnityEngine;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Threading;
+using System.Collections.Generic;
+using System.Linq;
+using System;
+
+namespace EVLETEC.Wonderland.Networking
+{
+    public class TcpClient : ITcpClient
+    {
+        public int UID { get; protected set; }
+        private static int _uid = 0;
+        private System.Net.Sockets.TcpClient _client;
+        public bool AutoReco = true;
+        public string Address { get; protected set; }
+        public int Port { get; protected set; }
+        public float RecoDelay { get; protected set; }
+        public float Timeout
+        {
+            get { return _client.ReceiveTimeout; }
+            set
+            {
+                _client.ReceiveTimeout = Mathf.RoundToInt(value * 1000);
+                _client.SendTimeout = _client.ReceiveTimeout;
+            }
+        }
+
+        public bool IsConnected { get; protected set; }
+        public bool IsStopped { get { return _stopped; } }
+        private bool _stopped;
+        private bool _reconnectProcessRunning = false;
+
+        public float Latency { get; protected set; }
+        private double _nextPing;
+        private double _lastPing;
+
+        public DebugClient Debug
+        {
+            get
+            {
+                if (_debug == null) _debug = new DebugClient();
+                return _debug;
+            }
+        }
+        private DebugClient _debug;
+        public class DebugClient
+        {
+            public Vector2 Latency = new Vector2(0, 0);
+
+            public float RandLatency
+            {
+                get
+                {
+                    System.Random rnd = new System.Random();
+                    return Latency.x + (((float)rnd.NextDouble()) * (Latency.y - Latency.x));
+                }
+            }
+
+            public bool Disconnected = false;
+        }
+
+        public TcpClient(string address, int port)
+        {
+            if (address == "localhost") address = "127.0.0.1";
+            Address = address;
+            Port = port;
+            _client = new System.Net.Sockets.TcpClient();
+            _client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+            Timeout = 5;
+            RecoDelay = 2;
+            UID = ++_uid;
+        }
+
+        ~TcpClient() { Close(); }
+
+        private List<byte[]> _messages = new List<byte[]>();
+        private Action<byte[]> _callback = (m) => { };
+
+        private byte[] _sessionKey = new byte[TcpSession.SessionKeyMsgLength];
+        private byte[] _moreData = new byte[0];
+
+        public async Task<bool> Connect()
+        {
+            try { await _client.ConnectAsync(Address, Port); } catch { }
+
+            if (_client.Connected)
+            {
+                _client.ReceiveTimeout = Mathf.RoundToInt(Timeout * 1000);
+                _client.SendTimeout = _client.ReceiveTimeout;
+                NetworkStream stream = _client.GetStream();
+
+                await stream.WriteAsync(new byte[] { 1 }, 0, 1);
+
+                if (await stream.ReadAsync(_sessionKey, 0, TcpSession.SessionKeyMsgLength) != TcpSession.SessionKeyMsgLength)
+                {
+                    return false;
+                }
+
+                LLClock clock = new LLClock(stream, 5);
+                if (!clock.Client()) return false;
+
+                IsConnected = true;
+                List<TcpClient> clients = _clients.In;
+                clients.Add(this);
+                _clients.In = clients;
+
+                if (_clientThread == null || _clientThread.ThreadState != ThreadState.Running)
+                {
+                    _clientThread = new Thread(ThreadedLoop);
+                    _clientThread.IsBackground = true;
+                    _clientThread.Name = "EVLETEC.Wl.TcpClient";
+                    _clientThread.Start();
+                }
+            }
+
+            return IsConnected;
+        }
+
+        public async Task<bool> Reconnect()
+        {
+            if (!AutoReco) return false;
+            _reconnectProcessRunning = true;
+            await Task.Delay(Mathf.RoundToInt(RecoDelay * 1000));
+
+            if (_debug != null && _debug.Disconnected)
+            {
+                _reconnectProcessRunning = false;
+                return await Reconnect();
+            }
+
+            if (IsConnected || _stopped)
+            {
+                _reconnectProcessRunning = false;
+                return false;
+            }
+
+            _client = new System.Net.Sockets.TcpClient();
+            _client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+            try { await _client.ConnectAsync(Address, Port); } catch { }
+
+            if (_client.Connected)
+            {
+                _client.ReceiveTimeout = Mathf.RoundToInt(Timeout * 1000);
+                _client.SendTimeout = _client.ReceiveTimeout;
+                NetworkStream stream = _client.GetStream();
+
+                await stream.WriteAsync(_sessionKey, 0, TcpSession.SessionKeyMsgLength);
+
+                byte[] response = new byte[1];
+
+                if (await stream.ReadAsync(response, 0, 1) != 1 || response[0] != 1)
+                {
+                    _stopped = true;
+                    return false;
+                }
+
+                IsConnected = true;
+                List<TcpClient> clients = _clients.In;
+                clients.Add(this);
+                _clients.In = clients;
+
+                if (_clientThread.ThreadState != ThreadState.Running)
+                {
+                    _clientThread = new Thread(ThreadedLoop);
+                    _clientThread.IsBackground = true;
+                    _clientThread.Name = "EVLETEC.Wl.TcpClient";
+                    _clientThread.Start();
+                }
+            }
+
+            if (!IsConnected) await Reconnect();
+            _reconnectProcessRunning = false;
+            return IsConnected;
+        }
+
+        public void Listen(Action<byte[]> callback) { _callback = callback; }
+
+        public async Task<bool> Send(byte[] data)
+        {
+            if (IsConnected)
+            {
+                if (_debug != null)
+                {
+                    await new WaitForSecondsRealtime(_debug.RandLatency);
+                    await Send(_client, data);
+                }
+                else await Send(_client, data);
+                return true;
+            }
+            else return false;
+        }
+
+        public void Update()
+        {
+            if (!IsConnected) return;
+            List<byte[]> msgs = null;
+
+            lock (this)
+            {
+                msgs = _messages.ToList();
+                _messages.Clear();
+            }
+
+            if (_debug != null)
+            {
+                DebugSendMessages(msgs).WrapErrors();
+                if (_debug.Disconnected) // Close after sending the last messages
+                {
+                    _client.GetStream().Close();
+                    _client.Close();
+                }
+            }
+            else foreach (byte[] msg in msgs) _callback(msg);
+
+            if (!_client.Connected)
+            {
+                IsConnected = false;
+                List<TcpClient> clients = _clients.In;
+                clients.Remove(this);
+                _clients.In = clients;
+                if (!_stopped && !_reconnectProcessRunning) Reconnect().WrapErrors();
+            }
+        }
+
+        private async Task DebugSendMessages(List<byte[]> msgs)
+        {
+            if (_debug != null) await new WaitForSecondsRealtime(_debug.RandLatency);
+            foreach (byte[] msg in msgs) _callback(msg);
+        }
+
+        public void Close()
+        {
+            if (_client == null || !_client.Connected) return;
+            _stopped = true;
+            List<TcpClient> clients = _clients.In;
+            clients.Remove(this);
+            _clients.In = clients;
+            _client.GetStream().Close();
+            _client.Close();
+        }
+
+        //READ THREAD *****
+
+        public void Wait_Read()
+        {
+            if (!_client.Connected) return;
+            try
+            {
+                NetworkStream stream = _client.GetStream();
+                LLPacket.DataAndMore data = LLPacket.ReadStreamMsg(_moreData, stream);
+                _moreData = data.More;
+                if (data.IsPing)
+                {
+                    Latency = (float)((TimeUtils.GetMilleniumTimestamp().TotalSeconds - _lastPing) * 0.5f);
+                    if(_debug != null) Latency += _debug.RandLatency;
+                }
+                if (data.Data.Length > 0) 
+                {
+                    lock (this) _messages.Add(data.Data);
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        //WRITE THREAD *****
+
+        private void Wait_Ping()
+        {
+            if (_nextPing < TimeUtils.GetMilleniumTimestamp().TotalSeconds)
+            {
+                _nextPing = TimeUtils.GetMilleniumTimestamp().TotalSeconds + 0.9f;
+                _lastPing = TimeUtils.GetMilleniumTimestamp().TotalSeconds;
+                try { _client.GetStream().Write(UnityBitConverter.GetBytes(int.MaxValue), 0, 4); }
+                catch { }
+            }
+        }
+
+        //STATIC CLIENT THREAD *****
+
+        private static ConcurrentValue<List<TcpClient>> _clients = new ConcurrentValue<List<TcpClient>>();
+
+        [RuntimeInitializeOnLoadMethod]
+        private static void InitStaticClients()
+        {
+            _clients.In = new List<TcpClient>();
+        }
+
+        private static Thread _clientThread;
+
+        private static void ThreadedLoop()
+        {
+            List<TcpClient> clients = null;
+
+            do
+            {
+                clients = _clients.Out;
+                try
+                {
+                    foreach (TcpClient client in clients)
+                    {
+                        client.Wait_Ping();
+                        client.Wait_Read();
+                    }
+                }
+                catch
+                {
+
+                }
+            } while (clients.Count > 0);
+        }
+
+        private static async Task Send(System.Net.Sockets.TcpClient client, byte[] data)
+        {
+            try
+            {
+                if (!client.Connected) return;
+                NetworkStream stream = client.GetStream();
+                LLPacket packet = new LLPacket(data);
+                await stream.WriteAsync(packet.Data, 0, packet.Data.Length);
+            }
+            catch (Exception e)
+            {
+                TcpServer.DebugLogErr("[TcpClient] Send error\n" + e);
+            }
+        }
+    }
+
+    public class SocketStats
+    {
+        public float Interval = 1;
+        public float SaveDuration = 10;
+
+        private History _current = new History();
+        private History _last = new History();
+
+        private List<History> _histories = new List<History>();
+        private bool _nextFrameClean;
+
+        private class History
+        {
+            public float Since = Time.unscaledTime;
+            public int PeerNumber;
+            public int InMessageNumber;
+            public int InMessageSize;
+            public int OutMessageNumber;
+            public int OutMessageSize;
+        }
+
+        //GETTERS
+
+        public float GetSocketCreationTime()
+        {
+            return _current.Since;
+        }
+
+        public int GetTotalInMessageNumber()
+        {
+            return _current.InMessageNumber;
+        }
+
+        public int GetTotalOutMessageNumber()
+        {
+            return _current.OutMessageNumber;
+        }
+
+        public int GetTotalInMessageSize()
+        {
+            return _current.InMessageSize;
+        }
+
+        public int GetTotalOutMessageSize()
+        {
+            return _current.OutMessageSize;
+        }
+
+        public int GetTotalAverageInMessageNumber()
+        {
+            return Mathf.RoundToInt(GetTotalInMessageNumber() / (Time.unscaledTime - GetSocketCreationTime()));
+        }
+
+        public int GetTotalAverageOutMessageNumber()
+        {
+            return Mathf.RoundToInt(GetTotalOutMessageNumber() / (Time.unscaledTime - GetSocketCreationTime()));
+        }
+
+        public int GetTotalAverageInMessageSize()
+        {
+            return Mathf.RoundToInt(GetTotalInMessageSize() / (Time.unscaledTime - GetSocketCreationTime()));
+        }
+
+        public int GetTotalAverageOutMessageSize()
+        {
+            return Mathf.RoundToInt(GetTotalOutMessageSize() / (Time.unscaledTime - GetSocketCreationTime()));
+        }
+
+        public int GetCurrentPeerNumber()
+        {
+            return _current.PeerNumber;
+        }
+
+        public int GetInMessageNumber(float since = -1)
+        {
+            if (since <= 0) since = Interval;
+            float s = Time.unscaledTime - since;
+            return _histories.Where(h => h.Since >= s).Sum(h => h.InMessageNumber) + _last.InMessageNumber;
+        }
+
+        public int GetOutMessageNumber(float since = -1)
+        {
+            if (since <= 0) since = Interval;
+            float s = Time.unscaledTime - since;
+            return _histories.Where(h => h.Since >= s).Sum(h => h.OutMessageNumber) + _last.OutMessageNumber;
+        }
+
+        public int GetInMessageSize(float since = -1)
+        {
+            if (since <= 0) since = Interval;
+            float s = Time.unscaledTime - since;
+            return _histories.Where(h => h.Since >= s).Sum(h => h.InMessageSize) + _last.InMessageSize;
+        }
+
+        public int GetOutMessageSize(float since = -1)
+        {
+            if (since <= 0) since = Interval;
+            float s = Time.unscaledTime - since;
+            return _histories.Where(h => h.Since >= s).Sum(h => h.OutMessageSize) + _last.OutMessageSize;
+        }
+
+        public int GetAverageInMessageNumber()
+        {
+            float s = _histories.Count > 0 ? _histories[0].Since : _current.Since;
+            return Mathf.RoundToInt((_histories.Sum(h => h.InMessageNumber) + _last.InMessageNumber) / (Time.unscaledTime - s));
+        }
+
+        public int GetAverageOutMessageNumber()
+        {
+            float s = _histories.Count > 0 ? _histories[0].Since : _current.Since;
+            return Mathf.RoundToInt((_histories.Sum(h => h.OutMessageNumber) + _last.OutMessageNumber) / (Time.unscaledTime - s));
+        }
+
+        public int GetAverageInMessageSize()
+        {
+            float s = _histories.Count > 0 ? _histories[0].Since : _current.Since;
+            return Mathf.RoundToInt((_histories.Sum(h => h.InMessageSize) + _last.InMessageSize) / (Time.unscaledTime - s));
+        }
+
+        public int GetAverageOutMessageSize()
+        {
+            float s = _histories.Count > 0 ? _histories[0].Since : _current.Since;
+            return Mathf.RoundToInt((_histories.Sum(h => h.OutMessageSize) + _last.OutMessageSize) / (Time.unscaledTime - s));
+        }
+
+        public int GetAveragePeerNumber()
+        {
+            float s = _histories.Count > 0 ? _histories[0].Since : _current.Since;
+            return Mathf.RoundToInt((_histories.Sum(h => h.PeerNumber) + _last.PeerNumber) / (Time.unscaledTime - s));
+        }
+
+        public int GetAverageSizePerInMessage()
+        {
+            return GetTotalAverageInMessageSize() / GetTotalAverageInMessageNumber();
+        }
+
+        public int GetAverageSizePerOutMessage()
+        {
+            return GetTotalAverageOutMessageSize() / GetTotalAverageOutMessageNumber();
+        }
+
+        //UPDATE
+
+        public void Update()
+        {
+            if(_nextFrameClean)
+            {
+                _nextFrameClean = false;
+                _histories.Add(_last);
+                _last = new History();
+                float saveDurationCompare = Time.unscaledTime - SaveDuration;
+                _histories.RemoveAll(h => h.Since < saveDurationCompare);
+            } else if (_last.Since < Time.unscaledTime - Interval)
+            {
+                _nextFrameClean = true;
+            }
+        }
+
+        //CALLBACKS
+
+        public void PeerJoin()
+        {
+            _current.PeerNumber++;
+            _last.PeerNumber++;
+        }
+
+        public void PeerLeave()
+        {
+            _current.PeerNumber--;
+        }
+
+        public void NewInMessage(int size)
+        {
+            _current.InMessageNumber++;
+            _last.InMessageNumber++;
+            _current.InMessageSize += size;
+            _last.InMessageSize += size;
+        }
+
+        public void NewOutMessage(int size)
+        {
+            _current.OutMessageNumber++;
+            _last.OutMessageNumber++;
+            _current.OutMessageSize += size;
+            _last.OutMessageSize += size;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace EVLETEC.Wonderland.Networking.NativeWebSocket
+{
+    public enum WebSocketState
+    {
+        Connecting,
+        Open,
+        Closing,
+        Closed
+    }
+}

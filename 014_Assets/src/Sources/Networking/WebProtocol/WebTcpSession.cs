@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using UnityEngine;
+
+namespace EVLETEC.Wonderland.Networking
+{
+    public class WebTcpSession : ITcpSession
+    {
+        static int _uid = 0;
+        public const float PingMaxInterval = 3f;
+        public const string RFCMagicString = "258EAFA5-E914-47DA-95CA-C5AB0DC85B11";
+
+        public int UID { get; set; }
+        public string Key { get; set; }
+
+        private TcpClient _client;
+        float _sessionTimeout = 10f;
+
+        public double CloseTimestamp;
+        public double PingTimestamp;
+
+        public float ClientClockDiff = 0f;
+
+        public bool ClientClosed => _client == null || !_client.Connected;
+        bool _closed = false;
+        public bool Closed => _closed || (ClientClosed && TimeUtils.GetMilleniumTimestamp().TotalSeconds > CloseTimestamp);
+
+        public bool CanReconnect => ClientClosed && !_closed;
+
+        public WebTcpSession(TcpClient client, float timeout = 10f)
+        {
+            _client = client;
+            _sessionTimeout = timeout;
+            UID = _uid = _uid + 1;
+            Key = TcpSession.CreateKey();
+
+            NetworkStream ns = _client.GetStream();
+
+            byte[] bytes = new byte[client.Available];
+            ns.Read(bytes, 0, client.Available);
+            string webData = Encoding.UTF8.GetString(bytes);
+
+            if (Regex.IsMatch(webData, "^GET", RegexOptions.IgnoreCase))
+            {
+                string key = Regex.Match(webData, "Sec-WebSocket-Key: (.*)").Groups[1].Value.Trim() + RFCMagicString;
+                byte[] base64HashedKey = System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key));
+                string accept = Convert.ToBase64String(base64HashedKey);
+
+                byte[] response = Encoding.UTF8.GetBytes("HTTP/1.1 101 Switching Protocols\r\nConnection: Upgrade\r\nUpgrade: websocket\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
+
+                ns.Write(response, 0, response.Length);
+                CloseTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + _sessionTimeout;
+                PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
+            }
+            else
+            {
+                Close();
+            }
+        }
+        ~WebTcpSession()
+        {
+            Close();
+            TcpSession.RemoveKey(Key);
+        }
+
+        public void Reconnect(TcpClient client)
+        {
+            _client = client;
+            PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
+        }
+        public void Close()
+        {
+            if (!ClientClosed)
+            {
+                _client.GetStream().Close();
+                _client.Close();
+            }
+            _closed = true;
+        }
+
+        public byte[] Encode(byte[] buf)
+        {
+            byte[] head;
+            if (buf.Length < 126)
+            {
+                head = new byte[] { 0x82, (byte)buf.Length };
+            }
+            else
+            {
+                if (buf.Length <= ushort.MaxValue)
+                {
+                    byte[] len = UnityBitConverter.GetBytes((ushort)buf.Length);
+                    head = new byte[] { 0x82, 126, len[0], len[1] };
+                }
+                else
+                {
+                    head = UnityBitConverter.Concat(new byte[][] { new byte[] { 0x82, 127 }, UnityBitConverter.GetBytes((ulong)buf.Length) }).ToArray();
+                }
+            }
+
+            return head.Concat(buf).ToArray();
+        }
+        public byte[] Decode(byte[] buf)
+        {
+            bool fin = (buf[1] & 0x80) != 0;
+
+            int maskCount = buf[1] - 0x80;
+
+            int index = 2;
+            if (maskCount == 126 && buf.Length >= 4)
+            {
+                maskCount = (buf[2] << 8) | buf[3];
+                index = 4;
+            }
+            if (fin)
+            {
+                byte[] message = new byte[maskCount];
+
+                byte[] mask = new byte[]
+                {
+                    buf[index],
+                    buf[index + 1],
+                    buf[index + 2],
+                    buf[index + 3]
+                };
+                index += 4;
+
+                for (int i = 0; i < maskCount; i++)
+                {
+                    message[i] = (byte)(buf[index + i] ^ mask[i % 4]);
+                }
+
+                return message;
+            }
+
+            return null;
+        }
+
+        public void Wait_Read()
+        {
+            if (ClientClosed)
+            {
+                return;
+            }
+
+            if (PingTimestamp < TimeUtils.GetMilleniumTimestamp().TotalSeconds)
+            {
+                //close due ping timeout
+                _client.GetStream().Close();
+                _client.Close();
+                return;
+            }
+
+            var rec = new byte[_client.Available];
+            var ns = _client.GetStream();
+            if (!ns.CanRead)
+            {
+                return;
+            }
+
+            while (!ns.DataAvailable)
+            {
+                if (Closed)
+                {
+                    return;
+                }
+            }
+            while (_client.Available < 3)
+            {
+                if (Closed)
+                {
+                    return;
+                }
+            }
+
+            rec = new byte[_client.Available];
+            ns.Read(rec, 0, rec.Length);
+            CloseTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + _sessionTimeout;
+
+            rec = Decode(rec);
+            if (rec != null)
+            {
+                if (rec.Length == 4 && UnityBitConverter.ToInt32(rec, 0) == int.MaxValue)
+                {
+                    var pong = Encode(UnityBitConverter.GetBytes(int.MaxValue));
+                    ns.Write(pong, 0, pong.Length);
+                    PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
+                    return;
+                }
+                lock (this)
+                {
+                    _messages.Add(rec);
+                }
+            }
+        }
+
+        List<byte[]> _messages = new List<byte[]>();
+        public void Update(Action<int, byte[]> callback)
+        {
+            if (ClientClosed)
+            {
+                return;
+            }
+
+            List<byte[]> messages = null;
+            lock (this)
+            {
+                messages = _messages.ToList();
+                _messages.Clear();
+            }
+
+            foreach (var buf in messages)
+            {
+                callback(UID, buf);
+            }
+        }
+
+        public async Task Write(byte[] data)
+        {
+            if (!_client.Connected)
+            {
+                return;
+            }
+
+            NetworkStream ns = _client.GetStream();
+            if (!ns.CanWrite)
+            {
+                return;
+            }
+
+            try
+            {
+                data = Encode(data);
+                await ns.WriteAsync(data, 0, data.Length);
+            }
+            catch { }
+        }
+
+        public float ToLocalTime(float time)
+        {
+            return time + ClientClockDiff;
+        }
+        public IPEndPoint GetRemoteEndPoint()
+        {
+            if (ClientClosed)
+            {
+                return null;
+            }
+            return _client.Client.RemoteEndPoint as IPEndPoint;
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace EVLETEC.Wonderland
+{
+    public class SGID: IEquatable<SGID>, IEquatable<short>, IGID, IBinary
+    {
+        public short Value;
+
+        public SGID() { }
+        public SGID(short value) 
+        {
+            Value = value;
+        }
+
+        public static implicit operator short(SGID v)
+        {
+            return v.Value;
+        }
+
+        public static implicit operator SGID(short v)
+        {
+            return new SGID(v);
+        }
+
+        public bool Equals(SGID other)
+        {
+            return Value == other.Value;
+        }
+
+        public bool Equals(short other)
+        {
+            return Value == other;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value;
+        }
+
+        public byte[] GetBytes()
+        {
+            return UnityBitConverter.GetBytes(Value);
+        }
+
+        public int FromBytes(byte[] origin, int seek)
+        {
+            Value = UnityBitConverter.ToInt16(origin, seek);
+            return sizeof(short);
+        }
+
+        public override string ToString()
+        {
+            return "SGID: " + Value;
+        }
+    }
+    public class USGID : IEquatable<USGID>, IEquatable<ushort>, IGID, IBinary
+    {
+        public ushort Value;
+
+        public USGID() { }
+        public USGID(ushort value)
+        {
+            Value = value;
+        }
+
+        public static implicit operator ushort(USGID v)
+        {
+            return v.Value;
+        }
+
+        public static implicit operator USGID(ushort v)
+        {
+            return new USGID(v);
+        }
+
+        public bool Equals(USGID other)
+        {
+            return Value == other.Value;
+        }
+
+        public bool Equals(ushort other)
+        {
+            return Value == other;
+        }
+
+        public override int GetHashCode()
+        {
+            return Value;
+        }
+
+        public byte[] GetBytes()
+        {
+            return UnityBitConverter.GetBytes(Value);
+        }
+
+        public int FromBytes(byte[] origin, int seek)
+        {
+            Value = UnityBitConverter.ToUInt16(origin, seek);
+            return sizeof(ushort);
+        }
+
+        public override string ToString()
+        {
+            return "USGID: " + Value;
+        }
+    }
+    public class GID: IEquatable<GID>, IGID, IBinary
+    {
+        public enum Type
+        {
+            uint16,
+            uint24,
+            uint32
+        }
+
+        public class DefaultIdGenerator : IIdGenerator
+        {
+            protected UInt32 _current = 0;
+            protected Type _type = Type.uint24;
+
+            public DefaultIdGenerator(Type type = Type.uint24)
+            {
+                _type = type;
+            }
+
+            public virtual GID Take()
+            {
+                return new GID(++_current, _type);
+            }
+        }
+
+        public interface IIdGenerator
+        {
+            GID Take();
+        }
+
+        public UInt32 Value;
+
+        public int ByteNumber
+        {
+            get
+            {
+                switch (NetDataType)
+                {
+                    case Type.uint16: return sizeof(UInt16);
+                    case Type.uint24: return 3;
+                    default: return sizeof(UInt32);
+                }
+            }
+        }
+
+        public Type NetDataType = Type.uint24;
+
+        public GID() { }
+        public GID(UInt32 value, Type type = Type.uint24)
+        {
+            Value = value;
+            NetDataType = type;
+        }
+
+        public bool Equals(GID other)
+        {
+            return Value == other.Value;
+        }
+
+        public override int GetHashCode()
+        {
+            return (int)Value;
+        }
+
+        public override string ToString()
+        {
+            return "GID[" + NetDataType + "]: " + Value;
+        }
+
+        public byte[] GetBytes()
+        {
+            if (NetDataType == Type.uint32)
+                return UnityBitConverter.GetBytes(Value);
+            else if (NetDataType == Type.uint24)
+            {
+                byte[] r = BitConverter.GetBytes(Value);
+                byte _ = r[3];
+                return new byte[] { r[0], r[1], r[2] };
+            }
+            else if (NetDataType == Type.uint16)
+            {
+                byte[] r = BitConverter.GetBytes(Value);
+                byte _ = r[2];
+                return new byte[] { r[0], r[1] };
+            }
+            return new byte[0];
+        }
+
+        public int FromBytes(byte[] origin, int seek = 0)
+        {
+            if (NetDataType == Type.uint32)
+            {
+                Value = UnityBitConverter.ToUInt32(origin, seek);
+                return 4;
+            }
+            else if (NetDataType == Type.uint24)
+            {
+                byte[] b = new byte[] {
+                UnityBitConverter.ToByte(origin, seek),
+                UnityBitConverter.ToByte(origin, seek + 1),
+                UnityBitConverter.ToByte(origin, seek + 2),
+                0
+            };
+                Value = BitConverter.ToUInt32(b, 0);
+                return 3;
+            }
+            else if (NetDataType == Type.uint16)
+            {
+                byte[] b = new byte[] {
+                UnityBitConverter.ToByte(origin, seek),
+                UnityBitConverter.ToByte(origin, seek + 1),
+                0,
+                0
+            };
+                Value = BitConverter.ToUInt32(b, 0);
+                return sizeof(UInt16);
+            }
+            return 0;
+        }
+
+        private IEnumerable<bool> GetBits(byte b)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                yield return (b & 0x80) != 0;
+                b *= 2;
+            }
+        }
+
+        private String FormatBools(bool[] bs)
+        {
+            String str = "";
+            for (int i = 0; i < bs.Length; i++)
+            {
+                str += (bs[i] ? "1" : "0");
+                if (i % 4 == 3)
+                    str += " ";
+            }
+            return str;
+        }
+
+        private String FormatBytes(byte[] bs)
+        {
+            return FormatBools(bs.SelectMany(GetBits).ToArray());
+        }
+    }
+}
