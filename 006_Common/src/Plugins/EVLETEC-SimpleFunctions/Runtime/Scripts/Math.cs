@@ -115,7 +115,7 @@ namespace EVLETEC.Wonderland
             var dir = segmentEnd - segmentStart;
             angle *= Mathf.Deg2Rad;
  
-            var _cos = Mathf.Cos(angle), _sin = Mathf.Sin(angle);
+            float _cos = Mathf.Cos(angle), _sin = Mathf.Sin(angle);
             return new Vector2(dir.x * _cos - dir.y * _sin, dir.x * _sin + dir.y * _cos);
         }
     }

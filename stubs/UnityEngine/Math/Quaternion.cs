@@ -1,0 +1,254 @@
+// Stand-in for Unity's Quaternion (UnityEngine): rotations as Unity documents them (Euler angles applied Z, then X, then Y, in degrees).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Quaternion : IEquatable<Quaternion>, IFormattable
+    {
+        public const float kEpsilon = 1e-6f;
+
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public float this[int index]
+        {
+            get { switch (index) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
+            set { switch (index) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
+        }
+
+        public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
+
+        public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
+
+        // Product: the rotation rhs followed by lhs.
+        public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
+        {
+            return new Quaternion(
+                lhs.w * rhs.x + lhs.x * rhs.w + lhs.y * rhs.z - lhs.z * rhs.y,
+                lhs.w * rhs.y + lhs.y * rhs.w + lhs.z * rhs.x - lhs.x * rhs.z,
+                lhs.w * rhs.z + lhs.z * rhs.w + lhs.x * rhs.y - lhs.y * rhs.x,
+                lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
+        }
+
+        // Rotates the point by the (unit) quaternion.
+        public static Vector3 operator *(Quaternion q, Vector3 v)
+        {
+            // v' = v + 2w (u x v) + 2 u x (u x v), with u = (x, y, z)
+            float tx = 2f * (q.y * v.z - q.z * v.y);
+            float ty = 2f * (q.z * v.x - q.x * v.z);
+            float tz = 2f * (q.x * v.y - q.y * v.x);
+            return new Vector3(
+                v.x + q.w * tx + (q.y * tz - q.z * ty),
+                v.y + q.w * ty + (q.z * tx - q.x * tz),
+                v.z + q.w * tz + (q.x * ty - q.y * tx));
+        }
+
+        private static bool IsEqualUsingDot(float dot) => dot > 1.0f - kEpsilon;
+
+        // Unity: two quaternions are equal when they (nearly) describe the same rotation.
+        public static bool operator ==(Quaternion lhs, Quaternion rhs) => IsEqualUsingDot(Dot(lhs, rhs));
+        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
+
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+        public static Quaternion Inverse(Quaternion q)
+        {
+            float n = Dot(q, q);
+            if (n <= 0f) return q;
+            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
+        }
+
+        public static Quaternion Normalize(Quaternion q)
+        {
+            float mag = (float)System.Math.Sqrt(Dot(q, q));
+            if (mag < Mathf.Epsilon) return identity;
+            return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+        }
+        public void Normalize() { this = Normalize(this); }
+        public Quaternion normalized => Normalize(this);
+
+        // Angle in degrees between two rotations.
+        public static float Angle(Quaternion a, Quaternion b)
+        {
+            float dot = Mathf.Min(Mathf.Abs(Dot(a, b)), 1f);
+            return IsEqualUsingDot(dot) ? 0f : (float)(System.Math.Acos(dot) * 2.0 * (180.0 / System.Math.PI));
+        }
+
+        public static Quaternion AngleAxis(float angle, Vector3 axis)
+        {
+            double mag = System.Math.Sqrt((double)axis.x * axis.x + (double)axis.y * axis.y + (double)axis.z * axis.z);
+            if (mag < 1e-12) return identity;
+            double half = angle * (System.Math.PI / 180.0) * 0.5;
+            double s = System.Math.Sin(half) / mag;
+            return new Quaternion((float)(axis.x * s), (float)(axis.y * s), (float)(axis.z * s), (float)System.Math.Cos(half));
+        }
+
+        // Rotation of z degrees around the z axis, then x degrees around the x axis, then y degrees around the y axis.
+        public static Quaternion Euler(float x, float y, float z)
+        {
+            const double d2r = System.Math.PI / 180.0 * 0.5;
+            double sx = System.Math.Sin(x * d2r), cx = System.Math.Cos(x * d2r);
+            double sy = System.Math.Sin(y * d2r), cy = System.Math.Cos(y * d2r);
+            double sz = System.Math.Sin(z * d2r), cz = System.Math.Cos(z * d2r);
+            // q = qy * qx * qz
+            double yxX = cy * sx, yxY = sy * cx, yxZ = -sy * sx, yxW = cy * cx; // qy * qx
+            return new Quaternion(
+                (float)(yxX * cz + yxY * sz),
+                (float)(yxY * cz - yxX * sz),
+                (float)(yxW * sz + yxZ * cz),
+                (float)(yxW * cz - yxZ * sz));
+        }
+        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
+
+        // Euler angles in degrees, each in [0, 360), such that Euler(eulerAngles) is this rotation.
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                double qx = x, qy = y, qz = z, qw = w;
+                double n = System.Math.Sqrt(qx * qx + qy * qy + qz * qz + qw * qw);
+                if (n < 1e-30) return Vector3.zero;
+                qx /= n; qy /= n; qz /= n; qw /= n;
+                // Rotation matrix R = Ry * Rx * Rz: m12 = -sin(X), m02/m22 give Y, m10/m11 give Z.
+                double m12 = 2 * (qy * qz - qw * qx);
+                double m02 = 2 * (qx * qz + qw * qy);
+                double m22 = 1 - 2 * (qx * qx + qy * qy);
+                double m10 = 2 * (qx * qy + qw * qz);
+                double m11 = 1 - 2 * (qx * qx + qz * qz);
+                double ex, ey, ez;
+                if (m12 < -0.9999999 || m12 > 0.9999999)
+                {
+                    // Gimbal lock (X = +-90): Z is folded into Y.
+                    double m00 = 1 - 2 * (qy * qy + qz * qz);
+                    double m20 = 2 * (qx * qz - qw * qy);
+                    ex = m12 < 0 ? System.Math.PI / 2 : -System.Math.PI / 2;
+                    ey = System.Math.Atan2(-m20, m00);
+                    ez = 0;
+                }
+                else
+                {
+                    ex = System.Math.Asin(-m12);
+                    ey = System.Math.Atan2(m02, m22);
+                    ez = System.Math.Atan2(m10, m11);
+                }
+                return new Vector3(WrapDegrees(ex), WrapDegrees(ey), WrapDegrees(ez));
+            }
+            set { this = Euler(value); }
+        }
+
+        private static float WrapDegrees(double radians)
+        {
+            double d = radians * (180.0 / System.Math.PI);
+            d %= 360.0;
+            if (d < 0) d += 360.0;
+            float f = (float)d;
+            return f >= 360f ? 0f : f;
+        }
+
+        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
+
+        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
+            var r = new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t);
+            return Normalize(r);
+        }
+
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
+
+        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+        {
+            a = Normalize(a); b = Normalize(b);
+            double dot = Dot(a, b);
+            if (dot < 0) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
+            if (dot > 0.9995) return LerpUnclamped(a, b, t);
+            double theta = System.Math.Acos(System.Math.Min(dot, 1.0));
+            double sin = System.Math.Sin(theta);
+            double wa = System.Math.Sin((1 - t) * theta) / sin, wb = System.Math.Sin(t * theta) / sin;
+            return new Quaternion((float)(a.x * wa + b.x * wb), (float)(a.y * wa + b.y * wb), (float)(a.z * wa + b.z * wb), (float)(a.w * wa + b.w * wb));
+        }
+
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = Angle(from, to);
+            if (angle == 0f) return to;
+            return SlerpUnclamped(from, to, Mathf.Min(1f, maxDegreesDelta / angle));
+        }
+
+        // Rotation that turns fromDirection onto toDirection.
+        public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+        {
+            Vector3 f = fromDirection.normalized, t = toDirection.normalized;
+            if (f == Vector3.zero || t == Vector3.zero) return identity;
+            float dot = Vector3.Dot(f, t);
+            if (dot < -0.999999f)
+            {
+                Vector3 axis = Vector3.Cross(Vector3.right, f);
+                if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, f);
+                return AngleAxis(180f, axis);
+            }
+            Vector3 c = Vector3.Cross(f, t);
+            return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
+        }
+
+        // Rotation whose forward (z) axis is forward and whose up (y) axis is as close as possible to upwards.
+        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        {
+            Vector3 zAxis = forward.normalized;
+            if (zAxis == Vector3.zero) return identity;
+            Vector3 xAxis = Vector3.Cross(upwards, zAxis);
+            if (xAxis.sqrMagnitude < 1e-12f) return FromToRotation(Vector3.forward, zAxis);
+            xAxis = xAxis.normalized;
+            Vector3 yAxis = Vector3.Cross(zAxis, xAxis);
+            return FromRotationMatrix(xAxis.x, yAxis.x, zAxis.x, xAxis.y, yAxis.y, zAxis.y, xAxis.z, yAxis.z, zAxis.z);
+        }
+
+        // Unit quaternion of an orthonormal rotation matrix given row by row.
+        internal static Quaternion FromRotationMatrix(float m00, float m01, float m02, float m10, float m11, float m12, float m20, float m21, float m22)
+        {
+            double trace = m00 + m11 + m22;
+            double qx, qy, qz, qw;
+            if (trace > 0)
+            {
+                double s = System.Math.Sqrt(trace + 1.0) * 2;
+                qw = 0.25 * s; qx = (m21 - m12) / s; qy = (m02 - m20) / s; qz = (m10 - m01) / s;
+            }
+            else if (m00 > m11 && m00 > m22)
+            {
+                double s = System.Math.Sqrt(1.0 + m00 - m11 - m22) * 2;
+                qw = (m21 - m12) / s; qx = 0.25 * s; qy = (m01 + m10) / s; qz = (m02 + m20) / s;
+            }
+            else if (m11 > m22)
+            {
+                double s = System.Math.Sqrt(1.0 + m11 - m00 - m22) * 2;
+                qw = (m02 - m20) / s; qx = (m01 + m10) / s; qy = 0.25 * s; qz = (m12 + m21) / s;
+            }
+            else
+            {
+                double s = System.Math.Sqrt(1.0 + m22 - m00 - m11) * 2;
+                qw = (m10 - m01) / s; qx = (m02 + m20) / s; qy = (m12 + m21) / s; qz = 0.25 * s;
+            }
+            return Normalize(new Quaternion((float)qx, (float)qy, (float)qz, (float)qw));
+        }
+
+        public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
+        public override bool Equals(object other) => other is Quaternion q && Equals(q);
+        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider formatProvider)
+        {
+            if (string.IsNullOrEmpty(format)) format = "F5";
+            if (formatProvider == null) formatProvider = CultureInfo.InvariantCulture.NumberFormat;
+            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Threading.Tasks;
+using EVLETEC.Wonderland;
+using UnityEditor;
+using UnityEngine;
+using Xunit;
+
+namespace Wonderland.Tests
+{
+    public class FsmTests : EngineTest
+    {
+        public class Idle : StateBehaviour { }
+
+        public class Walk : StateBehaviour
+        {
+            public string Trace = "";
+            public override Task Enter() { Trace += "enter"; return Task.CompletedTask; }
+            public override Task Exit() { Trace += "exit"; return Task.CompletedTask; }
+        }
+
+        [Fact]
+        public void MachineEntersFirstStateThenChangesState()
+        {
+            var machine = new GameObject("Machine").AddComponent<StateMachine>();
+            var idle = new GameObject("Idle").AddComponent<Idle>();
+            var walk = new GameObject("Walk").AddComponent<Walk>();
+            idle.transform.SetParent(machine.transform);
+            walk.transform.SetParent(machine.transform);
+            machine.FirstState = idle;
+            machine.DebugLog = true;
+            IState changed = null;
+            machine.OnStateChanged += s => changed = s;
+
+            Play();
+            Assert.False(idle.gameObject.activeSelf);
+            Assert.False(walk.enabled);
+            Frames(2);
+            Assert.Same(idle, machine.CurrentState);
+            Assert.True(idle.gameObject.activeSelf && idle.enabled);
+
+            var task = machine.ChangeState<Walk>();
+            Frames(2);
+            Assert.True(task.IsCompleted);
+            Assert.Same(idle, machine.LastState);
+            Assert.Same(walk, machine.CurrentState);
+            Assert.Same(walk, changed);
+            Assert.False(idle.gameObject.activeSelf);
+            Assert.Equal("enter", walk.Trace);
+            Assert.Contains("[FSM] Exit Idle", Logs);
+            Assert.Contains("[FSM] Enter Walk", Logs);
+            Assert.IsType<ArgumentException>(Record.Exception(() => { machine.ChangeState<Unknown>(); }));
+        }
+
+        class Unknown : StateBehaviour { }
+
+        [Fact]
+        public void InspectorShowsStatesInPlayMode()
+        {
+            var machine = new GameObject("Machine").AddComponent<StateMachine>();
+            var idle = new GameObject("Idle").AddComponent<Idle>();
+            idle.transform.SetParent(machine.transform);
+            machine.FirstState = idle;
+            Play();
+            Frames(2);
+
+            Editor.CreateEditor(machine).OnInspectorGUI();
+            Assert.Contains("Last State: None", EditorHost.Screen);
+            Assert.Contains("Current State: Idle", EditorHost.Screen);
+        }
+    }
+}
