@@ -109,7 +109,7 @@ namespace UnityEngine
         {
             if (original is GameObject go) return go.Clone(parent);
             if (original is Component c) return c.gameObject.Clone(parent).GetComponents<Component>()[c.gameObject.IndexOf(c)];
-            var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+            var copy = original is Material m ? new Material(m) : (Object)Activator.CreateInstance(original.GetType(), true);
             SerializedFields.CopyFields(original, copy);
             copy.name = original.name + "(Clone)";
             copy.hideFlags = original.hideFlags;

@@ -90,7 +90,7 @@ namespace EVLETEC.Wonderland
 
 			float ratioOne = 1f;
 			if (distance != 0f)
-				ratioOne = Mathf.Abs(((keyTwo.Time > keyOne.Time) ? keyTwo.Time : keyTwo.Time + 1f) - time) / distance;
+				ratioOne = Mathf.Abs(((keyTwo.Time > keyOne.Time) ? keyTwo.Time : keyTwo.Time + 1f) - (time < keyOne.Time ? time + 1f : time)) / distance;
 
 			Mat4x4 matrixOne = (keyOne.Data != null) ? keyOne.RuntimeData.GenMatrix(null) : new Mat4x4();
 			matrixOne.Ratio(ratioOne);
