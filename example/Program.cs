@@ -21,8 +21,9 @@ static class Program
                 case "add":
                     int cut = value.LastIndexOf(':');
                     var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(value.Substring(cut + 1))).FirstOrDefault(t => t != null);
-                    if (type == null) { Console.Error.WriteLine("Unknown type " + value.Substring(cut + 1)); return 1; }
-                    GameObjectAt(value.Substring(0, cut), true).AddComponent(type);
+                    if (type == null) Console.Error.WriteLine("Unknown type " + value.Substring(cut + 1) + ": its slot is a missing script");
+                    if (type == null) EngineHost.AddMissingScript(GameObjectAt(value.Substring(0, cut), true));
+                    else GameObjectAt(value.Substring(0, cut), true).AddComponent(type);
                     break;
                 case "play":
                     EngineHost.Play();

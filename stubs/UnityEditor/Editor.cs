@@ -131,13 +131,21 @@ namespace UnityEditor
 
         public void ShowPopup() => Show();
 
+        bool m_DropDown;
+
         public void ShowAsDropDown(Rect buttonRect, Vector2 windowSize)
         {
             position = new Rect(buttonRect.x, buttonRect.y + buttonRect.height, windowSize.x, windowSize.y);
+            m_DropDown = true;
             Show();
         }
 
-        public void Focus() => focusedWindow = this;
+        // A drop-down window closes when it loses the focus.
+        public void Focus()
+        {
+            if (focusedWindow && focusedWindow != this && focusedWindow.m_DropDown) focusedWindow.Close();
+            focusedWindow = this;
+        }
 
         public void Repaint() { }
 

@@ -108,6 +108,23 @@ namespace UnityEditor
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndVertical() { }
 
+        public static bool BeginFadeGroup(float value) => value > 0f;
+        public static void EndFadeGroup() { }
+
+        public class FadeGroupScope : GUI.Scope
+        {
+            public bool visible { get; }
+            public FadeGroupScope(float value) => visible = BeginFadeGroup(value);
+            protected override void CloseScope() => EndFadeGroup();
+        }
+
+        public class ScrollViewScope : GUI.Scope
+        {
+            public Vector2 scrollPosition { get; set; }
+            public ScrollViewScope(Vector2 scrollPosition, params GUILayoutOption[] options) => this.scrollPosition = scrollPosition;
+            protected override void CloseScope() { }
+        }
+
         public class HorizontalScope : GUI.Scope
         {
             public HorizontalScope(params GUILayoutOption[] options) { }
@@ -131,6 +148,19 @@ namespace UnityEditor
         static readonly System.Collections.Generic.Stack<bool> s_changed = new System.Collections.Generic.Stack<bool>();
 
         public static int indentLevel { get; set; }
+
+        public static bool Foldout(Rect position, bool foldout, string content, bool toggleOnLabelClick) => GUIRecord.Toggle(foldout, content);
+
+        public static Rect PrefixLabel(Rect totalPosition, GUIContent label)
+        {
+            GUIRecord.Text(label?.text);
+            return totalPosition;
+        }
+
+        public static void FocusTextInControl(string name) { }
+
+        // Unity's internal search box: a text field the host cannot type in.
+        internal static string SearchField(Rect position, string text) => GUIRecord.Field("Search", text ?? "");
 
         public static void BeginChangeCheck()
         {

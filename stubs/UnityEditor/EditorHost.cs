@@ -15,10 +15,12 @@ namespace UnityEditor
         // The text each control of the last GUI pass drew, one entry a control.
         public static List<string> Screen => GUIRecord.Screen;
 
-        // The editor's start: [InitializeOnLoad] static constructors, then [InitializeOnLoadMethod] methods.
+        // The editor's start (the project gets its Assets folder): [InitializeOnLoad] static constructors, then
+        // [InitializeOnLoadMethod] methods.
         public static void Load()
         {
             Engine.BindMainThread();
+            System.IO.Directory.CreateDirectory(Application.dataPath);
             if (s_loaded) return;
             s_loaded = true;
             foreach (var t in Engine.ScriptTypes().Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))

@@ -1,7 +1,8 @@
 // Stand-in for Unity's SerializedObject/SerializedProperty: a view over the serialized fields of the targets
 // (the rules of UnityEngine's serializer stand-in), with Unity's property paths ("a.b", "list.Array.data[2]").
 // Values are read from the first target and written through to every target at once; ApplyModifiedProperties
-// reports whether anything was written since the last call.
+// reports whether anything was written since the last call, then the targets are deserialized again
+// (ISerializationCallbackReceiver.OnAfterDeserialize). A GameObject shows its component slots as "m_Component".
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,6 +19,8 @@ namespace UnityEditor
         Generic = -1, Integer = 0, Boolean = 1, Float = 2, String = 3, Color = 4, ObjectReference = 5, LayerMask = 6, Enum = 7,
         Vector2 = 8, Vector3 = 9, Vector4 = 10, Rect = 11, ArraySize = 12, Character = 13, Quaternion = 17
     }
+
+    public enum InspectorMode { Normal, Debug, DebugInternal }
 
     public class SerializedObject : IDisposable
     {
@@ -36,16 +39,35 @@ namespace UnityEditor
 
         public bool hasModifiedProperties => m_Modified;
 
+        internal InspectorMode inspectorMode { get; set; }
+
         public void Update() { }
 
         public bool ApplyModifiedProperties()
         {
             bool modified = m_Modified;
             m_Modified = false;
+            if (modified)
+                foreach (var t in m_Targets) AfterDeserialize(t, 0);
             if (modified && !Application.isPlaying)
                 foreach (var t in m_Targets) Engine.SendMessage(t, "OnValidate");
             return modified;
         }
+
+        static void AfterDeserialize(object o, int depth)
+        {
+            if (depth > 7) return;
+            foreach (var f in UnityEngine.SerializedFields.Fields(o.GetType()))
+            {
+                var v = f.GetValue(o);
+                if (v is IList l)
+                    foreach (var x in l) { if (x != null && !IsLeaf(x.GetType())) AfterDeserialize(x, depth + 1); }
+                else if (v != null && !IsLeaf(v.GetType())) AfterDeserialize(v, depth + 1);
+            }
+            if (o is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
+        }
+
+        static bool IsLeaf(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t);
 
         public bool ApplyModifiedPropertiesWithoutUndo() => ApplyModifiedProperties();
 
@@ -64,7 +86,8 @@ namespace UnityEditor
         {
             public FieldInfo Field;
             public int Index;
-            public string Name => Field != null ? Field.Name : $"data[{Index}]";
+            public string Alias;
+            public string Name => Alias ?? (Field != null ? Field.Name : $"data[{Index}]");
         }
 
         readonly SerializedObject m_Owner;
@@ -262,6 +285,8 @@ namespace UnityEditor
 
         internal List<SerializedProperty> Children()
         {
+            if (m_Path.Length == 0 && m_Owner.targetObject is GameObject)
+                return new List<SerializedProperty> { new SerializedProperty(m_Owner, new[] { new Step { Field = s_components, Index = -1, Alias = "m_Component" } }) };
             if (m_Path.Length == 0)
                 return UnityEngine.SerializedFields.Fields(m_Owner.targetObject.GetType()).Select(f => Child(f)).ToList();
             var t = FieldType;
@@ -269,6 +294,8 @@ namespace UnityEditor
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.Namespace == "UnityEngine") return new List<SerializedProperty>();
             return UnityEngine.SerializedFields.Fields(t).Select(f => Child(f)).ToList();
         }
+
+        static readonly FieldInfo s_components = typeof(GameObject).GetField("m_components", BindingFlags.Instance | BindingFlags.NonPublic);
 
         SerializedProperty Child(FieldInfo f) => new SerializedProperty(m_Owner, m_Path.Concat(new[] { new Step { Field = f, Index = -1 } }).ToArray());
 

@@ -15,6 +15,9 @@ namespace UnityEngine
         // LateUpdate, end-of-frame destroys, then Time advances.
         public static void Frame(float deltaTime = 1 / 60f) => Engine.Frame(deltaTime);
 
+        // Puts a missing-script slot on the GameObject (Unity's loader makes one for a component whose script is gone).
+        public static void AddMissingScript(GameObject gameObject) => gameObject.m_components.Add(null);
+
         // Runs frames, at most one per 1/60 s of wall-clock time, until done() or the time is up.
         public static bool RunUntil(Func<bool> done, float seconds)
         {

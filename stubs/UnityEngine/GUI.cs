@@ -1,6 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI: drawing is the engine's, so each control records its text in the
 // current GUI pass (read by the host as EditorHost.Screen) and returns what it was given; the host's Click(label)
-// makes the next control with that label report a click.
+// makes the next control with that label report a click. A control that the code hit-tests itself (a box, a styled
+// draw) receives that click as a MouseDown Event at its rect, current until the next control is drawn. Layout is
+// plain: each recorded control is one 20-pixel line.
 using System;
 using System.Collections.Generic;
 
@@ -11,9 +13,26 @@ namespace UnityEngine
         internal static readonly List<string> Screen = new List<string>();
         internal static string PendingClick;
 
+        static Event s_clickEvent;
+
         internal static void Text(string text)
         {
+            if (s_clickEvent != null) s_clickEvent.type = EventType.Repaint;
+            s_clickEvent = null;
             if (!string.IsNullOrEmpty(text)) Screen.Add(text);
+        }
+
+        internal static Rect Line(int index, float width = 400f, float height = 20f) => new Rect(0f, index * 20f, width, height);
+
+        // Records the text of a control the code hit-tests itself; a click on it becomes a MouseDown at its rect.
+        internal static void Hit(string text, Rect rect)
+        {
+            Text(text);
+            if (string.IsNullOrEmpty(text) || !Clicked(text)) return;
+            s_clickEvent = Event.current;
+            s_clickEvent.type = EventType.MouseDown;
+            s_clickEvent.button = 0;
+            s_clickEvent.mousePosition = rect.center;
         }
 
         internal static bool Clicked(string label)
@@ -98,8 +117,9 @@ namespace UnityEngine
         public static bool Toggle(Rect position, bool value, string text) => GUIRecord.Toggle(value, text);
         public static void Box(Rect position, string text) => GUIRecord.Text(text);
         public static void Box(Rect position, string text, GUIStyle style) => GUIRecord.Text(text);
-        public static void Box(Rect position, GUIContent content, GUIStyle style) => GUIRecord.Text(content?.text);
+        public static void Box(Rect position, GUIContent content, GUIStyle style) => GUIRecord.Hit(content?.text, position);
         public static void DrawTexture(Rect position, Texture image) { }
+        public static void SetNextControlName(string name) { }
 
         public abstract class Scope : IDisposable
         {
@@ -123,7 +143,7 @@ namespace UnityEngine
         public static void Label(Texture image, params GUILayoutOption[] options) { }
         public static void Box(string text, params GUILayoutOption[] options) => GUIRecord.Text(text);
         public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Text(text);
-        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Text(content?.text);
+        public static void Box(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Hit(content?.text, GUIRecord.Line(GUIRecord.Screen.Count));
         public static bool Button(string text, params GUILayoutOption[] options) => GUIRecord.Button(text);
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Button(text);
         public static bool Button(GUIContent content, params GUILayoutOption[] options) => GUIRecord.Button(content?.text);
@@ -147,7 +167,109 @@ namespace UnityEngine
         public static GUILayoutOption MaxHeight(float h) => new GUILayoutOption(GUILayoutOption.Type.maxHeight, h);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Type.stretchWidth, expand ? 1 : 0);
         public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(GUILayoutOption.Type.stretchHeight, expand ? 1 : 0);
+
+        public class HorizontalScope : GUI.Scope
+        {
+            public HorizontalScope(params GUILayoutOption[] options) { }
+            public HorizontalScope(GUIStyle style, params GUILayoutOption[] options) { }
+            protected override void CloseScope() { }
+        }
+
+        public class VerticalScope : GUI.Scope
+        {
+            public VerticalScope(params GUILayoutOption[] options) { }
+            public VerticalScope(GUIStyle style, params GUILayoutOption[] options) { }
+            protected override void CloseScope() { }
+        }
+
+        public class AreaScope : GUI.Scope
+        {
+            public AreaScope(Rect screenRect) { }
+            protected override void CloseScope() { }
+        }
+
+        public class ScrollViewScope : GUI.Scope
+        {
+            public Vector2 scrollPosition { get; set; }
+            public ScrollViewScope(Vector2 scrollPosition, params GUILayoutOption[] options) => this.scrollPosition = scrollPosition;
+            protected override void CloseScope() { }
+        }
     }
+
+    public static class GUILayoutUtility
+    {
+        // The line of the last recorded control; GetRect reserves the next line.
+        public static Rect GetLastRect() => GUIRecord.Line(Math.Max(0, GUIRecord.Screen.Count - 1));
+        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, Math.Max(width, 400f), height);
+        public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, maxWidth, minHeight);
+        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count);
+    }
+
+    public static class GUIUtility
+    {
+        static readonly Dictionary<int, object> s_states = new Dictionary<int, object>();
+
+        // Plain: the id of a control is its hint, so that its state object lasts from one GUI pass to the next.
+        public static int GetControlID(int hint, FocusType focus) => hint;
+
+        public static object GetStateObject(Type t, int controlID)
+        {
+            if (!s_states.TryGetValue(controlID, out var o) || !t.IsInstanceOfType(o)) s_states[controlID] = o = Activator.CreateInstance(t, true);
+            return o;
+        }
+
+        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
+    }
+
+    public enum FocusType { Keyboard = 1, Passive = 2 }
+
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+
+    public enum KeyCode { None = 0, Return = 13, Escape = 27, KeypadEnter = 271, UpArrow = 273, DownArrow = 274 }
+
+    // The event of the GUI pass: a Repaint unless the host's click or the host itself sets another.
+    public sealed class Event
+    {
+        static Event s_current = new Event();
+
+        public static Event current
+        {
+            get => s_current;
+            set => s_current = value ?? new Event();
+        }
+
+        public EventType type { get; set; } = EventType.Repaint;
+        public int button { get; set; }
+        public Vector2 mousePosition { get; set; }
+        public KeyCode keyCode { get; set; }
+
+        public void Use() => type = EventType.Used;
+    }
+
+    public class RectOffset
+    {
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+
+        public RectOffset() { }
+        public RectOffset(int left, int right, int top, int bottom)
+        {
+            this.left = left;
+            this.right = right;
+            this.top = top;
+            this.bottom = bottom;
+        }
+    }
+
+    public class GUIStyleState
+    {
+        public Texture2D background { get; set; }
+        public Color textColor { get; set; }
+    }
+
+    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
 
     public class GUIStyle
     {
@@ -158,6 +280,16 @@ namespace UnityEngine
         public bool wordWrap { get; set; }
         public bool richText { get; set; }
         public TextAnchor alignment { get; set; }
+        public RectOffset margin { get; set; } = new RectOffset();
+        public RectOffset padding { get; set; } = new RectOffset();
+        public bool stretchWidth { get; set; }
+        public bool stretchHeight { get; set; }
+        public float fixedWidth { get; set; }
+        public float fixedHeight { get; set; }
+        public Vector2 contentOffset { get; set; }
+        public ImagePosition imagePosition { get; set; }
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState hover { get; set; } = new GUIStyleState();
 
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
@@ -170,7 +302,19 @@ namespace UnityEngine
             wordWrap = other.wordWrap;
             richText = other.richText;
             alignment = other.alignment;
+            margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
+            padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
+            stretchWidth = other.stretchWidth;
+            stretchHeight = other.stretchHeight;
+            fixedWidth = other.fixedWidth;
+            fixedHeight = other.fixedHeight;
+            contentOffset = other.contentOffset;
+            imagePosition = other.imagePosition;
+            normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
+            hover = new GUIStyleState { background = other.hover.background, textColor = other.hover.textColor };
         }
+
+        public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) => GUIRecord.Hit(content?.text, position);
 
         public static GUIStyle none => new GUIStyle();
 

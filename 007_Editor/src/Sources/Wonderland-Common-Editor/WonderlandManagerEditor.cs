@@ -300,8 +300,8 @@ namespace EVLETEC.Wonderland
                     if (editorPair.Value.Count > 0 || CreateAddButton(editorPair.Key))
                         EditorGUILayout.LabelField(TitlesInInspector[i], EditorStyles.centeredGreyMiniLabel);
 
-                    bool indexable = editorPair.Value.Count > 1 && editorPair.Value.First().Key is IIndexabled;
-                    using (var reorder = new ReorderableRectsScope(Style.Colors.Gold, indexable ? ReorderableRectsScope.EStyle.Drag : ReorderableRectsScope.EStyle.Default))
+                    bool reorderable = editorPair.Value.Count > 1 && editorPair.Value.First().Key is IIndexabled;
+                    using (var reorder = new ReorderableRectsScope(Style.Colors.Gold, reorderable ? ReorderableRectsScope.EStyle.Drag : ReorderableRectsScope.EStyle.Default))
                     {
                         // Listening to dragging action
                         reorder.OnDrop =		(from, to)	=> DropComponent(editorPair.Value, from, to);
@@ -310,7 +310,7 @@ namespace EVLETEC.Wonderland
 
                         var editos = editorPair.Value.ToList();
 
-                        if (indexable) {
+                        if (reorderable) {
                             editos = editos.OrderBy((comp)=> (comp.Key as IIndexabled).Index).ToList();
                         }
 
