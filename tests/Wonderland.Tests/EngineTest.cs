@@ -42,6 +42,13 @@ namespace Wonderland.Tests
 
         protected static void Until(Func<bool> done, float seconds = 5f) => Assert.True(EngineHost.RunUntil(done, seconds), "timed out");
 
+        // Runs frames until the task is over (its continuations resume on the main thread, as in Unity).
+        protected static T Done<T>(System.Threading.Tasks.Task<T> task)
+        {
+            Until(() => task.IsCompleted);
+            return task.Result;
+        }
+
         public virtual void Dispose()
         {
             Application.logMessageReceived -= OnLog;
