@@ -41,7 +41,8 @@ static class Program
                     {
                         EditorHost.Screen.Clear();
                         var editor = Editor.CreateEditor(c);
-                        editor.OnInspectorGUI();
+                        try { editor.OnInspectorGUI(); }
+                        catch (Exception e) { Debug.LogException(e); }
                         Object.DestroyImmediate(editor);
                         Console.WriteLine("== " + c.GetType().Name);
                         Print();
