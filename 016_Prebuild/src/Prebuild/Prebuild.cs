@@ -66,6 +66,7 @@ namespace EVLETEC.Wonderland {
             /*
              * Generate methods code
              */
+            int insertAt = scriptInfo.RegionStartAt;
             Dictionary<Type, int> attributesCount = new Dictionary<Type, int>();
             Dictionary<Type, int> attributesIndexes = new Dictionary<Type, int>();
             {
@@ -91,19 +92,19 @@ namespace EVLETEC.Wonderland {
                         if (attributesIndexes[prebuildAttribute] == 0) {
                             string before = gatt.Before(scriptInfo);
                             if (before.Length > 0) {
-                                scriptInfo.Content.Insert(scriptInfo.RegionStartAt, before);
+                                scriptInfo.Content.Insert(insertAt++, before);
                             }
                         }
                         string str = gatt.GetContent(methodInfo, scriptInfo, methodID, ScriptInfos.ElementId++);
                         if (str.Length > 0) {
-                            scriptInfo.Content.Insert(scriptInfo.RegionStartAt, str);
+                            scriptInfo.Content.Insert(insertAt++, str);
                         }
                         methodID++;
                         attributesIndexes[prebuildAttribute]++;
                         if (attributesIndexes[prebuildAttribute] == attributesCount[prebuildAttribute]) {
                             string after = gatt.After(scriptInfo);
                             if (after.Length > 0) {
-                                scriptInfo.Content.Insert(scriptInfo.RegionStartAt, after);
+                                scriptInfo.Content.Insert(insertAt++, after);
                             }
                         }
                     }
@@ -134,19 +135,19 @@ namespace EVLETEC.Wonderland {
                     if (attributesIndexes[prebuildAttribute] == 0) {
                         string before = gatt.Before(scriptInfo);
                         if (before.Length > 0) {
-                            scriptInfo.Content.Insert(scriptInfo.RegionStartAt, before);
+                            scriptInfo.Content.Insert(insertAt++, before);
                         }
                     }
                     string str = gatt.GetContent(fieldInfo, scriptInfo, fieldID, ScriptInfos.ElementId++);
                     if (str.Length > 0) {
-                        scriptInfo.Content.Insert(scriptInfo.RegionStartAt, str);
+                        scriptInfo.Content.Insert(insertAt++, str);
                     }
                     fieldID++;
                     attributesIndexes[prebuildAttribute]++;
                     if (attributesIndexes[prebuildAttribute] == attributesCount[prebuildAttribute]) {
                         string after = gatt.After(scriptInfo);
                         if (after.Length > 0) {
-                            scriptInfo.Content.Insert(scriptInfo.RegionStartAt, after);
+                            scriptInfo.Content.Insert(insertAt++, after);
                         }
                     }
                 }
@@ -313,9 +314,9 @@ namespace EVLETEC.Wonderland {
                         }
                     } else {
                         if (lines[i].IndexOf("}") >= 0) {
-                            lines.Insert(i - 1, "#endregion");
-                            lines.Insert(i - 1, "#region " + regionName);
-                            startAt = i;
+                            lines.Insert(i, "#endregion");
+                            lines.Insert(i, "#region " + regionName);
+                            startAt = i + 1;
                             break;
                         }
                     }
