@@ -61,7 +61,7 @@ namespace EVLETEC.Wonderland.Networking
 
         async Task ReceiveMsgLoop()
         {
-            var udp = new UdpClient();
+            var udp = new System.Net.Sockets.UdpClient();
 
             udp.Client.Bind(new IPEndPoint(IPAddress.Any, MsgPort));
             udp.EnableBroadcast = true;
@@ -78,7 +78,7 @@ namespace EVLETEC.Wonderland.Networking
         }
         async Task ReceiveBroadcastLoop()
         {
-            var udp = new UdpClient();
+            var udp = new System.Net.Sockets.UdpClient();
 
             udp.Client.Bind(new IPEndPoint(IPAddress.Any, BroadcastPort));
             udp.EnableBroadcast = true;
@@ -89,7 +89,7 @@ namespace EVLETEC.Wonderland.Networking
 
                 if (r.Buffer != null && r.Buffer.Length == _keyClient.Length && UnityBitConverter.ToString(r.Buffer, 0, "EWNUClient".Length) == "EWNUClient")
                 {
-                    var sender = new UdpClient();
+                    var sender = new System.Net.Sockets.UdpClient();
                     sender.Connect(r.RemoteEndPoint.Address, BroadcastPort);
                     sender.Send(_keyServer, _keyServer.Length);
                     sender.Close();
@@ -121,7 +121,7 @@ namespace EVLETEC.Wonderland.Networking
                     {
                         if (sendCopy.ContainsKey(peer.EndPoint.Address))
                         {
-                            var sender = new UdpClient();
+                            var sender = new System.Net.Sockets.UdpClient();
                             sender.Connect(peer.EndPoint.Address, MsgPort);
                             foreach (var packet in sendCopy[peer.EndPoint.Address])
                                 sender.Send(packet.Data, packet.Size);
@@ -135,7 +135,7 @@ namespace EVLETEC.Wonderland.Networking
 
                     foreach (var peer in _peers)
                     {
-                        var sender = new UdpClient();
+                        var sender = new System.Net.Sockets.UdpClient();
                         sender.Connect(peer.EndPoint.Address, BroadcastPort);
                         sender.Send(_keyServer, _keyServer.Length);
                         sender.Close();

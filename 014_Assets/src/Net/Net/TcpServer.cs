@@ -216,7 +216,7 @@ namespace EVLETEC.Wonderland.Networking
 
         private void Wait_Accept()
         {
-            TcpClient accepted;
+            System.Net.Sockets.TcpClient accepted;
             try
             {
                 accepted = _server.AcceptTcpClient();
@@ -228,9 +228,9 @@ namespace EVLETEC.Wonderland.Networking
             StartHandshake(() => HandleClient(accepted));
         }
 
-        private void HandleClient(TcpClient client)
+        private void HandleClient(System.Net.Sockets.TcpClient client)
         {
-            TcpClient tcp = client;
+            System.Net.Sockets.TcpClient tcp = client;
             TcpSession session = null;
 
             try
@@ -297,7 +297,7 @@ namespace EVLETEC.Wonderland.Networking
 
         private void Wait_WebAccept()
         {
-            TcpClient accepted;
+            System.Net.Sockets.TcpClient accepted;
             try
             {
                 accepted = _wserver.AcceptTcpClient();
@@ -309,9 +309,9 @@ namespace EVLETEC.Wonderland.Networking
             StartHandshake(() => HandleWebClient(accepted));
         }
 
-        private void HandleWebClient(TcpClient client)
+        private void HandleWebClient(System.Net.Sockets.TcpClient client)
         {
-            TcpClient tcp = client;
+            System.Net.Sockets.TcpClient tcp = client;
             WebTcpSession session = null;
 
             try

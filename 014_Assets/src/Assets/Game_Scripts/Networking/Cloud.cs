@@ -120,7 +120,7 @@ namespace EVLETEC.Wonderland.Networking {
 			}
 		}
 		public async Task Close() {
-			foreach(var peer in this.Peers) {
+			foreach(var peer in this.Peers.ToList()) {
 				await RemovePeer(peer);
 			}
 			if (Server != null) {

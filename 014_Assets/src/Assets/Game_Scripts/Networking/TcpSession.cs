@@ -9,14 +9,6 @@ namespace EVLETEC.Wonderland.Networking {
 
 	using UnityEngine;
 
-	public interface ITcpSession {
-		int UID { get; }
-		string Key { get; }
-		bool Closed { get; }
-
-		void Close();
-	}
-
 	public class TcpSession : ITcpSession {
 		private static int _uid = 0;
 		public const int SessionKeyLength = 20;
@@ -70,14 +62,14 @@ namespace EVLETEC.Wonderland.Networking {
 		public double PingTimestamp;
 		public float ClientClockDiff;
 		private List<byte[]> _messages = new List<byte[]>();
-		TcpClient _client;
+		System.Net.Sockets.TcpClient _client;
 
 		float _sessionTimeout;
 		bool _closed;
 
 		private byte[] _moreData = new byte[0];
 
-		public TcpSession(TcpClient client, float timeout = 10) {
+		public TcpSession(System.Net.Sockets.TcpClient client, float timeout = 10) {
 			this._client = client;
 			this._sessionTimeout = timeout;
 
@@ -92,10 +84,10 @@ namespace EVLETEC.Wonderland.Networking {
 			RemoveKey(Key);
 		}
 
-		public void Reconnect(TcpClient client) {
-			this._client = client;
-
+		public void Reconnect(System.Net.Sockets.TcpClient client) {
 			this.PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
+
+			this._client = client;
 		}
 
 		public void Close() {

@@ -19,7 +19,7 @@ namespace EVLETEC.Wonderland.Networking
         public float RecoDelay { get; protected set; }
         public float Timeout
         {
-            get { return _client.ReceiveTimeout; }
+            get { return _client.ReceiveTimeout / 1000f; }
             set
             {
                 _client.ReceiveTimeout = Mathf.RoundToInt(value * 1000);
@@ -234,6 +234,7 @@ namespace EVLETEC.Wonderland.Networking
         {
             if (_client == null || !_client.Connected) return;
             _stopped = true;
+            IsConnected = false;
             List<TcpClient> clients = _clients.In;
             clients.Remove(this);
             _clients.In = clients;
@@ -288,6 +289,7 @@ namespace EVLETEC.Wonderland.Networking
         private static void InitStaticClients()
         {
             _clients.In = new List<TcpClient>();
+            Peer.__tcpClientInjection = (a, p) => Application.platform == RuntimePlatform.WebGLPlayer ? (ITcpClient)new WebTcpClient(a, p) : new TcpClient(a, p);
         }
 
         private static Thread _clientThread;

@@ -20,7 +20,7 @@ namespace EVLETEC.Wonderland.Networking
         public int UID { get; set; }
         public string Key { get; set; }
 
-        private TcpClient _client;
+        private System.Net.Sockets.TcpClient _client;
         float _sessionTimeout = 10f;
 
         public double CloseTimestamp;
@@ -34,7 +34,7 @@ namespace EVLETEC.Wonderland.Networking
 
         public bool CanReconnect => ClientClosed && !_closed;
 
-        public WebTcpSession(TcpClient client, float timeout = 10f)
+        public WebTcpSession(System.Net.Sockets.TcpClient client, float timeout = 10f)
         {
             _client = client;
             _sessionTimeout = timeout;
@@ -70,7 +70,7 @@ namespace EVLETEC.Wonderland.Networking
             TcpSession.RemoveKey(Key);
         }
 
-        public void Reconnect(TcpClient client)
+        public void Reconnect(System.Net.Sockets.TcpClient client)
         {
             _client = client;
             PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
@@ -97,7 +97,7 @@ namespace EVLETEC.Wonderland.Networking
                 if (buf.Length <= ushort.MaxValue)
                 {
                     byte[] len = UnityBitConverter.GetBytes((ushort)buf.Length);
-                    head = new byte[] { 0x82, 126, len[0], len[1] };
+                    head = new byte[] { 0x82, 126, len[1], len[0] };
                 }
                 else
                 {

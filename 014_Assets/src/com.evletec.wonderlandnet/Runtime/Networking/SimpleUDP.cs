@@ -71,7 +71,7 @@ namespace EVLETEC.Wonderland.Networking {
             }
 
             private async Task ReceiveMsgLoop() {
-                UdpClient udp = new UdpClient();
+                System.Net.Sockets.UdpClient udp = new System.Net.Sockets.UdpClient();
                 udp.Client.Bind(new IPEndPoint(_ipaddress ?? IPAddress.Parse("127.0.0.1"), _port));
                 udp.EnableBroadcast = true;
                 while (this != null && _running) {

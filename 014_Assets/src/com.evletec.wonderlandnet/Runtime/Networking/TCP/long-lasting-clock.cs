@@ -36,7 +36,7 @@ namespace EVLETEC.Wonderland.Networking {
             return false;
         }
 
-        public bool WebServer(TcpClient client, Func<byte[], byte[]> decoder, Func<byte[], byte[]> encoder) {
+        public bool WebServer(System.Net.Sockets.TcpClient client, Func<byte[], byte[]> decoder, Func<byte[], byte[]> encoder) {
             try {
                 List<double> diffs = new List<double>();
                 for (int i = 0; i < TestsNumber; i++) {

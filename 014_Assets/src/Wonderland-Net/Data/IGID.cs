@@ -1,0 +1,7 @@
+namespace EVLETEC.Wonderland
+{
+    public interface IGID
+    {
+        byte[] GetBytes();
+    }
+}
