@@ -62,10 +62,10 @@ namespace Wonderland.Tests
         }
 
         // A new editor session: the settings are read again from the file, then the load hooks write their defaults.
-        static void ReloadConfs()
+        static void ReloadConfs(bool hooks = true)
         {
             ((IList)typeof(ConfigurationWindow).GetField("_Confs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-            ScreenshotTool.ConfigsInitializer();
+            if (hooks) ScreenshotTool.ConfigsInitializer();
         }
 
         [Fact]
@@ -100,6 +100,11 @@ namespace Wonderland.Tests
         [Fact]
         public void MissingSettingsAreStoredWithTheirDefault()
         {
+            ReloadConfs(false);
+            File.Delete("Assets/Wonderland.conf");
+            ConfigurationWindow.SetValue("EdTest", "Only", "a");
+            ConfigurationWindow.SetValue("EdTest", "Only", "b");
+            Assert.Equal("b", ConfigurationWindow.GetString("EdTest", "Only"));
             Assert.Equal("dflt", ConfigurationWindow.GetString("EdTest", "Text", "dflt"));
             Assert.Equal(1.5f, ConfigurationWindow.GetFloat("EdTest", "Ratio", 1.5f));
             Assert.Empty(ConfigurationWindow.GetInts("EdTest", "Ids", new[] { 4 }));

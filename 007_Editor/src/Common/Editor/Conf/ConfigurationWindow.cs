@@ -130,8 +130,8 @@ namespace EVLETEC.Wonderland
             conf.Type = (TypeRef)type;
             conf.IsArray = isArray;
             conf.EnumLabels = enumLabels;
-            RemoveValue(module, name);
-            _confs.Add(conf);
+            _confs.RemoveAll(c => c.Module == module && c.Name == name);
+            _Confs.Add(conf);
             Save();
         }
 
