@@ -36,14 +36,15 @@ static class Program
                 case "inspect":
                     var go = GameObjectAt(value, false);
                     if (go == null) { Console.Error.WriteLine("No GameObject " + value); return 1; }
+                    // As Unity's inspector, the editors last while the same GameObject stays inspected.
+                    if (Selection.activeGameObject != go) { foreach (var e in Editors.Values) Object.DestroyImmediate(e); Editors.Clear(); }
                     Selection.activeGameObject = go;
                     foreach (var c in go.GetComponents<Component>().Where(c => c != null && (c.hideFlags & HideFlags.HideInInspector) == 0))
                     {
                         EditorHost.Screen.Clear();
-                        var editor = Editor.CreateEditor(c);
+                        if (!Editors.TryGetValue(c, out var editor) || !editor) Editors[c] = editor = Editor.CreateEditor(c);
                         try { editor.OnInspectorGUI(); }
                         catch (Exception e) { Debug.LogException(e); }
-                        Object.DestroyImmediate(editor);
                         Console.WriteLine("== " + c.GetType().Name);
                         Print();
                     }
@@ -61,6 +62,8 @@ static class Program
         }
         return 0;
     }
+
+    static readonly System.Collections.Generic.Dictionary<Component, Editor> Editors = new System.Collections.Generic.Dictionary<Component, Editor>();
 
     static void Tick()
     {

@@ -1,5 +1,6 @@
 // Stand-in for Unity's EditorApplication: the editor tick's callbacks (update, delayCall), play mode and its
-// events, and ExecuteMenuItem, which runs the [MenuItem] method of a path after its validate function.
+// events, and ExecuteMenuItem, which runs the [MenuItem] method of a path after its validate function (or creates
+// the asset of an Assets/Create entry of [CreateAssetMenu]).
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -49,6 +50,16 @@ namespace UnityEditor
                 .SelectMany(m => m.GetCustomAttributes<MenuItem>().Select(a => new { m, a }))
                 .Where(x => x.a.menuItem == menuItemPath).ToList();
             var run = methods.FirstOrDefault(x => !x.a.validate);
+            if (run == null && menuItemPath.StartsWith("Assets/Create/"))
+            {
+                var asset = Engine.ScriptTypes().Select(t => new { t, a = t.GetCustomAttribute<CreateAssetMenuAttribute>() })
+                    .FirstOrDefault(x => x.a != null && x.a.menuName == menuItemPath.Substring(14));
+                if (asset != null)
+                {
+                    AssetDatabase.CreateFromMenu(asset.t, asset.a);
+                    return true;
+                }
+            }
             if (run == null)
             {
                 UnityEngine.Debug.LogError($"ExecuteMenuItem failed because there is no menu named '{menuItemPath}'");

@@ -12,6 +12,7 @@ namespace UnityEditor
         public static void LabelField(string label, params GUILayoutOption[] options) => GUIRecord.Text(label);
         public static void LabelField(string label, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Text(label);
         public static void LabelField(string label, string label2, params GUILayoutOption[] options) => GUIRecord.Field(label, label2);
+        public static void LabelField(string label, string label2, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Field(label, label2);
         public static void LabelField(GUIContent label, params GUILayoutOption[] options) => GUIRecord.Text(label?.text);
         public static void LabelField(GUIContent label, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Text(label?.text);
         public static string TextField(string text, params GUILayoutOption[] options) => GUIRecord.Field("", text);
@@ -20,9 +21,19 @@ namespace UnityEditor
         public static int IntField(string label, int value, params GUILayoutOption[] options) => GUIRecord.Field(label, value);
         public static float FloatField(float value, params GUILayoutOption[] options) => GUIRecord.Field("", value);
         public static float FloatField(string label, float value, params GUILayoutOption[] options) => GUIRecord.Field(label, value);
+        public static float FloatField(float value, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Field("", value);
+        public static float Slider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => GUIRecord.Field("", value);
+        public static float Slider(string label, float value, float leftValue, float rightValue, params GUILayoutOption[] options) => GUIRecord.Field(label, value);
+        public static void MinMaxSlider(ref float minValue, ref float maxValue, float minLimit, float maxLimit, params GUILayoutOption[] options) => GUIRecord.Field("", minValue + " - " + maxValue);
+        public static Color ColorField(Color value, params GUILayoutOption[] options) => GUIRecord.Field("", value);
+        public static Color ColorField(string label, Color value, params GUILayoutOption[] options) => GUIRecord.Field(label, value);
+        public static Rect GetControlRect(params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count);
         public static bool Toggle(bool value, params GUILayoutOption[] options) => GUIRecord.Toggle(value, "");
         public static bool Toggle(string label, bool value, params GUILayoutOption[] options) => GUIRecord.Toggle(value, label);
         public static bool ToggleLeft(string label, bool value, params GUILayoutOption[] options) => GUIRecord.Toggle(value, label);
+        public static bool ToggleLeft(string label, bool value, GUIStyle labelStyle, params GUILayoutOption[] options) => GUIRecord.Toggle(value, label);
+        // A toggle drawn as a style alone (an icon) answers to the style's name.
+        public static bool Toggle(bool value, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Toggle(value, style?.name ?? "");
         public static bool Foldout(bool foldout, string content, bool toggleOnLabelClick = true) => GUIRecord.Toggle(foldout, content);
         public static bool Foldout(bool foldout, string content, GUIStyle style) => GUIRecord.Toggle(foldout, content);
 
@@ -44,6 +55,8 @@ namespace UnityEditor
             var names = Enum.GetNames(selected.GetType());
             return (Enum)Enum.Parse(selected.GetType(), names[Popup(Array.IndexOf(names, selected.ToString()), names, label)]);
         }
+
+        public static Enum EnumPopup(Enum selected, params GUILayoutOption[] options) => EnumPopup("", selected, options);
 
         public static Object ObjectField(string label, Object obj, Type objType, bool allowSceneObjects, params GUILayoutOption[] options)
         {
@@ -158,6 +171,8 @@ namespace UnityEditor
         }
 
         public static void FocusTextInControl(string name) { }
+
+        public static void DrawPreviewTexture(Rect position, Texture image, Material mat = null, ScaleMode scaleMode = ScaleMode.StretchToFill) { }
 
         // Unity's internal search box: a text field the host cannot type in.
         internal static string SearchField(Rect position, string text) => GUIRecord.Field("Search", text ?? "");

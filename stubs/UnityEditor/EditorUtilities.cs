@@ -40,6 +40,11 @@ namespace UnityEditor
     public static class EditorUtility
     {
         public static void SetDirty(Object target) { }
+
+        // The panel answers as if the user accepted its default file.
+        public static string SaveFilePanel(string title, string directory, string defaultName, string extension) => directory + "/" + defaultName;
+
+        public static void FocusProjectWindow() { }
     }
 
     public static class PrefabUtility
@@ -57,6 +62,8 @@ namespace UnityEditor
         static readonly Dictionary<object, Texture2D> s_icons = new Dictionary<object, Texture2D>();
 
         public static void SetIconSize(Vector2 size) { }
+
+        public static string systemCopyBuffer { get; set; } = "";
 
         // A script's icon belongs to its script (its type), another object's to the object.
         static object IconKey(Object obj) => obj is MonoBehaviour || obj is ScriptableObject ? obj.GetType() : (object)obj;

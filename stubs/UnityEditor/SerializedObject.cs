@@ -43,6 +43,8 @@ namespace UnityEditor
 
         public void Update() { }
 
+        public bool UpdateIfRequiredOrScript() => false;
+
         public bool ApplyModifiedProperties()
         {
             bool modified = m_Modified;
@@ -247,6 +249,8 @@ namespace UnityEditor
             items.Insert(index, items.Count > 0 ? items[Math.Max(0, index - 1)] : Default(UnityEngine.SerializedFields.ElementType(FieldType)));
             SetItems(items);
         }
+
+        public void ClearArray() => arraySize = 0;
 
         public void DeleteArrayElementAtIndex(int index)
         {

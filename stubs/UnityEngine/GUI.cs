@@ -1,7 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI: drawing is the engine's, so each control records its text in the
 // current GUI pass (read by the host as EditorHost.Screen) and returns what it was given; the host's Click(label)
 // makes the next control with that label report a click. A control that the code hit-tests itself (a box, a styled
-// draw) receives that click as a MouseDown Event at its rect, current until the next control is drawn. Layout is
+// draw) receives that click as a MouseDown Event at its rect, current until the next control is drawn (a click on
+// "LABEL/ENTRY" is a right click there, then a click on ENTRY of the context menu it opens). Layout is
 // plain: each recorded control is one 20-pixel line.
 using System;
 using System.Collections.Generic;
@@ -25,13 +26,17 @@ namespace UnityEngine
         internal static Rect Line(int index, float width = 400f, float height = 20f) => new Rect(0f, index * 20f, width, height);
 
         // Records the text of a control the code hit-tests itself; a click on it becomes a MouseDown at its rect.
+        // "LABEL/ENTRY" right-clicks it (button 1) and leaves ENTRY to click in the context menu it shows.
         internal static void Hit(string text, Rect rect)
         {
             Text(text);
-            if (string.IsNullOrEmpty(text) || !Clicked(text)) return;
+            if (string.IsNullOrEmpty(text)) return;
+            bool context = PendingClick != null && PendingClick.Trim().StartsWith(text.Trim() + "/") && GUI.enabled;
+            if (context) PendingClick = PendingClick.Trim().Substring(text.Trim().Length + 1);
+            else if (!Clicked(text)) return;
             s_clickEvent = Event.current;
             s_clickEvent.type = EventType.MouseDown;
-            s_clickEvent.button = 0;
+            s_clickEvent.button = context ? 1 : 0;
             s_clickEvent.mousePosition = rect.center;
         }
 
@@ -120,6 +125,7 @@ namespace UnityEngine
         public static void Box(Rect position, GUIContent content, GUIStyle style) => GUIRecord.Hit(content?.text, position);
         public static void DrawTexture(Rect position, Texture image) { }
         public static void SetNextControlName(string name) { }
+        public static void FocusControl(string name) { }
 
         public abstract class Scope : IDisposable
         {
@@ -151,6 +157,8 @@ namespace UnityEngine
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUIRecord.Toggle(value, text);
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Toggle(value, text);
         public static string TextField(string text, params GUILayoutOption[] options) => GUIRecord.Field("", text);
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options) => value;
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
@@ -203,6 +211,7 @@ namespace UnityEngine
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, Math.Max(width, 400f), height);
         public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, maxWidth, minHeight);
         public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count);
+        public static Rect GetAspectRect(float aspect, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, 400f, 400f / aspect);
     }
 
     public static class GUIUtility
@@ -220,6 +229,8 @@ namespace UnityEngine
 
         public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
     }
+
+    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
     public enum FocusType { Keyboard = 1, Passive = 2 }
 

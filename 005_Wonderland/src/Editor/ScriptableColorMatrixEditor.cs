@@ -382,7 +382,7 @@ namespace EVLETEC.Wonderland {
 		}
 		
 		private void DrawRange() {
-			using (var scope = new FadeGroupScope(_fgcRanges, forceDrawEvenIfHidden: true)) { 
+			using (var scope = new FadeGroupScope(_fgcRanges)) { 
 				if (scope.Visible) {
 					using (new GUILayout.HorizontalScope()) {
 						Color rangeColor = new Color(Target.Data.Range.x, Target.Data.Range.y, Target.Data.Range.z);
@@ -457,7 +457,7 @@ namespace EVLETEC.Wonderland {
 					_fgcAdvanced.Label += " (" + title + ")";
 				}
 
-				using (var scope = new FadeGroupScope(_fgcAdvanced, forceDrawEvenIfHidden: false)) { 
+				using (var scope = new FadeGroupScope(_fgcAdvanced)) { 
 					if (scope.Visible) {
 						this.DrawSlider(ref Target.Data.Ratio, "Ratio", SliderAlphaBGStyle, 0f, 1f, clampMax: true, roundValue: false);
 
@@ -525,7 +525,7 @@ namespace EVLETEC.Wonderland {
 			_fgcCustoms.Label = "Custom matrices"
 				+ (Target.Data.Matrices.Count > 0 ?
 					" (" + Target.Data.Matrices.Count + ")" : "");
-			using (var scope = new FadeGroupScope(_fgcCustoms, forceDrawEvenIfHidden: false)) { 
+			using (var scope = new FadeGroupScope(_fgcCustoms)) { 
 				if (scope.Visible) {
 					int toRemove = -1;
 					List<string> keysList = new List<string>();
@@ -574,7 +574,7 @@ namespace EVLETEC.Wonderland {
 		}
 
 		private void DrawResult() {
-			using (var scope = new FadeGroupScope(_fgcResult, forceDrawEvenIfHidden: false)) { 
+			using (var scope = new FadeGroupScope(_fgcResult)) { 
 				if (scope.Visible) {
 					Mat4x4 newCM = Target.GenMatrix();
 

@@ -254,7 +254,7 @@ namespace EVLETEC.Wonderland
                     }
                     GUI.color = Color.white;
                 }
-                else if (Target.Inherit != ColorMatrix.EInherit.None)
+                else if (Target.Inherit != ColorMatrix.EInherit.Never)
                 {
                     GUI.color = Color.red;
                     GUILayout.Label("No parent to inherit", EditorStyles.whiteLabel);

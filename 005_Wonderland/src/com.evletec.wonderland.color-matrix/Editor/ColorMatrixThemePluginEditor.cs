@@ -1,4 +1,3 @@
-using EVLETEC.Wonderland.Common;
 using System.Linq;
 using UnityEditor;
 using UnityEngine;
