@@ -29,5 +29,12 @@ namespace UnityEngine
             }
             return true;
         }
+
+        // Device input: a key (KeyCode) or button ("joystick 1 button 0") held or released (GetKeyDown/GetKeyUp
+        // answer during the next frame), an axis value, the connected joysticks' names ("" for an unplugged slot).
+        public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
+        public static void SetKey(string name, bool down) => Input.SetKey(name, down);
+        public static void SetAxis(string axisName, float value) => Input.SetAxis(axisName, value);
+        public static void SetJoystickNames(params string[] names) => Input.SetJoystickNames(names);
     }
 }

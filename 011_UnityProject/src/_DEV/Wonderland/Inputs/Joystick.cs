@@ -135,14 +135,13 @@ namespace EVLETEC.Wonderland
 						if (JoysticksViewer.JoystickTypeAngles[i] <= angle) {
 							if (angle < JoysticksViewer.JoystickTypeAngles[i] + 11.25) {
 								if (JoysticksViewer.Config.JoystickLimit == JoysticksViewer.JoystickType.x8) {
-									_axis1 = JoysticksViewer.JoystickTypeX8[Mathf.CeilToInt(i/2)];
+									_axis1 = JoysticksViewer.JoystickTypeX8[Mathf.CeilToInt(i / 2f) % 8];
 								} else {
 									_axis1 = JoysticksViewer.JoystickTypeX16[i];
 								}
 							} else {
 								if (JoysticksViewer.Config.JoystickLimit == JoysticksViewer.JoystickType.x8) {
-									int j = Mathf.CeilToInt(i / 2);
-									_axis1 = JoysticksViewer.JoystickTypeX8[j == 7 ? 0 : j + 1];
+									_axis1 = JoysticksViewer.JoystickTypeX8[Mathf.CeilToInt(i / 2f) % 8];
 								} else {
 									_axis1 = JoysticksViewer.JoystickTypeX16[i == 15 ? 0 : i + 1];
 								}
@@ -203,6 +202,7 @@ namespace EVLETEC.Wonderland
 					JoysticksViewer.Events.OnDisconnect(this);
 				} else {
 					_asleep = false;
+					_lastTime = Time.fixedTime;
 					OnConnect();
 					OnWakeUp();
 					JoysticksViewer.Events.OnConnect(this);

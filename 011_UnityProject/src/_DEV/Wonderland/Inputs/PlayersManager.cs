@@ -41,7 +41,7 @@ namespace EVLETEC.Wonderland
 			JoysticksViewer.Events.OnConnect += (Joystick ctrl) => {
 
 				// NEW controller
-				AddController(Activator.CreateInstance(typeof(JoystickPlayerType), ctrl) as JoystickPlayerType);
+				AddController(Activator.CreateInstance(typeof(JoystickPlayerType), new object[] { ctrl }) as JoystickPlayerType);
 			};
 
 			JoysticksViewer.Events.OnDisconnect += (Joystick ctrl) => {
@@ -132,7 +132,7 @@ namespace EVLETEC.Wonderland
 			string[] ls = new string[_links.Count];
 			try {
 				for (int i = 0; i < l.Count; i++) {
-					ls[i] = Players[l[i].Key].Number + " ~ " + (_controllers.ContainsKey(l[i].Value) ? _controllers[l[i].Value].Name : "???");
+					ls[i] = GetPlayer(l[i].Key).Number + " ~ " + (_controllers.ContainsKey(l[i].Value) ? _controllers[l[i].Value].Name : "???");
 				}
 			} catch {
 				return ls;
