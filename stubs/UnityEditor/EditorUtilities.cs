@@ -2,7 +2,8 @@
 // at once; recording is plain), EditorUtility, PrefabUtility and scene dirtiness (plain), UnityStats (the headless
 // screen size), CompilationPipeline (one assembly per *.csproj at the project root), icons and annotations of
 // scripts (kept as plain data; previews are the engine's and answer null), GenericMenu (its entries are drawn
-// when shown, and a host click on one runs it) and SceneView (no scene view is drawing).
+// when shown, and a host click on one runs it), SceneView (no scene view is drawing) and AssetDatabase.Refresh
+// (importing is the editor's: plain).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +30,11 @@ namespace UnityEditor
 
         public static bool GetBool(string key, bool defaultValue = false) => Prefs.Get(key, defaultValue);
         public static void SetBool(string key, bool value) => Prefs.Set(key, value);
+    }
+
+    public static class AssetDatabase
+    {
+        public static void Refresh() { }
     }
 
     public static class Undo

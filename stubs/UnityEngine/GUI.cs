@@ -119,6 +119,7 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) => GUIRecord.Text(text);
         public static void Box(Rect position, GUIContent content, GUIStyle style) => GUIRecord.Hit(content?.text, position);
         public static void DrawTexture(Rect position, Texture image) { }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void SetNextControlName(string name) { }
 
         public abstract class Scope : IDisposable
@@ -222,6 +223,8 @@ namespace UnityEngine
     }
 
     public enum FocusType { Keyboard = 1, Passive = 2 }
+
+    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
     public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
 

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using EVLETEC.Wonderland;
+using UnityEditor;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +31,8 @@ namespace Wonderland.Tests
         }
 
         public class Players : PlayersManager<Act> { }
+
+        [CustomEditor(typeof(Players))] public class PlayersEditor : PlayersManagerEditor<Act> { }
 
         readonly HashSet<object> _held = new HashSet<object>();
         readonly HashSet<string> _axes = new HashSet<string>();
@@ -304,6 +308,79 @@ namespace Wonderland.Tests
             Detect();
             Assert.Equal(new[] { u1 + "/1", joy.GetUid() + "/1" }, removed);
             Assert.Null(one.Controller);
+        }
+
+        const string Axes = "%YAML 1.1\n%TAG !u! tag:unity3d.com,2011:\n--- !u!13 &1\nInputManager:\n  m_ObjectHideFlags: 0\n  serializedVersion: 2\n  m_Axes:\n"
+            + "  - serializedVersion: 3\n    m_Name: Horizontal\n    negativeButton: left\n    positiveButton: right\n    type: 0\n    axis: 0\n    joyNum: 0\n";
+
+        [Fact]
+        public void InputManagerMenusAddAndRemoveJoystickAxes()
+        {
+            const string joy0 = "Wonderland/InputManager/Add Joystick 0 Axis";
+            var asset = Path.Combine("ProjectSettings", "InputManager.asset");
+            EditorApplication.ExecuteMenuItem(joy0);
+            Assert.Contains(Logs, l => l.StartsWith("[Error] ") && l.EndsWith("ProjectSettings/InputManager.asset not found"));
+
+            Directory.CreateDirectory("ProjectSettings");
+            File.WriteAllText(asset, Axes);
+            var start = File.ReadAllLines(asset);
+            Logs.Clear();
+            EditorApplication.ExecuteMenuItem(joy0);
+            Assert.False(Menu.GetChecked(joy0));
+            var lines = File.ReadAllLines(asset);
+            Assert.Equal(start.Length + 32, lines.Length);
+            Assert.Equal(new[] { "  - serializedVersion: 3", "    m_Name: Joy0Y" }, lines.Skip(start.Length + 16).Take(2));
+            Assert.Equal(new[] { "    invert : 1", "    type : 2", "    axis : 1", "    joyNum : 1" }, lines.Skip(lines.Length - 4));
+            EditorApplication.ExecuteMenuItem("Wonderland/InputManager/Add Joystick 15 Axis");
+            Assert.Equal("    joyNum : 16", File.ReadAllLines(asset).Last());
+
+            EditorApplication.ExecuteMenuItem(joy0);
+            Assert.True(Menu.GetChecked(joy0));
+            Assert.Equal(start.Length + 32, File.ReadAllLines(asset).Length);
+            Assert.Contains("    m_Name: Joy15X", File.ReadAllLines(asset));
+            EditorApplication.ExecuteMenuItem("Wonderland/InputManager/Add All Joysticks");
+            Assert.Equal(start.Length + 16 * 32, File.ReadAllLines(asset).Length);
+            EditorApplication.ExecuteMenuItem("Wonderland/InputManager/Remove All Joysticks");
+            Assert.Equal(start, File.ReadAllLines(asset));
+            Assert.Equal(new[] { "Joy0X added", "Joy0Y added", "Joy15X added", "Joy15Y added", "Joy0X removed", "Joy0Y removed" }, Logs.Take(6));
+            Assert.Contains("[Warning] Joy15Y already exists", Logs);
+            Assert.Equal("Joy15Y removed", Logs.Last());
+            EditorApplication.ExecuteMenuItem("Wonderland/InputManager/Remove All Joysticks");
+            Assert.Equal("[Warning] Joy15Y not found", Logs.Last());
+        }
+
+        [Fact]
+        public void InspectorsShowJoysticksAndPlayers()
+        {
+            var viewer = Viewer();
+            var pm = new GameObject("Players").AddComponent<Players>();
+            Play();
+            EngineHost.SetJoystickNames("Xbox Wireless Controller", "");
+            Detect();
+            var editor = Editor.CreateEditor(viewer);
+            editor.OnInspectorGUI();
+            EditorHost.Click(" Joystic 0");
+            editor.OnInspectorGUI();
+            EditorHost.Click(" Joystic 1");
+            EditorHost.Screen.Clear();
+            editor.OnInspectorGUI();
+            Assert.Equal("Joysticks number : 2|Active Joysticks : 1|Joysticks| Joystic 0|Status : |Active|Id : 0|Name : Xbox Wireless Controller|Type : XBOX|Axis1 : (0.00, 0.00)"
+                + "| Joystic 1|Status : |Ghost|Id : 1|Name : Unknown|Type : OTHER|Axis1 : (0.00, 0.00)", string.Join("|", EditorHost.Screen.SkipWhile(l => !l.StartsWith("Joysticks number"))));
+            Object.DestroyImmediate(editor);
+
+            var kp = new KeyboardPlayer<Act>(new Keyboard(0));
+            int uid = pm.AddController(kp);
+            pm.Players.Add(new Hero { Number = 1 });
+            EditorHost.Screen.Clear();
+            editor = Editor.CreateEditor(pm);
+            editor.OnInspectorGUI();
+            Assert.Equal(new[] { "Links", "----" }, EditorHost.Screen.SkipWhile(l => l != "Links"));
+            pm.AssignPlayer(1, uid);
+            EditorHost.Screen.Clear();
+            editor.OnInspectorGUI();
+            Assert.Contains(uid + " ~ o - Keyboard player 0", EditorHost.Screen.SkipWhile(l => l != "Controllers"));
+            Assert.Equal(new[] { "Links", "1 ~ o - Keyboard player 0" }, EditorHost.Screen.SkipWhile(l => l != "Links"));
+            Object.DestroyImmediate(editor);
         }
     }
 }
