@@ -34,7 +34,7 @@ static class Program
                     Tick();
                     break;
                 case "inspect":
-                    var go = GameObjectAt(value, false);
+                    var go = GameObject.Find(value) ?? GameObjectAt(value, false);
                     if (go == null) { Console.Error.WriteLine("No GameObject " + value); return 1; }
                     Selection.activeGameObject = go;
                     foreach (var c in go.GetComponents<Component>().Where(c => c != null && (c.hideFlags & HideFlags.HideInInspector) == 0))
