@@ -35,6 +35,8 @@ namespace UnityEngine
     public static class Physics2D
     {
         internal static readonly bool[,] s_ignore = new bool[32, 32];
+        // No simulation here: contacts come only through the messages the host sends.
+        public static bool IsTouching(Collider2D collider1, Collider2D collider2) => false;
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => s_ignore[layer1, layer2];
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => s_ignore[layer1, layer2] = s_ignore[layer2, layer1] = ignore;
     }

@@ -6,7 +6,7 @@ namespace EVLETEC.Wonderland.Modifier
     [System.Serializable]
     public class AddLow : StatModifier
     {
-        public override int Priority { get => 2; }
+        public override int Priority { get => 4; }
         public override bool UseApply { get => false; }
         public override bool UseApplyAll { get => true; }
 
