@@ -1,6 +1,7 @@
 // The host's part: a console program that loads the editor, then takes its arguments in order
 // (add:OBJECT/PATH:TYPE, play:FRAMES, menu:PATH, inspect:OBJECT/PATH, click:LABEL, tick).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEditor;
 using UnityEngine;
@@ -9,6 +10,9 @@ using Object = UnityEngine.Object;
 
 static class Program
 {
+    // The inspectors of the selected GameObject, kept while it stays selected, as Unity's inspector keeps them.
+    static readonly Dictionary<Component, Editor> s_inspectors = new Dictionary<Component, Editor>();
+
     static int Main(string[] args)
     {
         EditorHost.Load();
@@ -36,14 +40,14 @@ static class Program
                 case "inspect":
                     var go = GameObjectAt(value, false);
                     if (go == null) { Console.Error.WriteLine("No GameObject " + value); return 1; }
+                    if (Selection.activeGameObject != go) { foreach (var ed in s_inspectors.Values) Object.DestroyImmediate(ed); s_inspectors.Clear(); }
                     Selection.activeGameObject = go;
                     foreach (var c in go.GetComponents<Component>().Where(c => c != null && (c.hideFlags & HideFlags.HideInInspector) == 0))
                     {
                         EditorHost.Screen.Clear();
-                        var editor = Editor.CreateEditor(c);
+                        if (!s_inspectors.TryGetValue(c, out var editor)) s_inspectors[c] = editor = Editor.CreateEditor(c);
                         try { editor.OnInspectorGUI(); }
                         catch (Exception e) { Debug.LogException(e); }
-                        Object.DestroyImmediate(editor);
                         Console.WriteLine("== " + c.GetType().Name);
                         Print();
                     }

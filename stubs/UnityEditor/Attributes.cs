@@ -39,4 +39,13 @@ namespace UnityEditor
             m_EditorForChildClasses = editorForChildClasses;
         }
     }
+
+    // Gizmo drawing is the engine's: the attribute only marks the method.
+    [Flags] public enum GizmoType { NonSelected = 2, Selected = 4 }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class DrawGizmo : Attribute
+    {
+        public DrawGizmo(GizmoType gizmo) { }
+    }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EVLETEC.Wonderland;
 using EVLETEC.Wonderland.Modifier;
+using UnityEditor;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -212,6 +213,48 @@ namespace Wonderland.Tests
             zone3D.enabled = false;
             Assert.False(zone3D.Contains(hero));
             Assert.Equal(5, events.Count);
+        }
+
+        static List<string> Inspect(Editor editor, string click = null)
+        {
+            if (click != null) EditorHost.Click(click);
+            EditorHost.Screen.Clear();
+            editor.OnInspectorGUI();
+            return EditorHost.Screen;
+        }
+
+        [Fact]
+        public void InspectorShowsStatAndAspectTabsAndAddsAndRemovesThem()
+        {
+            var health = Entity<HealthStat>("Hero");
+            var hero = health.GetComponent<GameEntity>();
+            health.Value = 10;
+            health.Add(new Mult(2));
+            health.Add(new Add(5));
+            var editor = Editor.CreateEditor(hero);
+            Assert.Equal(new[] { "Owner: None", "[ ] Stat list", "[ ] Aspect list", "Stats", " Health (int) : 10 -> 30" }, Inspect(editor));
+            Assert.Equal(HideFlags.HideInHierarchy | HideFlags.HideInInspector, health.hideFlags);
+            Assert.Equal(new[] { "Value: 10", "Add", "+ 5", "Mult", "x 2" }, Inspect(editor, "Health (int) : 10 -> 30").Skip(5));
+
+            Assert.Equal(new[] { "[x] Stat list", "[ Add HealthMaxStat (Default)]", "[ Add VelocityStat (Default)]" }, Inspect(editor, "Stat list").Skip(1).Take(3));
+            Inspect(editor, "Add VelocityStat (Default)");
+            var velocity = hero.GetComponent<VelocityStat>();
+            Assert.Equal(HideFlags.HideInHierarchy | HideFlags.HideInInspector, velocity.hideFlags);
+            Assert.Equal(new[] { " Velocity (float) : 0 -> 0", "Value: 0", "No modifiers" }, Inspect(editor, "Velocity (float) : 0 -> 0").Skip(11));
+            Assert.DoesNotContain("[ Add VelocityStat (Default)]", EditorHost.Screen);
+
+            Inspect(editor, "Aspect list");
+            Inspect(editor, "Add Slower (Default)");
+            var screen = Inspect(editor);
+            Assert.Equal(new[] { "Aspects", " Slower - Enabled" }, screen.Skip(screen.Count - 2));
+            Event.current = new Event { type = EventType.MouseDown, button = 1, mousePosition = new Vector2(10, (screen.Count - 1) * 20 + 10) };
+            Inspect(editor, "Remove");
+            Event.current = null;
+            Assert.True(hero.GetComponent<Slower>() == null);
+            screen = Inspect(editor);
+            Assert.DoesNotContain("Aspects", screen);
+            Assert.Contains("[ Add Slower (Default)]", screen);
+            Object.DestroyImmediate(editor);
         }
     }
 }
