@@ -1,5 +1,6 @@
 // Replacement for the outside async/await helpers for Unity that the project awaits with (global namespace, as its
-// callers use them without a using): Unity's yield instructions become awaitable by running them as a coroutine
+// callers use them without a using): Unity's yield instructions and async operations (whose await gives their
+// result: the operation, the asset, the bundle) become awaitable by running them as a coroutine
 // on a hidden runner, and the continuation resumes on the main thread during EngineHost.Frame.
 using System;
 using System.Collections;
@@ -34,6 +35,26 @@ public static class IEnumeratorAwaitExtensions
     public static SimpleCoroutineAwaiter GetAwaiter(this WaitUntil instruction) => SimpleCoroutineAwaiter.Run(instruction);
     public static SimpleCoroutineAwaiter GetAwaiter(this WaitForSecondsRealtime instruction) => SimpleCoroutineAwaiter.Run(instruction);
     public static SimpleCoroutineAwaiter GetAwaiter(this WaitForUpdate instruction) => SimpleCoroutineAwaiter.Run(instruction);
+    public static SimpleCoroutineAwaiter<AsyncOperation> GetAwaiter(this AsyncOperation instruction) => new SimpleCoroutineAwaiter<AsyncOperation>(instruction, () => instruction);
+    public static SimpleCoroutineAwaiter<UnityEngine.Object> GetAwaiter(this AssetBundleRequest instruction) => new SimpleCoroutineAwaiter<UnityEngine.Object>(instruction, () => instruction.asset);
+    public static SimpleCoroutineAwaiter<AssetBundle> GetAwaiter(this AssetBundleCreateRequest instruction) => new SimpleCoroutineAwaiter<AssetBundle>(instruction, () => instruction.assetBundle);
+}
+
+// Awaits an instruction, then gives its result.
+public class SimpleCoroutineAwaiter<T> : INotifyCompletion
+{
+    readonly SimpleCoroutineAwaiter m_wait;
+    readonly Func<T> m_result;
+
+    internal SimpleCoroutineAwaiter(object instruction, Func<T> result)
+    {
+        m_wait = SimpleCoroutineAwaiter.Run(instruction);
+        m_result = result;
+    }
+
+    public bool IsCompleted => m_wait.IsCompleted;
+    public T GetResult() => m_result();
+    public void OnCompleted(Action continuation) => m_wait.OnCompleted(continuation);
 }
 
 public class SimpleCoroutineAwaiter : INotifyCompletion

@@ -186,6 +186,9 @@ namespace UnityEngine
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
         public event Action<AsyncOperation> completed;
+
+        // Done at the start of the next frame, on the main thread, after work.
+        internal void Finish(Action work = null) => Engine.MainContext.Post(_ => { work?.Invoke(); isDone = true; }, null);
     }
 
     public class ScriptableObject : Object

@@ -97,6 +97,24 @@ namespace UnityEngine.SceneManagement
             return true;
         }
 
+        // Plain: the scene of that name (or path) is loaded at the next frame.
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            var op = new AsyncOperation();
+            op.Finish(() => Load(sceneName, mode));
+            return op;
+        }
+
+        // Null when no loaded scene has that name, as in Unity.
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            var scene = GetSceneByName(System.IO.Path.GetFileNameWithoutExtension(sceneName));
+            if (!scene.isLoaded) return null;
+            var op = new AsyncOperation();
+            op.Finish(() => Unload(scene));
+            return op;
+        }
+
         // The scene's content is the engine's: loading makes an empty scene of that name.
         internal static Scene Load(string pathOrName, LoadSceneMode mode)
         {

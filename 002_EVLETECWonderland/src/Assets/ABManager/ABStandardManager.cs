@@ -408,7 +408,7 @@ namespace EVLETEC.Wonderland
         }
         private bool BundleVersionEquals(string key)
         {
-            return LocalHash.ContainsKey(key) && OnlineHash.ContainsKey(key) && OnlineHash[key] == LocalHash[key];
+            return LocalHash != null && LocalHash.ContainsKey(key) && OnlineHash.ContainsKey(key) && OnlineHash[key] == LocalHash[key];
         }
         private static bool IsInsideFolder(string baseFolder, string candidate)
         {

@@ -58,7 +58,7 @@ namespace EVLETEC.Wonderland
         {
             var url = Path.Combine(SourceURL, bundleName).Replace('\\', '/');
             var request = UnityWebRequest.Head(url);
-            if (request.url.StartsWith("file:")) return new FileInfo(url).Length;
+            if (request.url.StartsWith("file:")) return new FileInfo(new Uri(request.url).LocalPath).Length;
             await request.SendWebRequest();
             if (!string.IsNullOrEmpty(request.error)) throw new Exception(string.Format("[AssetBundles] GetRemoteBundleSize error ({0}) {1}", request.url, request.error));
             int size;
