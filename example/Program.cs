@@ -21,8 +21,9 @@ static class Program
                 case "add":
                     int cut = value.LastIndexOf(':');
                     var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(value.Substring(cut + 1))).FirstOrDefault(t => t != null);
-                    if (type == null) { Console.Error.WriteLine("Unknown type " + value.Substring(cut + 1)); return 1; }
-                    GameObjectAt(value.Substring(0, cut), true).AddComponent(type);
+                    if (type == null) Console.Error.WriteLine("Unknown type " + value.Substring(cut + 1) + ": its slot is a missing script");
+                    if (type == null) EngineHost.AddMissingScript(GameObjectAt(value.Substring(0, cut), true));
+                    else GameObjectAt(value.Substring(0, cut), true).AddComponent(type);
                     break;
                 case "play":
                     EngineHost.Play();
@@ -40,7 +41,8 @@ static class Program
                     {
                         EditorHost.Screen.Clear();
                         var editor = Editor.CreateEditor(c);
-                        editor.OnInspectorGUI();
+                        try { editor.OnInspectorGUI(); }
+                        catch (Exception e) { Debug.LogException(e); }
                         Object.DestroyImmediate(editor);
                         Console.WriteLine("== " + c.GetType().Name);
                         Print();
