@@ -1,6 +1,8 @@
 // Stand-in for Unity's EditorApplication: the editor tick's callbacks (update, delayCall), play mode and its
-// events, and ExecuteMenuItem, which runs the [MenuItem] method of a path after its validate function.
+// events, and ExecuteMenuItem, which runs the [MenuItem] method of a path after its validate function; Menu keeps
+// the menu items' ticks.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -78,5 +80,14 @@ namespace UnityEditor
         public UnityEngine.Object context;
         public int userData;
         public MenuCommand(UnityEngine.Object inContext) => context = inContext;
+    }
+
+    public static class Menu
+    {
+        static readonly Dictionary<string, bool> s_checked = new Dictionary<string, bool>();
+
+        public static void SetChecked(string menuPath, bool isChecked) => s_checked[menuPath] = isChecked;
+
+        public static bool GetChecked(string menuPath) => s_checked.TryGetValue(menuPath, out var c) && c;
     }
 }

@@ -157,6 +157,20 @@ namespace UnityEditor
             return totalPosition;
         }
 
+        public static Rect PrefixLabel(Rect totalPosition, int id, GUIContent label) => PrefixLabel(totalPosition, label);
+
+        public static GUIContent BeginProperty(Rect totalPosition, GUIContent label, SerializedProperty property) => label;
+
+        public static void EndProperty() { }
+
+        public static Object ObjectField(Rect position, Object obj, Type objType, bool allowSceneObjects)
+        {
+            GUIRecord.Field("", obj ? obj.name : "None");
+            return obj;
+        }
+
+        public static void LabelField(Rect position, string label, GUIStyle style) => GUIRecord.Text(label);
+
         public static void FocusTextInControl(string name) { }
 
         // Unity's internal search box: a text field the host cannot type in.

@@ -40,6 +40,9 @@ namespace UnityEditor
     public static class EditorUtility
     {
         public static void SetDirty(Object target) { }
+
+        // Plain: there is no file browser; the path is logged.
+        public static void RevealInFinder(string path) => Debug.Log("RevealInFinder: " + path);
     }
 
     public static class PrefabUtility
@@ -137,6 +140,8 @@ namespace UnityEditor.SceneManagement
         public static event SceneOpenedCallback sceneOpened;
 
         public static bool MarkSceneDirty(Scene scene) => scene.IsValid();
+
+        public static AsyncOperation LoadSceneAsyncInPlayMode(string path, LoadSceneParameters parameters) => SceneManager.LoadSceneAsync(path, parameters.loadSceneMode);
     }
 }
 

@@ -112,12 +112,19 @@ namespace UnityEngine
         Object Instance(AssetBundleData.Asset a)
         {
             if (m_objects.TryGetValue(a.name, out var o) && o) return o;
-            var ctor = TypeOf(a).GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
-            o = (Object)ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
-            o.name = a.name;
-            if (o is GameObject go) go.m_scene = null;
+            o = NewAsset(TypeOf(a), a.name);
             if (o is AssetBundleManifest m) m.m_bundles = m_data.bundles;
             return m_objects[a.name] = o;
+        }
+
+        // An asset of that type and name (through its shortest constructor, with default arguments; a GameObject in no scene).
+        internal static Object NewAsset(Type type, string name)
+        {
+            var ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).First();
+            var o = (Object)ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray());
+            o.name = name;
+            if (o is GameObject go) go.m_scene = null;
+            return o;
         }
     }
 

@@ -211,6 +211,7 @@ namespace UnityEngine
 
         // Plain: the id of a control is its hint, so that its state object lasts from one GUI pass to the next.
         public static int GetControlID(int hint, FocusType focus) => hint;
+        public static int GetControlID(FocusType focus) => 0;
 
         public static object GetStateObject(Type t, int controlID)
         {

@@ -8,6 +8,12 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
+    public struct LoadSceneParameters
+    {
+        public LoadSceneMode loadSceneMode;
+        public LoadSceneParameters(LoadSceneMode mode) => loadSceneMode = mode;
+    }
+
     internal sealed class SceneData
     {
         static int s_next;

@@ -4,10 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using EVLETEC.Wonderland;
+using UnityEditor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -65,12 +65,13 @@ namespace Wonderland.Tests
             }
         }
 
+        const string SimulateKey = "EVLETEC.Wonderland.AssetBundles.SimulateInEditor";
         Server _server;
         static string P => AssetBundlesUtility.PlatformName;
 
         public AssetBundlesTests()
         {
-            typeof(AssetBundles).GetField("_getSimulateInEditor", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Func<bool>(() => false));
+            EditorPrefs.SetBool(SimulateKey, false);
         }
 
         public override void Dispose()
@@ -252,5 +253,97 @@ namespace Wonderland.Tests
             Run(AssetBundles.UnloadScene("Intro"));
             Run(AssetBundles.UnloadScene("Forest"));
         }
+
+        // Project assets labelled as Unity writes it in their .meta files.
+        static void Asset(string path, string bundle)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "");
+            File.WriteAllText(path + ".meta", "fileFormatVersion: 2\nguid: 0\nDefaultImporter:\n  assetBundleName: " + bundle + "\n  assetBundleVariant: \n");
+        }
+
+        [Fact]
+        public void EditorSimulationLoadsFromBundleLabels()
+        {
+            EditorPrefs.SetBool(SimulateKey, true);
+            Asset("Assets/Game/Rock.prefab", "env");
+            Asset("Assets/Game/Rock.mat", "env");
+            Asset("Assets/Game/Sky.png", "env");
+            Asset("Assets/Scenes/Forest.unity", "env");
+            Asset("Assets/Game/Free.png", "");
+            Assert.Equal("Linux", AssetBundlesUtility.PlatformName);
+            Assert.Equal(ABStandardManager.EStatus.Ok, Done(ABStandardManager.Init("Bundles")));
+            Assert.Contains("[AssetBundles] Init - Simulation", Logs);
+
+            Assert.Same(AssetDatabase.LoadAssetAtPath<GameObject>("Assets/Game/Rock.prefab"), Done(AssetBundles.LoadAsset<GameObject>("env", "Rock")));
+            Assert.Equal("Rock", Done(AssetBundles.LoadAsset<Material>("env", "Rock.mat")).name);
+            Assert.Equal(new[] { "Sky" }, Done(AssetBundles.LoadAllAssets<Texture2D>("env")).Select(t => t.name));
+            Assert.Contains("Too many candidate", Assert.ThrowsAny<Exception>(() => Done(AssetBundles.LoadAsset<UnityEngine.Object>("env", "Rock"))).Message);
+            Assert.Contains("castable to type UnityEngine.AudioClip", Assert.ThrowsAny<Exception>(() => Done(AssetBundles.LoadAsset<AudioClip>("env", "Sky"))).Message);
+            Assert.Contains("no asset with name Free", Assert.ThrowsAny<Exception>(() => Done(AssetBundles.LoadAsset<Texture2D>("env", "Free"))).Message);
+
+            Play();
+            Run(AssetBundles.LoadScene("env", "Forest", true));
+            Assert.Equal("Assets/Scenes/Forest.unity", SceneManager.GetSceneByName("Forest").path);
+            Run(AssetBundles.UnloadScene("Forest"));
+            Assert.Contains("AssetBundle none does not exist", Assert.ThrowsAny<Exception>(() => Run(AssetBundles.LoadScene("none", "Forest"))).Message);
+            Assert.Contains("Scene Cave in AssetBundle env does not exist", Assert.ThrowsAny<Exception>(() => Run(AssetBundles.LoadScene("env", "Cave"))).Message);
+        }
+
+        [Fact]
+        public void AssetBundlesMenus()
+        {
+            const string menu = "Wonderland/AssetBundles/";
+            EditorPrefs.SetBool(SimulateKey, true);
+            EditorApplication.ExecuteMenuItem(menu + "Simulation Mode");
+            Assert.True(Menu.GetChecked(menu + "Simulation Mode"));
+            Assert.False(AssetBundles.Simulate);
+
+            Run(AssetBundles.Init(Set));
+            Run(AssetBundles.Patch(new[] { "common" }));
+            EditorApplication.ExecuteMenuItem(menu + "Cache Info");
+            var cache = Application.persistentDataPath + "/UnityCache";
+            Assert.StartsWith($"Number of caches: 1\nCompression enabled: True\nDefault path: {cache}\nExpiration delay: 12960000\n", Logs.Last());
+            Assert.Contains($"Default occupied space: {Size(Set, "common") / 1000000f:0.00}MB", Logs.Last());
+            EditorApplication.ExecuteMenuItem(menu + "Reveal Default Cache");
+            EditorApplication.ExecuteMenuItem(menu + "Reveal Data Path");
+            EditorApplication.ExecuteMenuItem(menu + "Reveal Persitent Data Path");
+            EditorApplication.ExecuteMenuItem(menu + "Reveal StreamingAssets Path");
+            Assert.Equal(new[] { cache, Application.dataPath, Application.persistentDataPath, Application.streamingAssetsPath }.Select(p => "RevealInFinder: " + p), Logs.Skip(Logs.Count - 4));
+            EditorApplication.ExecuteMenuItem(menu + "Clear Cache");
+            Assert.False(Directory.Exists(cache));
+            EditorApplication.ExecuteMenuItem(menu + "Simulation Mode");
+            Assert.False(Menu.GetChecked(menu + "Simulation Mode"));
+            Assert.True(AssetBundles.Simulate);
+        }
+
+        public class Level : MonoBehaviour
+        {
+            public GameObjectField Prop = new GameObjectField();
+            public TextureField Loose = new TextureField();
+        }
+
+        [Fact]
+        public void AssetFieldDrawersWriteTheBundleOfTheAsset()
+        {
+            Asset("Assets/Game/Rock.prefab", "env");
+            Asset("Assets/Game/Free.png", "");
+            var level = new GameObject("Level").AddComponent<Level>();
+            level.Prop.Path = "Assets/Game/Rock.prefab";
+            level.Loose.Path = "Assets/Game/Free.png";
+            var editor = UnityEditor.Editor.CreateEditor(level);
+            editor.OnInspectorGUI();
+            UnityEngine.Object.DestroyImmediate(editor);
+            Assert.Equal(new[] { "Assets/Game/Rock.prefab", "env", "Rock" }, new[] { level.Prop.Path, level.Prop.Bundle, level.Prop.Asset });
+            Assert.Equal("", level.Loose.Bundle);
+            Assert.Contains("env/Rock", EditorHost.Screen);
+            Assert.Contains("AssetBundle not found", EditorHost.Screen);
+        }
     }
+}
+
+// The Asset Bundle Browser package, whose presence turns the drawers' bundle line on.
+namespace AssetBundleBrowser
+{
+    class AssetBundleBrowserMain { }
 }
