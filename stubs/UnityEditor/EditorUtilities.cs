@@ -45,6 +45,9 @@ namespace UnityEditor
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension) => directory + "/" + defaultName;
 
         public static void FocusProjectWindow() { }
+
+        // Plain: there is no file browser; the path is logged.
+        public static void RevealInFinder(string path) => Debug.Log("RevealInFinder: " + path);
     }
 
     public static class PrefabUtility
@@ -144,6 +147,8 @@ namespace UnityEditor.SceneManagement
         public static event SceneOpenedCallback sceneOpened;
 
         public static bool MarkSceneDirty(Scene scene) => scene.IsValid();
+
+        public static AsyncOperation LoadSceneAsyncInPlayMode(string path, LoadSceneParameters parameters) => SceneManager.LoadSceneAsync(path, parameters.loadSceneMode);
     }
 }
 

@@ -8,6 +8,12 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
+    public struct LoadSceneParameters
+    {
+        public LoadSceneMode loadSceneMode;
+        public LoadSceneParameters(LoadSceneMode mode) => loadSceneMode = mode;
+    }
+
     internal sealed class SceneData
     {
         static int s_next;
@@ -95,6 +101,24 @@ namespace UnityEngine.SceneManagement
             if (!scene.isLoaded) return false;
             SceneData.Active = scene.Data;
             return true;
+        }
+
+        // Plain: the scene of that name (or path) is loaded at the next frame.
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+        {
+            var op = new AsyncOperation();
+            op.Finish(() => Load(sceneName, mode));
+            return op;
+        }
+
+        // Null when no loaded scene has that name, as in Unity.
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            var scene = GetSceneByName(System.IO.Path.GetFileNameWithoutExtension(sceneName));
+            if (!scene.isLoaded) return null;
+            var op = new AsyncOperation();
+            op.Finish(() => Unload(scene));
+            return op;
         }
 
         // The scene's content is the engine's: loading makes an empty scene of that name.
