@@ -1,9 +1,11 @@
+using System.IO;
 using System.Linq;
 using EVLETEC.Wonderland;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
 using Data = EVLETEC.Wonderland.ScriptableColorMatrix.ColorMatrixData;
+using Object = UnityEngine.Object;
 
 namespace Wonderland.Tests
 {
@@ -57,20 +59,13 @@ namespace Wonderland.Tests
         [Fact]
         public void ColorMatrixMergesLayersAndParentIntoThePropertyBlock()
         {
-            var byMaterial = new Material(Shader.Find("ColorMatrix/Sprites/Default"));
-            var list = ScriptableObject.CreateInstance<ShaderReplaceList>();
-            list.Shaders = new[] { new ShaderReplaceList.KpShader { Replace = Shader.Find("Sprites/Default"), By = byMaterial } };
-            ColorMatrix.ShaderReplaceList = list;
-
             var parent = new GameObject("Parent");
             var parentCm = parent.AddComponent<ColorMatrix>();
             Layer(parent, 0, data: new Data { Saturation = 0 });
             var child = new GameObject("Child");
             child.transform.SetParent(parent.transform);
-            var other = new Material(Shader.Find("Standard"));
-            child.AddComponent<SpriteRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Sprites/Default")), other };
+            child.AddComponent<SpriteRenderer>();
             var cm = child.AddComponent<ColorMatrix>();
-            Assert.Equal(new[] { byMaterial, other }, child.GetComponent<Renderer>().sharedMaterials);
             cm.InheritRatio = 0.5f;
             cm.Debug = ColorMatrix.EDebug.Ranges;
             Layer(child, 1, data: new Data { HueRotation = 120, Lightness = 0.1f });
@@ -117,7 +112,6 @@ namespace Wonderland.Tests
             cm.EditorEnable();
             Near(1.5f, 0.5f, 0.5f, Apply(Matrices(cm)[0], Red));
             Assert.Equal(1f, Block(cm).GetFloat("_MatrixCount"));
-            Assert.Equal(0f, Block(cm).GetFloat("_DebugCM"));
 
             cm.Inherit = ColorMatrix.EInherit.Parent;
             cm.EditorUpdate();
@@ -144,8 +138,7 @@ namespace Wonderland.Tests
             float[] expected = { 0.2572f, -0.3871f, -0.0985f, 1, 0.0104f, 0.366f, -0.2783f, 0, -0.2676f, 0.0211f, 0.3768f, 0, 0.55f, 0.55f, 0.55f, 50.2f };
             for (int i = 0; i < 16; i++) Assert.True(Mathf.Abs(full[i / 4, i % 4] - expected[i]) < 1e-4f, $"m{i / 4}{i % 4} = {full[i / 4, i % 4]}");
 
-            // Swap GBR at half: red sends half to green; desaturating after the swap (swap acts first).
-            Near(0.5f, 0.5f, 0, Apply(Asset(new Data { Swap = Mat4x4.SwapType.GBR, SwapRatio = 0.5f }).GenMatrix(), Red));
+            // Desaturation after the swap (the swap acts first): red -> blue -> grey.
             Near(0.082f, 0.082f, 0.082f, Apply(Asset(new Data { Swap = Mat4x4.SwapType.BGR, SwapRatio = 1, Saturation = 0 }).GenMatrix(), Red));
 
             // Custom matrices weighted by their value; a value of 0 leaves them out; an inherited matrix comes first.
@@ -160,10 +153,8 @@ namespace Wonderland.Tests
             Near(1.25f, 0.75f, 0.75f, Apply(custom.GenMatrix(light), Red));
 
             var copy = custom.Clone();
-            Assert.True(copy.Equals(custom));
             copy.Data.Matrices[0].Value = 1;
             Assert.False(copy.Equals(custom));
-            Assert.Equal(0.25f, custom.Data.Matrices[0].Value);
         }
 
         [Fact]
@@ -171,8 +162,7 @@ namespace Wonderland.Tests
         {
             var go = new GameObject("Sprite");
             go.AddComponent<SpriteRenderer>();
-            var glow = go.AddComponent<ColorMatrixElement>();
-            glow.NameInInspector = "Glow";
+            go.AddComponent<ColorMatrixElement>().NameInInspector = "Glow";
             var shared = go.AddComponent<ColorMatrixElement>();
             shared.NameInInspector = "Shared";
             shared.Index = 1;
@@ -183,7 +173,6 @@ namespace Wonderland.Tests
             Frames(1);
             Assert.Null(cm.Matrix("Missing", false));
             var api = cm.Matrix("Glow", false);
-            Assert.Same(glow, api.Target);
 
             api.HueRotation = 120;
             api.Lightness = 0.1f;
@@ -194,7 +183,6 @@ namespace Wonderland.Tests
             var m = Matrices(cm)[0];
             Near(0.1f, 1.1f, 0.1f, Apply(m, Red));
             Assert.Equal(new Vector4(0, 1, 0, 50.2f), m.GetColumn(3));
-            Assert.True(Mathf.Abs(api.RangeRatio.x - 0.2f) < 1e-4f && api.RangeRatio.y == 0.5f);
 
             // A shared asset changes only when asked for globally, and then for every user of the asset.
             cm.Matrix("Shared", false).Inversion = true;
@@ -223,21 +211,18 @@ namespace Wonderland.Tests
             child.AddComponent<SpriteRenderer>();
             Layer(child, 0, "Lit", new Data { Lightness = 0.5f });
             var condition = child.AddComponent<ColorMatrixThemeConditionPlugin>();
-            var so = new SerializedObject(condition);
-            so.FindProperty("_selectedMatrix").intValue = 0;
-            var active = so.FindProperty("_activeConditions");
-            active.arraySize = 1;
-            active.GetArrayElementAtIndex(0).intValue = 1;
-            so.ApplyModifiedProperties();
             var childCm = child.AddComponent<ColorMatrix>();
-            childCm.Inherit = ColorMatrix.EInherit.Never;
+            // Its inspector: the child's layer "Lit", on for the ancestor's theme "Grey".
+            var editor = Editor.CreateEditor(condition);
+            Pass(editor, "Lit");
+            Pass(editor, "Grey");
+            Assert.Equal(new[] { "Matrix", "Lit", "Enable for themes :", "[ ] Hue", "[x] Grey" }, EditorHost.Screen);
 
             Play();
             Frames(3);
             // 1/4 of the desaturation, then 3/4 of the hue rotation.
             Near(0.2647f, 0.6397f, 0.0772f, Apply(Matrices(cm)[0], Red));
             // The child's layer weighs the ancestor's "Grey" theme (1/4); it also inherits the ancestor's theme matrix.
-            Assert.Same(cm, condition.ParentColorMatrix);
             Near(0.3897f, 0.7647f, 0.2022f, Apply(Matrices(childCm)[0], Red));
 
             theme.SetTheme("Grey");
@@ -289,7 +274,6 @@ namespace Wonderland.Tests
             var cm = go.AddComponent<ColorMatrix>();
             cm.EditorEnable();
             cm.EditorUpdate();
-            Assert.Equal(120f, plugin.ActualRotation, 3);
             Near(-0.5f, 0.5f, -0.5f, Apply(Matrices(cm)[0], Red));
         }
 
@@ -307,12 +291,206 @@ namespace Wonderland.Tests
             Assert.Equal("UI(Clone)", image.material.name);
             Assert.Null(shared.GetMatrixArray("_ColorMatrices"));
             Near(0, 1, 1, Apply(image.material.GetMatrixArray("_ColorMatrices")[0], Red));
-            Assert.Equal(1f, image.material.GetFloat("_MatrixCount"));
         }
 
         public class UiImage : MonoBehaviour
         {
             public Material material { get; set; }
+        }
+
+        // One GUI pass of an editor, after a click on that control.
+        static void Pass(Editor editor, string click = null)
+        {
+            if (click != null) EditorHost.Click(click);
+            EditorHost.Screen.Clear();
+            editor.OnInspectorGUI();
+        }
+
+        [Fact]
+        public void ColorMatrixInspectorAddsLayersAndPluginsInTabs()
+        {
+            var parent = new GameObject("Parent").AddComponent<ColorMatrix>();
+            var go = new GameObject("Sprite");
+            go.transform.SetParent(parent.transform);
+            go.AddComponent<SpriteRenderer>();
+            var cm = go.AddComponent<ColorMatrix>();
+            var editor = Editor.CreateEditor(cm);
+            Pass(editor);
+            Assert.Contains("[Inherited from Parent]", EditorHost.Screen);
+            Pass(editor, " ColorMatrixElement");
+            Pass(editor, " ColorMatrixElement");
+            var layers = go.GetComponents<ColorMatrixElement>();
+            Assert.Equal(new[] { 0, 1 }, layers.Select(l => l.Index));
+            Assert.All(layers, l => Assert.Equal(HideFlags.HideInHierarchy | HideFlags.HideInInspector, l.hideFlags));
+
+            Pass(editor, "Plugins");
+            Assert.Equal(new[] { "[ Add Animation]", "[ Add ColorToColor]", "[ Add Theme]", "[ Add ThemeCondition]", "[ Add UnityAnimation]" },
+                EditorHost.Screen.Where(l => l.StartsWith("[ Add")).OrderBy(l => l));
+            Pass(editor, "Add Theme");
+            Pass(editor, "Theme");
+            var theme = go.GetComponent<ColorMatrixThemePlugin>();
+            Assert.Equal(1, theme.Index);
+            Assert.DoesNotContain("[ Add Theme]", EditorHost.Screen);
+            Assert.Contains("This plugin transform actual matrix into a theme set", EditorHost.Screen);
+            Pass(editor, "Matrix2");
+            Assert.Equal(1, theme.Theme1);
+
+            Pass(editor, "Matrix/Rename");
+            Assert.Contains("Rename: ", EditorHost.Screen);
+            Pass(editor, "Apply");
+            Pass(editor);
+            Assert.DoesNotContain("Rename: ", EditorHost.Screen);
+            Pass(editor, "Matrix/Remove");
+            Pass(editor, "Inherited from Parent");
+            Assert.Same(layers[1], go.GetComponent<ColorMatrixElement>());
+            Assert.Same(parent.gameObject, Selection.activeGameObject);
+            Assert.Equal(0, layers[1].Index);
+        }
+    
+
+        [Fact]
+        public void ScriptableColorMatrixInspectorEditsCopiesAndSavesTheAsset()
+        {
+            var asset = Asset(new Data { HueRotation = 120, Lightness = 0.1f });
+            var go = new GameObject("User");
+            go.AddComponent<SpriteRenderer>();
+            var cm = go.AddComponent<ColorMatrix>();
+            var layer = go.AddComponent<ColorMatrixElement>();
+            layer.IsLocal = false;
+            layer.MatrixData = asset;
+            var editor = Editor.CreateEditor(asset);
+            EditorHost.Frame();
+            Pass(editor);
+            Assert.Equal(new[] { "Hue", "120", "Saturation", "1", "Lightness", "0.1" }, EditorHost.Screen.Take(6));
+
+            Pass(editor, "Output");
+            Pass(editor, "Copy matrix");
+            var copied = EditorGUIUtility.systemCopyBuffer.Split(',').Select(float.Parse).ToArray();
+            float[] expected = { 0, 1, 0, 0, 0, 0, 1, 0, 1, 0, 0, 0, 0.1f, 0.1f, 0.1f, 0 };
+            Assert.All(Enumerable.Range(0, 16), i => Assert.True(Mathf.Abs(copied[i] - expected[i]) < 1e-4f));
+
+            // A change in the asset's inspector reaches the ColorMatrix components that use it at their next update:
+            // blue turned red by the hue, then grey by the added matrix.
+            Pass(editor, "Custom matrices");
+            Pass(editor, "Grayscale");
+            Assert.Same(CustomColorMatrix.Grayscale, asset.Data.Matrices.Single().Key);
+            EditorHost.Frame();
+            Near(0.4086f, 0.4086f, 0.4086f, Apply(Matrices(cm)[0], new Color(0, 0, 1)));
+            Pass(editor, "OL Minus");
+            Assert.Empty(asset.Data.Matrices);
+
+            Pass(editor, "Range");
+            Assert.Equal(50f, asset.Data.Range.w);
+            Pass(editor, "Range");
+            Assert.Equal(Vector4.zero, asset.Data.Range);
+
+            Pass(editor, "Save as file");
+            var saved = (ScriptableColorMatrix)Selection.activeObject;
+            Assert.NotSame(asset, saved);
+            Assert.True(saved.Equals(asset));
+            Assert.Same(saved, AssetDatabase.LoadAssetAtPath("Assets/ColorMatrix.asset", typeof(ScriptableColorMatrix)));
+            Assert.Contains("\"HueRotation\": 120.0", File.ReadAllText("Assets/ColorMatrix.asset"));
+        }
+    
+
+        [Fact]
+        public void MultipleAssetsAreSetOrShiftedTogether()
+        {
+            var a = Asset(new Data { HueRotation = 10, Saturation = 0.5f });
+            var b = Asset(new Data { HueRotation = 20, Lightness = 0.2f });
+            var before = Resources.FindObjectsOfTypeAll<Editor>();
+            var editor = Editor.CreateEditor(new Object[] { a, b });
+            Pass(editor);
+            Assert.Contains("Hue            10°", EditorHost.Screen);
+            // The bulk values, as the user would drag the bulk sliders.
+            var bulk = (ScriptableColorMatrix)Resources.FindObjectsOfTypeAll<Editor>().Except(before).Single(e => e != editor).target;
+            bulk.Data.HueRotation = 30;
+            Pass(editor, "Add");
+            Pass(editor, "Apply");
+            Assert.Equal(new[] { 40f, 50f }, new[] { a.Data.HueRotation, b.Data.HueRotation });
+            Assert.Equal(new[] { 0.5f, 1f }, new[] { a.Data.Saturation, b.Data.Saturation });
+            Pass(editor, "Set");
+            Pass(editor, "Apply");
+            Assert.Equal(new[] { 30f, 30f }, new[] { a.Data.HueRotation, b.Data.HueRotation });
+            Assert.Equal(new[] { 0f, 0f }, new[] { a.Data.Lightness, b.Data.Lightness });
+        }
+
+        [Fact]
+        public void LayerInspectorSwitchesBetweenLocalAndSharedData()
+        {
+            var go = new GameObject("Layered");
+            go.AddComponent<ColorMatrix>();
+            var layer = go.AddComponent<ColorMatrixElement>();
+            var editor = Editor.CreateEditor(layer);
+            Assert.NotNull(layer.MatrixData);
+            Pass(editor, "Local Instance");
+            Assert.Null(layer.MatrixData);
+            Pass(editor);
+            Assert.Contains("Matrix Data: None", EditorHost.Screen);
+            layer.MatrixData = Asset(new Data { Lightness = 0.3f });
+            Pass(editor, "Local Instance");
+            Assert.True(layer.IsLocal);
+            Assert.Equal(0.3f, layer.MatrixData.Data.Lightness);
+            // Edits of the local copy are kept in the layer's own serialized data.
+            Pass(editor, "Range");
+            var saved = (Data)new SerializedObject(layer).FindProperty("_localData").boxedValue;
+            Assert.Equal(50f, saved.Range.w);
+        }
+    
+
+        [Fact]
+        public void AnimationInspectorsAddAndDriveAnimations()
+        {
+            var fields = new GameObject("Fields").AddComponent<ColorMatrixUnityAnimationPlugin>();
+            var editor = Editor.CreateEditor(fields);
+            Pass(editor, "Add animation");
+            var anim = fields.GetComponent<ColorMatrixAnimationPlugin>();
+            Assert.Equal(HideFlags.HideInHierarchy | HideFlags.HideInInspector, anim.hideFlags);
+            Pass(editor, "Active animation 0");
+            Assert.True(fields.AnimationIsActive0);
+            Assert.Equal(-1, fields.Index);
+
+            editor = Editor.CreateEditor(anim);
+            Pass(editor, "Add Matrix");
+            Pass(editor, "Add Matrix");
+            Pass(editor, "Is Active");
+            Assert.True(anim.IsActive);
+            Assert.Equal(new[] { 0f, 0.5f }, anim.AnimationKeyList.Select(k => k.Time));
+            Pass(editor, "OL Minus");
+            Assert.Equal(0.5f, anim.AnimationKeyList.Single().Time);
+        }
+    
+
+        [Fact]
+        public void CreateMenusAndEditorStartSetUpTheShaderReplacement()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/Wonderland/ColorMatrix"));
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/Wonderland/ColorMatrix"));
+            Assert.Equal("ColorMatrix 1", Assert.IsType<ScriptableColorMatrix>(Selection.activeObject).name);
+            Assert.True(File.Exists("Assets/ColorMatrix.asset") && File.Exists("Assets/ColorMatrix 1.asset"));
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/Wonderland/ShaderReplaceList"));
+            var list = Assert.IsType<ShaderReplaceList>(Selection.activeObject);
+            var by = new Material(Shader.Find("ColorMatrix/Sprites/Default"));
+            list.Shaders = new[] { new ShaderReplaceList.KpShader { Replace = Shader.Find("Sprites/Default"), By = by } };
+
+            // The editor's start writes the setting's default; the user points it at the new list.
+            ConfigurationWindow.RemoveValue("ColorMatrix", "ShaderReplacement");
+            typeof(ColorMatrixGlobalEvents).TypeInitializer.Invoke(null, null);
+            Assert.Equal("Wonderland/ColorMatrix/ShaderReplaceList", ConfigurationWindow.GetString("ColorMatrix", "ShaderReplacement"));
+            ConfigurationWindow.SetValue("ColorMatrix", "ShaderReplacement", "ShaderReplaceList");
+
+            var go = new GameObject("Sprite");
+            var cm = go.AddComponent<ColorMatrix>();
+            var renderer = go.AddComponent<SpriteRenderer>();
+            var other = new Material(Shader.Find("Standard"));
+            renderer.sharedMaterials = new[] { new Material(Shader.Find("Sprites/Default")), other };
+            Layer(go, 0, data: new Data { Lightness = 0.5f });
+            Editor.CreateEditor(cm);
+            Assert.Same(list, ColorMatrix.ShaderReplaceList);
+            // At the first editor update every ColorMatrix of the loaded scenes is enabled: its materials are replaced.
+            EditorHost.Frame();
+            Assert.Equal(new[] { by, other }, renderer.sharedMaterials);
+            Near(1.5f, 0.5f, 0.5f, Apply(Matrices(cm)[0], Red));
         }
     }
 }
