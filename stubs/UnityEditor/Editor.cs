@@ -90,6 +90,7 @@ namespace UnityEditor
         public Vector2 maxSize { get; set; }
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
         public bool wantsMouseMove { get; set; }
+        public bool wantsMouseEnterLeaveWindow { get; set; }
         public bool autoRepaintOnSceneChange { get; set; }
 
         public static EditorWindow focusedWindow { get; private set; }

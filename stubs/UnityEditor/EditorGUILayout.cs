@@ -180,6 +180,8 @@ namespace UnityEditor
     {
         public static GUIStyle label => new GUIStyle { name = "label" };
         public static GUIStyle boldLabel => new GUIStyle { name = "BoldLabel", fontStyle = FontStyle.Bold };
+        public static GUIStyle largeLabel => new GUIStyle { name = "LargeLabel" };
+        public static Font boldFont { get; } = new Font();
         public static GUIStyle miniLabel => new GUIStyle { name = "miniLabel" };
         public static GUIStyle centeredGreyMiniLabel => new GUIStyle { name = "centeredGreyMiniLabel" };
         public static GUIStyle whiteLabel => new GUIStyle { name = "whiteLabel" };

@@ -49,7 +49,14 @@ namespace UnityEditor
             EngineHost.Frame();
         }
 
-        // The next GUI control (button, toggle, foldout or menu entry) drawn with this label reports a click.
-        public static void Click(string label) => GUIRecord.PendingClick = label;
+        // The next GUI control (button, toggle, foldout or menu entry) drawn with this label reports a click;
+        // "label#N" clicks the Nth control drawn with that label.
+        public static void Click(string label)
+        {
+            int i = label.LastIndexOf('#'), n = 1;
+            bool nth = i > 0 && int.TryParse(label.Substring(i + 1), out n) && n > 0;
+            GUIRecord.PendingClick = nth ? label.Substring(0, i) : label;
+            GUIRecord.PendingSkip = nth ? n - 1 : 0;
+        }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for Unity's editor utilities: EditorPrefs (kept in <project>/Library/EditorPrefs.json), Undo (destroys
-// at once; recording is plain), EditorUtility, PrefabUtility and scene dirtiness (plain), UnityStats (the headless
-// screen size), CompilationPipeline (one assembly per *.csproj at the project root), icons and annotations of
-// scripts (kept as plain data; previews are the engine's and answer null), GenericMenu (its entries are drawn
-// when shown, and a host click on one runs it) and SceneView (no scene view is drawing).
+// at once; recording is plain), EditorUtility, PrefabUtility and scene dirtiness (plain; a folder panel is confirmed
+// at once), OpenScene (an empty scene of that path), UnityStats (the headless screen size), CompilationPipeline
+// (one assembly per *.csproj at the project root), icons and annotations of scripts (kept as plain data; previews
+// are the engine's and answer null), GenericMenu (its entries are drawn when shown, and a host click on one runs
+// it) and SceneView (no scene view is drawing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +41,12 @@ namespace UnityEditor
     public static class EditorUtility
     {
         public static void SetDirty(Object target) { }
+
+        // The host cannot pick in a dialog: the panel is confirmed at the folder it opens on (the project folder when
+        // none is given).
+        public static string SaveFolderPanel(string title, string folder, string defaultName) => string.IsNullOrEmpty(folder) ? Directory.GetCurrentDirectory() : folder;
+
+        public static void RevealInFinder(string path) { }
     }
 
     public static class PrefabUtility
@@ -137,6 +144,14 @@ namespace UnityEditor.SceneManagement
         public static event SceneOpenedCallback sceneOpened;
 
         public static bool MarkSceneDirty(Scene scene) => scene.IsValid();
+
+        // The scene file is the engine's: the opened scene takes that path and name, empty.
+        public static Scene OpenScene(string scenePath, OpenSceneMode mode = OpenSceneMode.Single)
+        {
+            var scene = new Scene(SceneData.Load(Path.GetFileNameWithoutExtension(scenePath), scenePath, mode == OpenSceneMode.Single ? LoadSceneMode.Single : LoadSceneMode.Additive));
+            sceneOpened?.Invoke(scene, mode);
+            return scene;
+        }
     }
 }
 

@@ -1,8 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI: drawing is the engine's, so each control records its text in the
 // current GUI pass (read by the host as EditorHost.Screen) and returns what it was given; the host's Click(label)
-// makes the next control with that label report a click. A control that the code hit-tests itself (a box, a styled
-// draw) receives that click as a MouseDown Event at its rect, current until the next control is drawn. Layout is
-// plain: each recorded control is one 20-pixel line.
+// makes the next control with that label report a click (Click("label#N"): the Nth one). A control that the code
+// hit-tests itself (a box, a styled draw) receives that click as a MouseDown Event at its rect, current until the
+// next control is drawn. Layout is plain: each recorded control is one 20-pixel line.
 using System;
 using System.Collections.Generic;
 
@@ -12,6 +12,7 @@ namespace UnityEngine
     {
         internal static readonly List<string> Screen = new List<string>();
         internal static string PendingClick;
+        internal static int PendingSkip;
 
         static Event s_clickEvent;
 
@@ -38,6 +39,7 @@ namespace UnityEngine
         internal static bool Clicked(string label)
         {
             if (PendingClick == null || label == null || label.Trim() != PendingClick.Trim() || !GUI.enabled) return false;
+            if (PendingSkip-- > 0) return false;
             PendingClick = null;
             GUI.changed = true;
             return true;
@@ -150,6 +152,7 @@ namespace UnityEngine
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Button(content?.text);
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUIRecord.Toggle(value, text);
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Toggle(value, text);
+        public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Toggle(value, content?.text);
         public static string TextField(string text, params GUILayoutOption[] options) => GUIRecord.Field("", text);
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
@@ -223,7 +226,7 @@ namespace UnityEngine
 
     public enum FocusType { Keyboard = 1, Passive = 2 }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
 
     public enum KeyCode { None = 0, Return = 13, Escape = 27, KeypadEnter = 271, UpArrow = 273, DownArrow = 274 }
 
@@ -290,6 +293,7 @@ namespace UnityEngine
         public ImagePosition imagePosition { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
+        public GUIStyleState active { get; set; } = new GUIStyleState();
 
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
@@ -312,6 +316,7 @@ namespace UnityEngine
             imagePosition = other.imagePosition;
             normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
             hover = new GUIStyleState { background = other.hover.background, textColor = other.hover.textColor };
+            active = new GUIStyleState { background = other.active.background, textColor = other.active.textColor };
         }
 
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) => GUIRecord.Hit(content?.text, position);

@@ -22,7 +22,7 @@ namespace Wonderland.Tests
 
         static byte[] Hex(string hex) => hex.Split(' ').Select(h => Convert.ToByte(h, 16)).ToArray();
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -54,7 +54,7 @@ namespace Wonderland.Tests
         }
 
         // A server cloud and a client cloud whose client peer was accepted; remote is its peer on the server side.
-        static (Cloud, Cloud, Peer, Peer) Link(int port)
+        internal static (Cloud, Cloud, Peer, Peer) Link(int port)
         {
             var serverCloud = new Cloud();
             var clientCloud = new Cloud();
@@ -67,7 +67,7 @@ namespace Wonderland.Tests
             return (serverCloud, clientCloud, client.Result, remote);
         }
 
-        static void Close(Cloud serverCloud, Cloud clientCloud)
+        internal static void Close(Cloud serverCloud, Cloud clientCloud)
         {
             var server = (TcpServer)Field(serverCloud.Server, "_tcpServer");
             var close = clientCloud.Close();
@@ -366,6 +366,7 @@ namespace Wonderland.Tests
         public void PeersCountTrafficWhenStatsAreOn()
         {
             Play();
+            var statsOn = Peer.__statsInjection;
             Peer.__statsInjection = true;
             try
             {
@@ -381,7 +382,7 @@ namespace Wonderland.Tests
                 Assert.Equal(2, serverCloud.Server.SocketStats.GetTotalInMessageNumber());
                 Close(serverCloud, clientCloud);
             }
-            finally { Peer.__statsInjection = false; }
+            finally { Peer.__statsInjection = statsOn; }
 
             var window = new SocketStats { Interval = 0.05f };
             window.NewInMessage(10);

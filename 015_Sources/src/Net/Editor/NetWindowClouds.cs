@@ -24,6 +24,17 @@ namespace EVLETEC.Wonderland
             }
         }
 
+        // the editor keeps the live clouds (with their stats) for this tab
+        private static readonly List<System.WeakReference<Cloud>> _clouds = new List<System.WeakReference<Cloud>>();
+        [InitializeOnLoadMethod]
+        public static void CloudsInitializer()
+        {
+            Peer.__statsInjection = true;
+            Cloud.__instanceInjection = c => { lock (_clouds) _clouds.Add(new System.WeakReference<Cloud>(c)); };
+            Cloud.__destroyInjection = c => { lock (_clouds) _clouds.RemoveAll(w => !w.TryGetTarget(out _)); };
+            Cloud._EditorGetClouds_injection = () => { lock (_clouds) return _clouds.Select(w => w.TryGetTarget(out var c) ? c : null).Where(c => c != null).ToList(); };
+        }
+
         public NetWindowClouds()
         {
         }
