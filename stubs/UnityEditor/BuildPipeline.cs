@@ -1,18 +1,28 @@
-// Stand-in for Unity's player build: a player build is the engine's work, so BuildPipeline.BuildPlayer writes the
-// output file it was given (its target, options, scenes and the Standalone define symbols, one a line) and reports
-// success. PlayerSettings are plain settings kept in memory; shader stripping callbacks are never called.
+// Stand-in for Unity's build settings and player build: the active build target is the standalone player of the
+// machine's system. A player build is the engine's work, so BuildPipeline.BuildPlayer writes the output file it was
+// given (its target, options, scenes and the Standalone define symbols, one a line) and reports success.
+// PlayerSettings are plain settings kept in memory; shader stripping callbacks are never called.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace UnityEditor
 {
-    public enum BuildTarget { StandaloneWindows64 = 19, StandaloneLinux64 = 24 }
+    public enum BuildTarget { StandaloneOSX = 2, StandaloneWindows = 5, iOS = 9, Android = 13, StandaloneWindows64 = 19, WebGL = 20, StandaloneLinux64 = 24 }
+
+    public static class EditorUserBuildSettings
+    {
+        public static BuildTarget activeBuildTarget =>
+            Environment.OSVersion.Platform == PlatformID.Win32NT ? BuildTarget.StandaloneWindows64
+            : System.IO.Directory.Exists("/System/Library/CoreServices") ? BuildTarget.StandaloneOSX : BuildTarget.StandaloneLinux64;
+    }
 
     public enum BuildTargetGroup { Standalone = 1 }
 
-    [System.Flags]
+    [Flags]
     public enum BuildOptions { None = 0, Development = 1, ConnectWithProfiler = 256, AllowDebugging = 512, EnableHeadlessMode = 16384 }
 
     public enum ManagedStrippingLevel { Disabled = 0, Low = 1, Medium = 2, High = 3 }

@@ -46,7 +46,8 @@ namespace UnityEditor
         // none is given).
         public static string SaveFolderPanel(string title, string folder, string defaultName) => string.IsNullOrEmpty(folder) ? Directory.GetCurrentDirectory() : folder;
 
-        public static void RevealInFinder(string path) { }
+        // Plain: there is no file browser; the path is logged.
+        public static void RevealInFinder(string path) => Debug.Log("RevealInFinder: " + path);
     }
 
     public static class PrefabUtility
@@ -152,6 +153,8 @@ namespace UnityEditor.SceneManagement
             sceneOpened?.Invoke(scene, mode);
             return scene;
         }
+
+        public static AsyncOperation LoadSceneAsyncInPlayMode(string path, LoadSceneParameters parameters) => SceneManager.LoadSceneAsync(path, parameters.loadSceneMode);
     }
 }
 

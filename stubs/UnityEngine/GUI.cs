@@ -121,6 +121,7 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) => GUIRecord.Text(text);
         public static void Box(Rect position, GUIContent content, GUIStyle style) => GUIRecord.Hit(content?.text, position);
         public static void DrawTexture(Rect position, Texture image) { }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void SetNextControlName(string name) { }
 
         public abstract class Scope : IDisposable
@@ -214,6 +215,7 @@ namespace UnityEngine
 
         // Plain: the id of a control is its hint, so that its state object lasts from one GUI pass to the next.
         public static int GetControlID(int hint, FocusType focus) => hint;
+        public static int GetControlID(FocusType focus) => 0;
 
         public static object GetStateObject(Type t, int controlID)
         {
@@ -226,9 +228,9 @@ namespace UnityEngine
 
     public enum FocusType { Keyboard = 1, Passive = 2 }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
+    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, KeypadEnter = 271, UpArrow = 273, DownArrow = 274 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
 
     // The event of the GUI pass: a Repaint unless the host's click or the host itself sets another.
     public sealed class Event

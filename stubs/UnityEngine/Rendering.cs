@@ -1,5 +1,8 @@
-// Stand-in for Unity's rendering objects: a shader is a type only here (rendering is the engine's).
+// Stand-in for Unity's rendering objects: a material is a named asset and a shader a type only; drawing is the
+// engine's.
 namespace UnityEngine
 {
+    public class Material : Object { }
+
     public sealed class Shader : Object { }
 }
