@@ -157,6 +157,11 @@ namespace UnityEditor
             DestroyImmediate(this);
         }
 
-        internal static void DrawGUI(EditorWindow w) => Engine.SendMessage(w, "OnGUI");
+        // Each window's pass starts with a fresh (Repaint) event, unless the host's click turns it into another.
+        internal static void DrawGUI(EditorWindow w)
+        {
+            Event.current = null;
+            Engine.SendMessage(w, "OnGUI");
+        }
     }
 }
