@@ -306,8 +306,12 @@ namespace Wonderland.Tests
             };
             serverCloud.OnPeerDisconnected += left.Add;
             clientCloud.OnPeerDisconnected += clientLeft.Add;
-            var peers = new[] { "ann", "intruder", "bob" }.Select(n => clientCloud.CreatePeer("127.0.0.1", port, n)).ToList();
-            Pump(() => peers.All(t => t.IsCompleted), serverCloud, clientCloud);
+            var peers = new List<System.Threading.Tasks.Task<Peer>>();
+            foreach (var n in new[] { "ann", "intruder", "bob" })
+            {
+                peers.Add(clientCloud.CreatePeer("127.0.0.1", port, n));
+                Pump(() => peers.Last().IsCompleted, serverCloud, clientCloud);
+            }
             Assert.Equal(new[] { "ann", "bob", "intruder" }, configs.OrderBy(c => c));
             var ann = peers[0].Result;
             var intruder = peers[1].Result;
