@@ -87,11 +87,9 @@ namespace UnityEditor
 
         public GUIContent titleContent { get; set; } = new GUIContent("");
         public Vector2 minSize { get; set; }
-        public Vector2 maxSize { get; set; }
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
         public bool wantsMouseMove { get; set; }
         public bool wantsMouseEnterLeaveWindow { get; set; }
-        public bool autoRepaintOnSceneChange { get; set; }
 
         public static EditorWindow focusedWindow { get; private set; }
 
@@ -127,10 +125,6 @@ namespace UnityEditor
         {
             if (!s_open.Contains(this)) s_open.Add(this);
         }
-
-        public void ShowUtility() => Show();
-
-        public void ShowPopup() => Show();
 
         bool m_DropDown;
 

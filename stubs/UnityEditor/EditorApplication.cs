@@ -21,7 +21,6 @@ namespace UnityEditor
         public static CallbackFunction update;
         public static CallbackFunction delayCall;
         public static event Action<PlayModeStateChange> playModeStateChanged;
-        public static event Action hierarchyChanged;
 
         static EditorApplication()
         {
@@ -39,9 +38,6 @@ namespace UnityEditor
             }
         }
 
-        public static bool isPlayingOrWillChangePlaymode => Application.isPlaying;
-        public static bool isPaused { get; set; }
-        public static bool isCompiling => false;
         public static bool isUpdating => false;
         public static double timeSinceStartup => s_clock.Elapsed.TotalSeconds;
 

@@ -218,10 +218,8 @@ namespace UnityEditor
         public static GUIStyle whiteMiniLabel => new GUIStyle { name = "whiteMiniLabel" };
         public static GUIStyle wordWrappedLabel => new GUIStyle { name = "wordWrappedLabel", wordWrap = true };
         public static GUIStyle popup => new GUIStyle { name = "MiniPopup" };
-        public static GUIStyle helpBox => new GUIStyle { name = "HelpBox" };
         public static GUIStyle foldout => new GUIStyle { name = "Foldout" };
         public static GUIStyle toolbar => new GUIStyle { name = "toolbar" };
-        public static GUIStyle toolbarButton => new GUIStyle { name = "toolbarbutton" };
     }
 
     public static class Selection
@@ -251,8 +249,6 @@ namespace UnityEditor
             get => activeObject as GameObject;
             set => activeObject = value;
         }
-
-        public static Transform activeTransform => activeGameObject ? activeGameObject.transform : null;
 
         public static GameObject[] gameObjects => objects.OfType<GameObject>().ToArray();
     }

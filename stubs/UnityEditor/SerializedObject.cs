@@ -35,10 +35,6 @@ namespace UnityEditor
 
         public Object[] targetObjects => m_Targets;
 
-        public bool isEditingMultipleObjects => m_Targets.Length > 1;
-
-        public bool hasModifiedProperties => m_Modified;
-
         internal InspectorMode inspectorMode { get; set; }
 
         public void Update() { }
@@ -72,8 +68,6 @@ namespace UnityEditor
         static bool IsLeaf(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t);
 
         public bool ApplyModifiedPropertiesWithoutUndo() => ApplyModifiedProperties();
-
-        public void SetIsDifferentCacheDirty() { }
 
         public SerializedProperty GetIterator() => new SerializedProperty(this, new SerializedProperty.Step[0]);
 
@@ -115,8 +109,6 @@ namespace UnityEditor
 
         public bool isExpanded { get; set; }
 
-        public bool editable => true;
-
         public Type FieldType => m_Path.Length == 0 ? m_Owner.targetObject.GetType()
             : m_Path[m_Path.Length - 1].Field?.FieldType ?? UnityEngine.SerializedFields.ElementType(Parent().FieldType);
 
@@ -125,10 +117,6 @@ namespace UnityEditor
         public bool isArray => UnityEngine.SerializedFields.ElementType(FieldType) != null;
 
         public bool hasChildren => Children().Count > 0;
-
-        public bool hasVisibleChildren => hasChildren;
-
-        public bool hasMultipleDifferentValues => m_Owner.targetObjects.Select(t => Read(t)).Distinct().Count() > 1;
 
         public SerializedPropertyType propertyType
         {
@@ -193,17 +181,12 @@ namespace UnityEditor
         T Get<T>() => boxedValue is T v ? v : default;
 
         public int intValue { get => Convert.ToInt32(boxedValue); set => boxedValue = Convert.ChangeType(value, FieldType.IsEnum ? Enum.GetUnderlyingType(FieldType) : FieldType); }
-        public long longValue { get => Convert.ToInt64(boxedValue); set => boxedValue = Convert.ChangeType(value, FieldType); }
         public bool boolValue { get => Get<bool>(); set => boxedValue = value; }
         public float floatValue { get => Convert.ToSingle(boxedValue); set => boxedValue = Convert.ChangeType(value, FieldType); }
-        public double doubleValue { get => Convert.ToDouble(boxedValue); set => boxedValue = Convert.ChangeType(value, FieldType); }
         public string stringValue { get => boxedValue as string; set => boxedValue = value; }
         public Color colorValue { get => Get<Color>(); set => boxedValue = value; }
         public Vector2 vector2Value { get => Get<Vector2>(); set => boxedValue = value; }
         public Vector3 vector3Value { get => Get<Vector3>(); set => boxedValue = value; }
-        public Vector4 vector4Value { get => Get<Vector4>(); set => boxedValue = value; }
-        public Rect rectValue { get => Get<Rect>(); set => boxedValue = value; }
-        public Quaternion quaternionValue { get => Get<Quaternion>(); set => boxedValue = value; }
         public Object objectReferenceValue { get => boxedValue as Object; set => boxedValue = value; }
 
         public int enumValueIndex
@@ -213,8 +196,6 @@ namespace UnityEditor
         }
 
         public string[] enumNames => FieldType.IsEnum ? Enum.GetNames(FieldType) : new string[0];
-
-        public string[] enumDisplayNames => enumNames.Select(ObjectNames.NicifyVariableName).ToArray();
 
         public int arraySize
         {
@@ -257,16 +238,6 @@ namespace UnityEditor
             var items = ((IList)boxedValue).Cast<object>().ToList();
             items.RemoveAt(index);
             SetItems(items);
-        }
-
-        public bool MoveArrayElement(int srcIndex, int dstIndex)
-        {
-            var items = ((IList)boxedValue).Cast<object>().ToList();
-            var x = items[srcIndex];
-            items.RemoveAt(srcIndex);
-            items.Insert(dstIndex, x);
-            SetItems(items);
-            return true;
         }
 
         void SetItems(List<object> items)

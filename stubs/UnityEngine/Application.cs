@@ -23,21 +23,15 @@ namespace UnityEngine
 
         public static bool isPlaying => Engine.IsPlaying;
         public static bool isEditor => true;
-        public static bool isFocused => true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxEditor;
         public static string productName { get; set; } = "Wonderland";
-        public static string companyName { get; set; } = "EVLETEC";
         public static string version { get; set; } = "1.0";
-        public static string unityVersion => "2020.3.0f1";
-        public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
 
         public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "Assets").Replace('\\', '/');
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath => Path.Combine(Directory.GetCurrentDirectory(), "Library", "PersistentData").Replace('\\', '/');
         public static string temporaryCachePath => Path.Combine(Directory.GetCurrentDirectory(), "Temp").Replace('\\', '/');
-
-        public static void Quit() => quitting?.Invoke();
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {

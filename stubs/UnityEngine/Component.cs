@@ -84,8 +84,6 @@ namespace UnityEngine
         internal bool m_awoken, m_onEnabled, m_started;
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public bool runInEditMode { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine);
@@ -109,10 +107,6 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Coroutine.Start(this, Later(methodName, time, -1f), "<Invoke>");
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutine.Start(this, Later(methodName, time, repeatRate), "<Invoke>");
-
-        public void CancelInvoke() => StopCoroutine("<Invoke>");
-
         IEnumerator Later(string methodName, float time, float repeat)
         {
             yield return new WaitForSeconds(time);
@@ -123,6 +117,5 @@ namespace UnityEngine
             } while (repeat >= 0);
         }
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

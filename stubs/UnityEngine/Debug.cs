@@ -7,8 +7,6 @@ namespace UnityEngine
     {
         static readonly object s_lock = new object();
 
-        public static bool isDebugBuild => true;
-
         static void Write(LogType type, string message, string stackTrace = "")
         {
             lock (s_lock)
@@ -24,22 +22,18 @@ namespace UnityEngine
         public static void LogFormat(Object context, string format, params object[] args) => LogFormat(format, args);
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogErrorFormat(format, args);
         public static void LogException(Exception exception) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace ?? "");
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, message?.ToString() ?? "Null");
 
         public static void Assert(bool condition, object message = null)
         {
             if (!condition) Write(LogType.Assert, message?.ToString() ?? "Assertion failed");
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
         public static void Break() { }
     }
 }

@@ -111,7 +111,6 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
 
         public static void Label(Rect position, string text) => GUIRecord.Text(text);
         public static void Label(Rect position, string text, GUIStyle style) => GUIRecord.Text(text);
@@ -175,8 +174,6 @@ namespace UnityEngine
         public static GUILayoutOption Height(float height) => new GUILayoutOption(GUILayoutOption.Type.fixedHeight, height);
         public static GUILayoutOption MinWidth(float w) => new GUILayoutOption(GUILayoutOption.Type.minWidth, w);
         public static GUILayoutOption MaxWidth(float w) => new GUILayoutOption(GUILayoutOption.Type.maxWidth, w);
-        public static GUILayoutOption MinHeight(float h) => new GUILayoutOption(GUILayoutOption.Type.minHeight, h);
-        public static GUILayoutOption MaxHeight(float h) => new GUILayoutOption(GUILayoutOption.Type.maxHeight, h);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption(GUILayoutOption.Type.stretchWidth, expand ? 1 : 0);
         public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption(GUILayoutOption.Type.stretchHeight, expand ? 1 : 0);
 

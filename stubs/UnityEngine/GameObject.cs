@@ -39,8 +39,6 @@ namespace UnityEngine
 
         public bool CompareTag(string t) => tag == t;
 
-        public bool isStatic { get; set; }
-
         public Scene scene => new Scene(transform.root.gameObject.m_scene);
 
         public bool activeSelf => m_activeSelf;
@@ -174,8 +172,6 @@ namespace UnityEngine
         }
 
         public static GameObject[] FindGameObjectsWithTag(string tag) => FindObjectsOfType<GameObject>().Where(g => g.tag == tag).ToArray();
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
 
         internal override void DestroyNow()
         {

@@ -72,8 +72,6 @@ namespace UnityEngine.SceneManagement
         public string path => m_data?.path;
         public bool isLoaded => m_data != null && m_data.isLoaded;
         public int handle => m_data?.handle ?? 0;
-        public int buildIndex => -1;
-        public int rootCount => m_data?.Roots().Count ?? 0;
         public bool IsValid() => m_data != null;
         public GameObject[] GetRootGameObjects() => m_data?.Roots().ToArray() ?? new GameObject[0];
 
@@ -95,13 +93,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneAt(int index) => new Scene(SceneData.Loaded[index]);
 
         public static Scene GetSceneByName(string name) => new Scene(SceneData.Loaded.FirstOrDefault(s => s.name == name));
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            SceneData.Active = scene.Data;
-            return true;
-        }
 
         // Plain: the scene of that name (or path) is loaded at the next frame.
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)

@@ -12,10 +12,8 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedTime => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float timeSinceLevelLoad => time;
         public static float realtimeSinceStartup => (float)s_clock.Elapsed.TotalSeconds;
         public static float unscaledTime => realtimeSinceStartup;
 

@@ -15,8 +15,6 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate d) => m_Calls.Add(d);
         protected void Remove(Delegate d) => m_Calls.Remove(d);
-        public void RemoveAllListeners() => m_Calls.Clear();
-        public int GetPersistentEventCount() => 0;
         protected void Call(params object[] args)
         {
             foreach (var d in m_Calls.ToArray()) d.DynamicInvoke(args);

@@ -39,9 +39,6 @@ namespace UnityEngine
         public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
 
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
-        public bool GetSide(Vector3 point) => GetDistanceToPoint(point) > 0f;
-
         // enter: distance along the ray to the plane. False (enter 0) when the ray is parallel to the plane,
         // false (enter negative) when the plane is behind the ray's origin.
         public bool Raycast(Ray ray, out float enter)

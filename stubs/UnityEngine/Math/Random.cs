@@ -8,11 +8,6 @@ namespace UnityEngine
         private static readonly object s_Lock = new object();
         private static System.Random s_Random = new System.Random();
 
-        public static void InitState(int seed)
-        {
-            lock (s_Lock) s_Random = new System.Random(seed);
-        }
-
         // A float in [0, 1], both ends included.
         public static float value
         {
