@@ -15,6 +15,7 @@ namespace EVLETEC.Wonderland.Networking
 
         public int BroadcastPort = 9565;
         public int MsgPort = 9566;
+        public IPAddress BroadcastAddress = IPAddress.Broadcast;
         public float Timeout = 2f;
 
         private byte[] _keyClient;
@@ -207,7 +208,7 @@ namespace EVLETEC.Wonderland.Networking
             var client = new System.Net.Sockets.UdpClient();
             client.EnableBroadcast = true;
 
-            client.Send(_keyClient, _keyClient.Length, new IPEndPoint(IPAddress.Broadcast, BroadcastPort));
+            client.Send(_keyClient, _keyClient.Length, new IPEndPoint(BroadcastAddress, BroadcastPort));
             client.Close();
         }
         public void Send(Packet packet)
