@@ -1,6 +1,8 @@
 // Stand-in for Unity's EditorApplication: the editor tick's callbacks (update, delayCall), play mode and its
-// events, and ExecuteMenuItem, which runs the [MenuItem] method of a path after its validate function.
+// events, and ExecuteMenuItem, which runs the [MenuItem] method of a path after its validate function (or creates
+// the asset of an Assets/Create entry of [CreateAssetMenu]); Menu keeps the menu items' ticks.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -49,6 +51,16 @@ namespace UnityEditor
                 .SelectMany(m => m.GetCustomAttributes<MenuItem>().Select(a => new { m, a }))
                 .Where(x => x.a.menuItem == menuItemPath).ToList();
             var run = methods.FirstOrDefault(x => !x.a.validate);
+            if (run == null && menuItemPath.StartsWith("Assets/Create/"))
+            {
+                var asset = Engine.ScriptTypes().Select(t => new { t, a = t.GetCustomAttribute<CreateAssetMenuAttribute>() })
+                    .FirstOrDefault(x => x.a != null && x.a.menuName == menuItemPath.Substring(14));
+                if (asset != null)
+                {
+                    AssetDatabase.CreateFromMenu(asset.t, asset.a);
+                    return true;
+                }
+            }
             if (run == null)
             {
                 UnityEngine.Debug.LogError($"ExecuteMenuItem failed because there is no menu named '{menuItemPath}'");
@@ -78,5 +90,14 @@ namespace UnityEditor
         public UnityEngine.Object context;
         public int userData;
         public MenuCommand(UnityEngine.Object inContext) => context = inContext;
+    }
+
+    public static class Menu
+    {
+        static readonly Dictionary<string, bool> s_checked = new Dictionary<string, bool>();
+
+        public static void SetChecked(string menuPath, bool isChecked) => s_checked[menuPath] = isChecked;
+
+        public static bool GetChecked(string menuPath) => s_checked.TryGetValue(menuPath, out var c) && c;
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for Unity's immediate-mode GUI: drawing is the engine's, so each control records its text in the
 // current GUI pass (read by the host as EditorHost.Screen) and returns what it was given; the host's Click(label)
-// makes the next control with that label report a click. A control that the code hit-tests itself (a box, a styled
-// draw) receives that click as a MouseDown Event at its rect, current until the next control is drawn. Layout is
-// plain: each recorded control is one 20-pixel line.
+// makes the next control with that label report a click (Click("label#N"): the Nth one). A control that the code
+// hit-tests itself (a box, a styled draw) receives that click as a MouseDown Event at its rect, current until the
+// next control is drawn (a click on "LABEL/ENTRY" is a right click there, then a click on ENTRY of the context menu
+// it opens). Layout is plain: each recorded control is one 20-pixel line.
 using System;
 using System.Collections.Generic;
 
@@ -12,6 +13,7 @@ namespace UnityEngine
     {
         internal static readonly List<string> Screen = new List<string>();
         internal static string PendingClick;
+        internal static int PendingSkip;
 
         static Event s_clickEvent;
 
@@ -25,19 +27,24 @@ namespace UnityEngine
         internal static Rect Line(int index, float width = 400f, float height = 20f) => new Rect(0f, index * 20f, width, height);
 
         // Records the text of a control the code hit-tests itself; a click on it becomes a MouseDown at its rect.
+        // "LABEL/ENTRY" right-clicks it (button 1) and leaves ENTRY to click in the context menu it shows.
         internal static void Hit(string text, Rect rect)
         {
             Text(text);
-            if (string.IsNullOrEmpty(text) || !Clicked(text)) return;
+            if (string.IsNullOrEmpty(text)) return;
+            bool context = PendingClick != null && PendingClick.Trim().StartsWith(text.Trim() + "/") && GUI.enabled && PendingSkip-- <= 0;
+            if (context) PendingClick = PendingClick.Trim().Substring(text.Trim().Length + 1);
+            else if (!Clicked(text)) return;
             s_clickEvent = Event.current;
             s_clickEvent.type = EventType.MouseDown;
-            s_clickEvent.button = 0;
+            s_clickEvent.button = context ? 1 : 0;
             s_clickEvent.mousePosition = rect.center;
         }
 
         internal static bool Clicked(string label)
         {
             if (PendingClick == null || label == null || label.Trim() != PendingClick.Trim() || !GUI.enabled) return false;
+            if (PendingSkip-- > 0) return false;
             PendingClick = null;
             GUI.changed = true;
             return true;
@@ -119,7 +126,9 @@ namespace UnityEngine
         public static void Box(Rect position, string text, GUIStyle style) => GUIRecord.Text(text);
         public static void Box(Rect position, GUIContent content, GUIStyle style) => GUIRecord.Hit(content?.text, position);
         public static void DrawTexture(Rect position, Texture image) { }
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static void SetNextControlName(string name) { }
+        public static void FocusControl(string name) { }
 
         public abstract class Scope : IDisposable
         {
@@ -150,7 +159,10 @@ namespace UnityEngine
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Button(content?.text);
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUIRecord.Toggle(value, text);
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Toggle(value, text);
+        public static bool Toggle(bool value, GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Toggle(value, content?.text);
         public static string TextField(string text, params GUILayoutOption[] options) => GUIRecord.Field("", text);
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options) => value;
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
@@ -203,6 +215,7 @@ namespace UnityEngine
         public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, Math.Max(width, 400f), height);
         public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, maxWidth, minHeight);
         public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count);
+        public static Rect GetAspectRect(float aspect, params GUILayoutOption[] options) => GUIRecord.Line(GUIRecord.Screen.Count, 400f, 400f / aspect);
     }
 
     public static class GUIUtility
@@ -211,6 +224,7 @@ namespace UnityEngine
 
         // Plain: the id of a control is its hint, so that its state object lasts from one GUI pass to the next.
         public static int GetControlID(int hint, FocusType focus) => hint;
+        public static int GetControlID(FocusType focus) => 0;
 
         public static object GetStateObject(Type t, int controlID)
         {
@@ -223,9 +237,9 @@ namespace UnityEngine
 
     public enum FocusType { Keyboard = 1, Passive = 2 }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+    public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, KeypadEnter = 271, UpArrow = 273, DownArrow = 274 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12, MouseEnterWindow = 20, MouseLeaveWindow = 21 }
 
     // The event of the GUI pass: a Repaint unless the host's click or the host itself sets another.
     public sealed class Event
@@ -290,6 +304,7 @@ namespace UnityEngine
         public ImagePosition imagePosition { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyleState hover { get; set; } = new GUIStyleState();
+        public GUIStyleState active { get; set; } = new GUIStyleState();
 
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
@@ -312,6 +327,7 @@ namespace UnityEngine
             imagePosition = other.imagePosition;
             normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
             hover = new GUIStyleState { background = other.hover.background, textColor = other.hover.textColor };
+            active = new GUIStyleState { background = other.active.background, textColor = other.active.textColor };
         }
 
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) => GUIRecord.Hit(content?.text, position);
