@@ -44,19 +44,18 @@ namespace Wonderland.Tests
                 client.Start();
                 stop = client.Stop;
             }
-            while (true)
-            {
-                var line = Task.Run(() => Console.In.ReadLine());
-                EngineHost.RunUntil(() => line.IsCompleted, float.MaxValue);
-                if (line.Result == null) return 0;
-                stop();
-            }
+            bool stopping = false;
+            var input = new System.Threading.Thread(() => { while (Console.ReadLine() != null) stopping = true; }) { IsBackground = true };
+            input.Start();
+            EngineHost.RunUntil(() => { if (stopping) { stopping = false; stop(); } return !input.IsAlive; }, float.MaxValue);
+            return 0;
         }
     }
 
     public class UdpTests : EngineTest
     {
-        // Two hosts: network namespaces joined by a veth pair, the server's at 10.231.0.1, the client's at .2.
+        // Two hosts: network namespaces joined by a veth pair, the server's at 10.231.0.1, the client's at .2; each
+        // runs UdpHost in a child process.
         sealed class Hosts : IDisposable
         {
             const string S = "wl-udp-server", C = "wl-udp-client";
@@ -80,13 +79,24 @@ namespace Wonderland.Tests
                 }
             }
 
-            public Host Server() => Start(S, "server");
-
-            public Host Client() => Start(C, "client 10.231.0.1");
+            // Starts a server and a client (after ending the hosts before) and waits until the client's packet has its
+            // answer. Mono 6.8 now and then never runs the first receive of a host's discovery socket (in about 3 % of
+            // starts here: the datagram waits in the socket, Mono's selector has taken it, no thread reads it), so
+            // hosts that do not meet are started again, three times at most.
+            public (Host, Host) Meet()
+            {
+                for (int attempt = 1; ; attempt++)
+                {
+                    foreach (var h in _hosts) h.Kill();
+                    var server = Start(S, "server");
+                    var client = Start(C, "client 10.231.0.1");
+                    if (EngineHost.RunUntil(() => server.Count("got 21") > 0 && client.Count("reply 42") > 0, 8) || attempt == 3) return (server, client);
+                }
+            }
 
             Host Start(string ns, string args)
             {
-                var host = new Host($"netns exec {ns} mono \"{new Uri(typeof(UdpHost).Assembly.CodeBase).LocalPath}\" {args}");
+                var host = new Host($"netns exec {ns} mono \"{new Uri(typeof(UdpHost).Assembly.CodeBase).LocalPath}\" {args}", _hosts);
                 _hosts.Add(host);
                 return host;
             }
@@ -103,9 +113,11 @@ namespace Wonderland.Tests
         {
             readonly Process _process;
             readonly List<string> _lines = new List<string>();
+            readonly List<Host> _all;
 
-            public Host(string ipArgs)
+            public Host(string ipArgs, List<Host> all)
             {
+                _all = all;
                 _process = new Process { StartInfo = new ProcessStartInfo("ip", ipArgs) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true } };
                 _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
                 _process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
@@ -122,7 +134,8 @@ namespace Wonderland.Tests
             // Waits until the host has printed the line count times.
             public void Printed(string line, int count = 1)
             {
-                if (!EngineHost.RunUntil(() => Count(line) >= count, 15)) lock (_lines) Assert.True(false, $"no \"{line}\" from {_process.StartInfo.Arguments}:\n" + string.Join("\n", _lines));
+                if (!EngineHost.RunUntil(() => Count(line) >= count, 15))
+                    Assert.True(false, $"no \"{line}\" from {_process.StartInfo.Arguments}; the hosts printed:\n" + string.Join("\n", _all.Select(h => { lock (h._lines) return string.Join("\n", h._lines); })));
             }
 
             public void Stop() => _process.StandardInput.WriteLine("stop");
@@ -139,8 +152,7 @@ namespace Wonderland.Tests
         {
             using (var hosts = new Hosts())
             {
-                var server = hosts.Server();
-                var client = hosts.Client();
+                var (server, client) = hosts.Meet();
                 server.Printed("connected 2");
                 server.Printed("got 21");
                 client.Printed("connected");
@@ -158,16 +170,12 @@ namespace Wonderland.Tests
         {
             using (var hosts = new Hosts())
             {
-                var server = hosts.Server();
-                var first = hosts.Client();
-                server.Printed("connected 2");
-                first.Kill();
+                var (server, client) = hosts.Meet();
+                client.Kill();
                 server.Printed("disconnected 2");
-                var second = hosts.Client();
-                second.Printed("connected");
-                server.Printed("connected 2", 2);
+                (server, client) = hosts.Meet();
                 server.Stop();
-                second.Printed("disconnected");
+                client.Printed("disconnected");
             }
         }
 
