@@ -296,7 +296,7 @@ namespace Wonderland.Tests
             const string menu = "Wonderland/AssetBundles/";
             EditorPrefs.SetBool(SimulateKey, true);
             EditorApplication.ExecuteMenuItem(menu + "Simulation Mode");
-            Assert.True(Menu.GetChecked(menu + "Simulation Mode"));
+            Assert.True(UnityEditor.Menu.GetChecked(menu + "Simulation Mode"));
             Assert.False(AssetBundles.Simulate);
 
             Run(AssetBundles.Init(Set));
@@ -313,7 +313,7 @@ namespace Wonderland.Tests
             EditorApplication.ExecuteMenuItem(menu + "Clear Cache");
             Assert.False(Directory.Exists(cache));
             EditorApplication.ExecuteMenuItem(menu + "Simulation Mode");
-            Assert.False(Menu.GetChecked(menu + "Simulation Mode"));
+            Assert.False(UnityEditor.Menu.GetChecked(menu + "Simulation Mode"));
             Assert.True(AssetBundles.Simulate);
         }
 

@@ -42,18 +42,6 @@ namespace Wonderland.Tests
 
     public class EditorToolsTests : EngineTest
     {
-        static void Menu(string path)
-        {
-            Assert.True(EditorApplication.ExecuteMenuItem(path));
-            EditorHost.Frame();
-        }
-
-        static void ClickFrame(string label)
-        {
-            EditorHost.Click(label);
-            EditorHost.Frame();
-        }
-
         static void Inspect(Editor editor, string click = null)
         {
             if (click != null) EditorHost.Click(click);

@@ -42,6 +42,19 @@ namespace Wonderland.Tests
 
         protected static void Until(Func<bool> done, float seconds = 5f) => Assert.True(EngineHost.RunUntil(done, seconds), "timed out");
 
+        // Runs a menu item (it must exist), or clicks a control, then one editor frame.
+        protected static void Menu(string path)
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem(path));
+            EditorHost.Frame();
+        }
+
+        protected static void ClickFrame(string label)
+        {
+            EditorHost.Click(label);
+            EditorHost.Frame();
+        }
+
         // Runs frames until the task is over (its continuations resume on the main thread, as in Unity).
         protected static T Done<T>(System.Threading.Tasks.Task<T> task)
         {

@@ -326,7 +326,7 @@ namespace Wonderland.Tests
             var start = File.ReadAllLines(asset);
             Logs.Clear();
             EditorApplication.ExecuteMenuItem(joy0);
-            Assert.False(Menu.GetChecked(joy0));
+            Assert.False(UnityEditor.Menu.GetChecked(joy0));
             var lines = File.ReadAllLines(asset);
             Assert.Equal(start.Length + 32, lines.Length);
             Assert.Equal(new[] { "  - serializedVersion: 3", "    m_Name: Joy0Y" }, lines.Skip(start.Length + 16).Take(2));
@@ -335,7 +335,7 @@ namespace Wonderland.Tests
             Assert.Equal("    joyNum : 16", File.ReadAllLines(asset).Last());
 
             EditorApplication.ExecuteMenuItem(joy0);
-            Assert.True(Menu.GetChecked(joy0));
+            Assert.True(UnityEditor.Menu.GetChecked(joy0));
             Assert.Equal(start.Length + 32, File.ReadAllLines(asset).Length);
             Assert.Contains("    m_Name: Joy15X", File.ReadAllLines(asset));
             EditorApplication.ExecuteMenuItem("Wonderland/InputManager/Add All Joysticks");

@@ -21,18 +21,6 @@ namespace Wonderland.Tests
             NetWindowDashboard.ConfigsInitializer();
         }
 
-        static void Menu(string path)
-        {
-            Assert.True(EditorApplication.ExecuteMenuItem(path));
-            EditorHost.Frame();
-        }
-
-        static void ClickFrame(string label)
-        {
-            EditorHost.Click(label);
-            EditorHost.Frame();
-        }
-
         static object Settings() => (PlayerSettings.GetScriptingDefineSymbolsForGroup(BuildTargetGroup.Standalone), PlayerSettings.runInBackground,
             PlayerSettings.defaultScreenWidth, PlayerSettings.fullScreenMode, PlayerSettings.resizableWindow, PlayerSettings.forceSingleInstance,
             PlayerSettings.allowFullscreenSwitch, PlayerSettings.GetManagedStrippingLevel(BuildTargetGroup.Standalone),
