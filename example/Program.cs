@@ -1,5 +1,5 @@
 // The host's part: a console program that loads the editor, then takes its arguments in order
-// (add:OBJECT/PATH:TYPE, play:FRAMES, menu:PATH, inspect:OBJECT/PATH, click:LABEL, tick).
+// (add:OBJECT/PATH:TYPE, play:FRAMES, menu:PATH, inspect:OBJECT/PATH, click:LABEL, type:LABEL=VALUE, tick).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,6 +54,10 @@ static class Program
                     break;
                 case "click":
                     EditorHost.Click(value);
+                    break;
+                case "type":
+                    int eq = value.IndexOf('=');
+                    EditorHost.Type(value.Substring(0, Math.Max(eq, 0)), value.Substring(eq + 1));
                     break;
                 case "tick":
                     Tick();

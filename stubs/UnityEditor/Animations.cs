@@ -1,6 +1,7 @@
 // Stand-in for Unity's editor animation types: AnimFloat (the animation of a value is drawing work, so the value
 // is at its target as soon as the target is set) and the AnimatorController asset as plain data (layers, their
-// state machines' states, parameters).
+// state machines' states, parameters; its clips are those its states play).
+using System.Linq;
 using UnityEngine;
 
 namespace UnityEditor.AnimatedValues
@@ -24,6 +25,8 @@ namespace UnityEditor.Animations
     {
         public AnimatorControllerLayer[] layers { get; set; } = new AnimatorControllerLayer[0];
         public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
+
+        public override AnimationClip[] animationClips => layers.SelectMany(l => l.stateMachine.states).Select(s => s.state?.motion).OfType<AnimationClip>().Distinct().ToArray();
 
         internal override string LayerName(int index) => index >= 0 && index < layers.Length ? layers[index].name : "";
     }

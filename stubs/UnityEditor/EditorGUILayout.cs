@@ -1,5 +1,6 @@
 // Stand-in for Unity's EditorGUILayout/EditorGUI/EditorStyles: fields record "label: value" in the GUI pass and
-// return the value they were given (a toggle or foldout flips when the host clicks its label).
+// return the value they were given (a toggle or foldout flips when the host clicks its label, a field takes what the
+// host types in it).
 using System;
 using System.Linq;
 using UnityEngine;
@@ -60,6 +61,7 @@ namespace UnityEditor
 
         public static Object ObjectField(string label, Object obj, Type objType, bool allowSceneObjects, params GUILayoutOption[] options)
         {
+            if (GUIRecord.Typed(label, obj ? obj.name : "None", out var path)) obj = AssetDatabase.LoadAssetAtPath(path, objType);
             GUIRecord.Field(label, obj ? obj.name : "None");
             return obj;
         }
@@ -105,7 +107,8 @@ namespace UnityEditor
                         foreach (var c in property.Children()) PropertyField(c, null, true);
                     return true;
                 default:
-                    GUIRecord.Field(text, property.boxedValue);
+                    var value = GUIRecord.Field(text, property.boxedValue);
+                    if (!Equals(value, property.boxedValue)) property.boxedValue = value;
                     return false;
             }
         }
@@ -176,11 +179,7 @@ namespace UnityEditor
 
         public static void EndProperty() { }
 
-        public static Object ObjectField(Rect position, Object obj, Type objType, bool allowSceneObjects)
-        {
-            GUIRecord.Field("", obj ? obj.name : "None");
-            return obj;
-        }
+        public static Object ObjectField(Rect position, Object obj, Type objType, bool allowSceneObjects) => EditorGUILayout.ObjectField("", obj, objType, allowSceneObjects);
 
         public static void LabelField(Rect position, string label, GUIStyle style) => GUIRecord.Text(label);
 
@@ -188,7 +187,7 @@ namespace UnityEditor
 
         public static void DrawPreviewTexture(Rect position, Texture image, Material mat = null, ScaleMode scaleMode = ScaleMode.StretchToFill) { }
 
-        // Unity's internal search box: a text field the host cannot type in.
+        // Unity's internal search box: a text field labelled "Search".
         internal static string SearchField(Rect position, string text) => GUIRecord.Field("Search", text ?? "");
 
         public static void BeginChangeCheck()

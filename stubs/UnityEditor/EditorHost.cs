@@ -58,5 +58,12 @@ namespace UnityEditor
             GUIRecord.PendingClick = nth ? label.Substring(0, i) : label;
             GUIRecord.PendingSkip = nth ? n - 1 : 0;
         }
+
+        // The user types: the next field drawn with this label (an unlabelled one: the field showing this text)
+        // returns the text converted to its type (an object field: the asset at that path), and GUI.changed is set.
+        public static void Type(string label, string text)
+        {
+            GUIRecord.PendingTypes[label.Trim()] = text;
+        }
     }
 }

@@ -14,12 +14,6 @@ namespace UnityEngine
 
         public Transform transform => m_gameObject?.transform;
 
-        public new string name
-        {
-            get => m_gameObject != null ? m_gameObject.name : base.name;
-            set { if (m_gameObject != null) m_gameObject.name = value; else base.name = value; }
-        }
-
         public string tag
         {
             get => gameObject.tag;

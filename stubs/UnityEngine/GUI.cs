@@ -3,7 +3,8 @@
 // makes the next control with that label report a click (Click("label#N"): the Nth one). A control that the code
 // hit-tests itself (a box, a styled draw) receives that click as a MouseDown Event at its rect, current until the
 // next control is drawn (a click on "LABEL/ENTRY" is a right click there, then a click on ENTRY of the context menu
-// it opens). Layout is plain: each recorded control is one 20-pixel line.
+// it opens). The host's Type(label, text) gives the next field with that label (an unlabelled one: the field showing
+// that label) the typed text, converted to the field's type. Layout is plain: each recorded control is one 20-pixel line.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +15,7 @@ namespace UnityEngine
         internal static readonly List<string> Screen = new List<string>();
         internal static string PendingClick;
         internal static int PendingSkip;
+        internal static readonly Dictionary<string, string> PendingTypes = new Dictionary<string, string>();
 
         static Event s_clickEvent;
 
@@ -63,8 +65,24 @@ namespace UnityEngine
             return value;
         }
 
+        // Whether the host typed into this field (its label, or the text it shows when unlabelled); the typed text is out.
+        internal static bool Typed(string label, object shown, out string text)
+        {
+            var key = (string.IsNullOrEmpty(label) ? Convert.ToString(shown) : label)?.Trim();
+            text = null;
+            if (key == null || !GUI.enabled || !PendingTypes.TryGetValue(key, out text)) return false;
+            PendingTypes.Remove(key);
+            GUI.changed = true;
+            return true;
+        }
+
         internal static T Field<T>(string label, T value)
         {
+            if (Typed(label, value, out var typed))
+            {
+                var type = typeof(T) == typeof(object) && value != null ? value.GetType() : typeof(T);
+                value = (T)(type == typeof(string) ? typed : type.IsEnum ? Enum.Parse(type, typed) : Convert.ChangeType(typed, type, System.Globalization.CultureInfo.InvariantCulture));
+            }
             Text(string.IsNullOrEmpty(label) ? Convert.ToString(value) : label + ": " + value);
             return value;
         }

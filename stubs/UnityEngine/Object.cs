@@ -31,10 +31,11 @@ namespace UnityEngine
             }
         }
 
+        // A component's name is its GameObject's.
         public string name
         {
-            get => m_name;
-            set => m_name = value ?? "";
+            get => this is Component c && c.m_gameObject != null ? c.m_gameObject.name : m_name;
+            set { if (this is Component c && c.m_gameObject != null) c.m_gameObject.name = value; else m_name = value ?? ""; }
         }
 
         public HideFlags hideFlags { get; set; }

@@ -329,9 +329,10 @@ namespace Wonderland.Tests
             Asset("Assets/Game/Rock.prefab", "env");
             Asset("Assets/Game/Free.png", "");
             var level = new GameObject("Level").AddComponent<Level>();
-            level.Prop.Path = "Assets/Game/Rock.prefab";
-            level.Loose.Path = "Assets/Game/Free.png";
             var editor = UnityEditor.Editor.CreateEditor(level);
+            EditorHost.Type("None", "Assets/Game/Rock.prefab");
+            editor.OnInspectorGUI();
+            EditorHost.Type("None", "Assets/Game/Free.png");
             editor.OnInspectorGUI();
             UnityEngine.Object.DestroyImmediate(editor);
             Assert.Equal(new[] { "Assets/Game/Rock.prefab", "env", "Rock" }, new[] { level.Prop.Path, level.Prop.Bundle, level.Prop.Asset });

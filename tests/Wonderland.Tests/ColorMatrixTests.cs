@@ -337,10 +337,12 @@ namespace Wonderland.Tests
 
             Pass(editor, "Matrix/Rename");
             Assert.Contains("Rename: ", EditorHost.Screen);
+            EditorHost.Type("Rename", "Sky");
             Pass(editor, "Apply");
             Pass(editor);
-            Assert.DoesNotContain("Rename: ", EditorHost.Screen);
-            Pass(editor, "Matrix/Remove");
+            Assert.DoesNotContain("Rename: Sky", EditorHost.Screen);
+            Assert.Contains(" Sky", EditorHost.Screen);
+            Pass(editor, "Sky/Remove");
             Pass(editor, "Inherited from Parent");
             Assert.Same(layers[1], go.GetComponent<ColorMatrixElement>());
             Assert.Same(parent.gameObject, Selection.activeGameObject);
@@ -419,9 +421,14 @@ namespace Wonderland.Tests
         public void LayerInspectorSwitchesBetweenLocalAndSharedData()
         {
             var go = new GameObject("Layered");
+            go.AddComponent<SpriteRenderer>();
             go.AddComponent<ColorMatrix>();
             var layer = go.AddComponent<ColorMatrixElement>();
             var editor = Editor.CreateEditor(layer);
+            EditorHost.Type("0", "90");
+            Pass(editor);
+            Frames(1);
+            Assert.Equal(Asset(new Data { HueRotation = 90 }).GenMatrix().Matrix, Matrices(go.transform)[0]);
             Assert.NotNull(layer.MatrixData);
             Pass(editor, "Local Instance");
             Assert.Null(layer.MatrixData);

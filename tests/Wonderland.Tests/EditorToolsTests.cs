@@ -62,6 +62,7 @@ namespace Wonderland.Tests
             ConfigurationWindow.SetValue("EdTest", "Flag", false);
             ConfigurationWindow.SetValue("EdTest", "Mode", 1, new[] { "Low", "Mid", "High" });
             ConfigurationWindow.SetValue("EdTest", "Names", new[] { "x", "y" });
+            ConfigurationWindow.SetValue("EdTest", "Lives", 3);
             ReloadConfs();
             Assert.True(ConfigurationWindow.ValueExists("EdTest", "Mode"));
 
@@ -74,8 +75,12 @@ namespace Wonderland.Tests
 
             ClickFrame("Flag");
             ClickFrame("High");
+            EditorHost.Type("Lives", "5");
+            EditorHost.Type("ScreenshotPath", "Shots/[t].png");
             ClickFrame("Add value");
             ReloadConfs();
+            Assert.Equal(5, ConfigurationWindow.GetInt("EdTest", "Lives"));
+            Assert.Equal("Shots/[t].png", ConfigurationWindow.GetString("Common", "ScreenshotPath"));
             Assert.True(ConfigurationWindow.GetBool("EdTest", "Flag"));
             Assert.Equal(2, ConfigurationWindow.GetInt("EdTest", "Mode"));
             Assert.Equal(new[] { "x", "y", "" }, ConfigurationWindow.GetStrings("EdTest", "Names"));
@@ -259,6 +264,11 @@ namespace Wonderland.Tests
             Inspect(editor, "System.Int32");
             EditorHost.Frame();
             Assert.Contains("GameObject", EditorHost.Screen);
+            EditorHost.Type("Search", "GameObj");
+            EditorHost.Frame();
+            Assert.Equal(new[] { "Search: GameObj", "Search", "UnityEngine.GameObject" }, EditorHost.Screen.Take(3));
+            Assert.All(EditorHost.Screen.Skip(2), l => Assert.Contains("GameObj", l));
+            EditorHost.Type("Search", "");
             ClickFrame("Null");
             Assert.Null(holder.Any.Type);
             Object.DestroyImmediate(editor);
@@ -269,7 +279,7 @@ namespace Wonderland.Tests
         {
             var go = new GameObject("Anim");
             var machine = new AnimatorStateMachine();
-            var clip = new AnimationClip { name = "run" };
+            var clip = new AnimationClip { name = "run", length = 4f };
             var states = new[] { new AnimatorState { name = "Idle" }, new AnimatorState { name = "Run", motion = clip } };
             machine.states = states.Select(st => new ChildAnimatorState { state = st }).ToArray();
             var controller = new AnimatorController { layers = new[] { new AnimatorControllerLayer { name = "Base Layer", stateMachine = machine } } };
@@ -285,6 +295,7 @@ namespace Wonderland.Tests
             Assert.Equal(new[] { "[x] 2 States", "[0] Base Layer", "[0] Idle", "[1] Run (run)" }, EditorHost.Screen.Skip(2).Take(4));
             Assert.True(animator.HasState("Run"));
             Assert.Equal("run", animator.GetStateInfos("Run").AnimationName);
+            Assert.Equal(4f, animator.GetStateDuration("Run"));
             Assert.True(animator.HasParameter("Speed"));
             Assert.False(animator.HasState("Jump"));
 

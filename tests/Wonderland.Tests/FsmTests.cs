@@ -64,6 +64,7 @@ namespace Wonderland.Tests
             Frames(2);
 
             Editor.CreateEditor(machine).OnInspectorGUI();
+            Assert.Contains("First State: Idle", EditorHost.Screen);
             Assert.Contains("Last State: None", EditorHost.Screen);
             Assert.Contains("Current State: Idle", EditorHost.Screen);
         }

@@ -235,6 +235,9 @@ namespace Wonderland.Tests
             Assert.Equal(new[] { "Owner: None", "[ ] Stat list", "[ ] Aspect list", "Stats", " Health (int) : 10 -> 30" }, Inspect(editor));
             Assert.Equal(HideFlags.HideInHierarchy | HideFlags.HideInInspector, health.hideFlags);
             Assert.Equal(new[] { "Value: 10", "Add", "+ 5", "Mult", "x 2" }, Inspect(editor, "Health (int) : 10 -> 30").Skip(5));
+            EditorHost.Type("Value", "7");
+            Inspect(editor);
+            Assert.Contains(" Health (int) : 7 -> 24", Inspect(editor));
 
             Assert.Equal(new[] { "[x] Stat list", "[ Add HealthMaxStat (Default)]", "[ Add VelocityStat (Default)]" }, Inspect(editor, "Stat list").Skip(1).Take(3));
             Inspect(editor, "Add VelocityStat (Default)");
