@@ -173,6 +173,34 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void LoadsAndReleasesOfIndirectDependenciesBalance()
+        {
+            var root = Set;
+            var manifest = Path.Combine(root, P, P); // extra -> env -> common
+            File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("\"a1\"", "\"a1\", \"dependencies\": [\"env\"]"));
+            Run(AssetBundles.Init(root));
+            AssetBundles.BundleAccessDuration = 0;
+            Run(AssetBundles.LoadBundle("env"));
+            Run(AssetBundles.LoadBundle("extra"));
+            AssetBundles.UnloadBundle("env");
+            AssetBundles.UnloadBundle("extra");
+            Until(() => Logs.Any(l => l.StartsWith("Unload bundle common")), 6);
+        }
+
+        [Fact]
+        public void AFailedLoadLeavesNothingBehind()
+        {
+            var root = Set;
+            var env = Path.Combine(root, P, "env");
+            File.Move(env, env + ".away");
+            Run(AssetBundles.Init(root));
+            for (int i = 0; i < 2; i++)
+                Assert.Contains("WebRequest error", Assert.ThrowsAny<Exception>(() => Done(AssetBundles.LoadAsset<GameObject>("env", "Rock"))).Message);
+            File.Move(env + ".away", env);
+            Assert.Equal("Rock", Done(AssetBundles.LoadAsset<GameObject>("env", "Rock")).name);
+        }
+
+        [Fact]
         public void ErrorsAreReported()
         {
             Assert.Contains("Not initialized", Assert.ThrowsAny<Exception>(() => AssetBundles.CheckIfBundlesOutdated()).Message);

@@ -62,6 +62,7 @@ namespace Wonderland.Tests
             var c = root.GetOrCreateChild("a/b/c");
             Assert.Equal("Root/a/b/c", string.Join("/", new[] { c, c.parent, c.parent.parent, root.transform }.Reverse().Select(t => t.name)));
             Assert.Same(c, root.GetOrCreateChild("a/b/c"));
+            Assert.Same(c.parent.parent, root.GetOrCreateChild("a/w").parent);
             Assert.Same(c, root.transform.Find("c", true));
 
             root.AddComponent<Mark>().Id = 1;
@@ -97,6 +98,11 @@ namespace Wonderland.Tests
             var linear = Done(tex.Scale(4, 1, ETexture2DScale.Linear));
             Assert.Equal(new[] { 0, 0, 0, 0.5 }, linear.GetPixels().Select(p => System.Math.Round(p.r, 2)));
             Assert.Equal(tex.GetPixels(), Done(tex.Scale()).GetPixels());
+            // Each row starts on its own first pixel ([B W / R G] to 4x4: rows 2 and 3 start B B B).
+            tex = new Texture2D(2, 2, TextureFormat.RGBAFloat, false);
+            tex.SetPixels(new[] { Color.red, Color.green, Color.black, Color.white });
+            var px = Done(tex.Scale(4, 4, ETexture2DScale.Linear)).GetPixels();
+            Assert.Equal(new[] { Color.red, Color.black, Color.black, Color.black }, new[] { px[0], px[8], px[9], px[12] });
         }
 
         [Fact]

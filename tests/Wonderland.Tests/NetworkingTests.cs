@@ -367,6 +367,32 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void OnlyAcceptedPeersLeaveThePeerCount()
+        {
+            Play();
+            var statsOn = Peer.__statsInjection;
+            Peer.__statsInjection = true;
+            try
+            {
+                int port = FreePort();
+                var serverCloud = new Cloud();
+                var clientCloud = new Cloud();
+                var server = serverCloud.CreatePeer(port);
+                var unknowns = new List<Peer>();
+                serverCloud.OnUnknownPeerConnected += (peer, config) => { unknowns.Add(peer); if (unknowns.Count == 2) peer.Reject(); else peer.Accept(); };
+                for (int i = 0; i < 3; i++)
+                {
+                    var client = clientCloud.CreatePeer("127.0.0.1", port);
+                    Pump(() => client.IsCompleted, serverCloud, clientCloud);
+                }
+                unknowns[1].Disconnect();
+                Assert.Equal(2, server.SocketStats.GetCurrentPeerNumber());
+                Close(serverCloud, clientCloud);
+            }
+            finally { Peer.__statsInjection = statsOn; }
+        }
+
+        [Fact]
         public void PeersCountTrafficWhenStatsAreOn()
         {
             Play();

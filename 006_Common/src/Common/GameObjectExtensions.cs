@@ -131,7 +131,7 @@ namespace EVLETEC.Wonderland
                     return null;
                 else
                 {
-                    child = new GameObject( names[ 0 ] ).transform;
+                    child = go.transform.Find( names[ 0 ] ) ?? new GameObject( names[ 0 ] ).transform;
                     child.SetParent( go.transform );
                     if ( names.Count == 1 )
                         return child;

@@ -50,7 +50,7 @@ namespace EVLETEC.Wonderland
                     {
                         int     newWy = y * width;
                         int     origWy = Mathf.FloorToInt(( float )y * hratio) * w1;
-                        int     prevSample = 0;
+                        int     prevSample = origWy;
                         for (int x = 0; x < width; x++)
                         {
                             int origX = Mathf.FloorToInt(( float ) x * wratio);

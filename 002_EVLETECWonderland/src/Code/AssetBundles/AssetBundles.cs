@@ -213,7 +213,7 @@ namespace EVLETEC.Wonderland
                 //   LoadedBundle.IsWaitingForDependencies is used to tell if LoadBundle() has been called and is still running.
                 var bundlesToLoad = new[] { bundleName }.Concat(dependencies.Where(m => !_loadedBundles.ContainsKey(m))).ToList();
                 bundlesToLoad.ForEach(b => _loadedBundles.Add(b, new LoadedBundle()));
-                new[] { bundleName }.Concat(dependencies).ToList().ForEach(b => _loadedBundles[b].RefCount++);
+                new[] { bundleName }.Concat(bundlesToLoad.SelectMany(b => _manifest.GetDirectDependencies(b))).ToList().ForEach(b => _loadedBundles[b].RefCount++);
 
                 Debug.LogFormat("[AssetManager] Loading bundle: <b>{0}</b>", bundleName);
                 Debug.LogFormat("[AssetManager] All dependencies: [{0}]", string.Join(", ", dependencies));
@@ -236,7 +236,7 @@ namespace EVLETEC.Wonderland
                 catch
                 {
                     Debug.LogFormat("[AssetBundles] Error while loading bundle <b>{0}</b>.", bundleName);
-                    UnloadBundle(bundleName);
+                    bundlesToLoad.ForEach(b => UnloadBundleInternal(b));
                     throw;
                 }
             }

@@ -384,7 +384,7 @@ namespace EVLETEC.Wonderland.Networking
             if (_stopped) return;
             _stopped = true;
 
-            if (__statsInjection && Cloud.Server != null)
+            if (__statsInjection && Cloud.Server != null && IsUnknown && IsAccepted)
                 Cloud.Server.SocketStats.PeerLeave();
             // Remove network handlers
             Cloud.Networks.ForEach(n => n.RemoveHandlers(this));
