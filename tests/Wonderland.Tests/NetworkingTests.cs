@@ -284,6 +284,53 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void WebOnlyServerAndWebClientExchangeSeveralMessagesAndClose()
+        {
+            Play();
+            int wport = FreePort();
+            var server = new TcpServer(-1, wport);
+            var received = new List<(int, string)>();
+            server.Listen((uid, data) => received.Add((uid, UnityBitConverter.ToString(data, 0))));
+            var client = new WebTcpClient("127.0.0.1", wport);
+            var got = new List<string>();
+            client.Listen(data => got.Add(UnityBitConverter.ToString(data, 0)));
+            Assert.True(Done(client.Connect()));
+            var words = Enumerable.Range(0, 20).Select(i => "m" + i).ToArray();
+            foreach (var w in words) client.Send(UnityBitConverter.GetBytes(w));
+            Until(() => { client.Update(); server.Update(); return received.Count == 20; }, 2);
+            int session = received[0].Item1;
+            foreach (var w in words) server.Send(session, UnityBitConverter.GetBytes(w));
+            Until(() => { client.Update(); server.Update(); return got.Count == 20; }, 2);
+            Assert.Equal(words, received.Select(r => r.Item2));
+            Assert.Equal(words, got);
+            client.Close(); // the session ends: its pings stop, the server's read thread notices
+            Until(() => !server.IsClientConnected(session), 10);
+            server.Close();
+            Stopped(server);
+        }
+
+        [Fact]
+        public void IdleWebClientDoesNotDelayTcpClient()
+        {
+            Play();
+            int port = FreePort(), wport = FreePort();
+            var server = new TcpServer(port, wport);
+            var received = new List<(int, string)>();
+            server.Listen((uid, data) => received.Add((uid, UnityBitConverter.ToString(data, 0))));
+            var web = new WebTcpClient("127.0.0.1", wport);
+            Assert.True(Done(web.Connect())); // then idle: never updated, it sends nothing
+            var client = new TcpClient("127.0.0.1", port);
+            Connect(server, client, received);
+            foreach (var w in new[] { "a", "b", "c" }) client.Send(UnityBitConverter.GetBytes(w));
+            Until(() => { client.Update(); server.Update(); return received.Count == 4; }, 1);
+            Assert.Equal(new[] { "hello", "a", "b", "c" }, received.Select(r => r.Item2));
+            client.Close();
+            web.Close();
+            server.Close();
+            Stopped(server);
+        }
+
+        [Fact]
         public void CloudsAdmitPeersAnswerRequestsAndBroadcast()
         {
             Play();

@@ -140,9 +140,10 @@ namespace EVLETEC.Wonderland.Networking
         {
             if (!IsConnected) return;
             IsConnected = false;
-            if (_acceptThread != null)
+            if (_readThread != null)
             {
-                _acceptThread.Abort();
+                _acceptThread?.Abort();
+                _wacceptThread?.Abort();
                 _readThread.Abort();
             }
             if (_server != null)

@@ -119,7 +119,7 @@ namespace EVLETEC.Wonderland.Networking
                 maskCount = (buf[2] << 8) | buf[3];
                 index = 4;
             }
-            if (fin)
+            if (fin && buf.Length >= index + 4 + maskCount)
             {
                 byte[] message = new byte[maskCount];
 
@@ -136,6 +136,7 @@ namespace EVLETEC.Wonderland.Networking
                 {
                     message[i] = (byte)(buf[index + i] ^ mask[i % 4]);
                 }
+                _moreData = buf.Skip(index + maskCount).ToArray();
 
                 return message;
             }
@@ -165,34 +166,24 @@ namespace EVLETEC.Wonderland.Networking
                 return;
             }
 
-            while (!ns.DataAvailable)
+            if (!ns.DataAvailable)
             {
-                if (Closed)
-                {
-                    return;
-                }
-            }
-            while (_client.Available < 3)
-            {
-                if (Closed)
-                {
-                    return;
-                }
+                return;
             }
 
             rec = new byte[_client.Available];
             ns.Read(rec, 0, rec.Length);
             CloseTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + _sessionTimeout;
 
-            rec = Decode(rec);
-            if (rec != null)
+            _moreData = _moreData.Concat(rec).ToArray();
+            while (_moreData.Length > 1 && (rec = Decode(_moreData)) != null)
             {
                 if (rec.Length == 4 && UnityBitConverter.ToInt32(rec, 0) == int.MaxValue)
                 {
                     var pong = Encode(UnityBitConverter.GetBytes(int.MaxValue));
                     ns.Write(pong, 0, pong.Length);
                     PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
-                    return;
+                    continue;
                 }
                 lock (this)
                 {
@@ -202,6 +193,7 @@ namespace EVLETEC.Wonderland.Networking
         }
 
         List<byte[]> _messages = new List<byte[]>();
+        byte[] _moreData = new byte[0];
         public void Update(Action<int, byte[]> callback)
         {
             if (ClientClosed)
