@@ -81,7 +81,7 @@ namespace UnityEngine
             if (Typed(label, value, out var typed))
             {
                 var type = typeof(T) == typeof(object) && value != null ? value.GetType() : typeof(T);
-                value = (T)(type == typeof(string) ? typed : type.IsEnum ? Enum.Parse(type, typed) : Convert.ChangeType(typed, type, System.Globalization.CultureInfo.InvariantCulture));
+                value = (T)(type.IsEnum ? Enum.Parse(type, typed) : Convert.ChangeType(typed, type, System.Globalization.CultureInfo.InvariantCulture));
             }
             Text(string.IsNullOrEmpty(label) ? Convert.ToString(value) : label + ": " + value);
             return value;
