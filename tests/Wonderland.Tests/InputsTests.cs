@@ -153,6 +153,14 @@ namespace Wonderland.Tests
             Frames(1);
             Assert.False(joy.Asleep);
             Assert.Equal(new[] { "pressed 3", "released 3", "asleep", "pressed 0", "awake" }, log);
+
+            // Woken by code after sleeping longer than SleepAfter, it stays awake.
+            joy.SleepImmediately();
+            EngineHost.Frame(2f);
+            joy.WakeUp();
+            Frames(1);
+            Assert.False(joy.Asleep);
+            Assert.Equal(new[] { "asleep", "awake" }, log.Skip(5));
         }
 
         [Fact]
@@ -181,6 +189,7 @@ namespace Wonderland.Tests
             kb.KeyboardLayoutReference = KeyboardInfos.KeyboardLayout.AZERTY;
             kb.Arrows(KeyCode.Z, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.Q);
             kb.Keys(KeyCode.A, KeyCode.M);
+            kb.Keys(KeyCode.F); // keys bound later keep the earlier ones
             Key(KeyCode.Q, true);
             Key(KeyCode.W, true);
             kb.Update();

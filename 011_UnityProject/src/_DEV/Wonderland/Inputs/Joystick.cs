@@ -67,7 +67,8 @@ namespace EVLETEC.Wonderland
 
 		public void WakeUp() {
 			if (_ghost) return;
-			_asleep = false;
+			if (_asleep) { _asleep = false; OnWakeUp(); }
+			_lastTime = Time.fixedTime;
 			ShowEvents();
 		}
 

@@ -96,7 +96,7 @@ namespace EVLETEC.Wonderland
 						}
 					}
 					OnControllerRemove(uid, lk.Key);
-					return;
+					break;
 				}
 			}
 			OnControllersUpdate();
@@ -110,9 +110,9 @@ namespace EVLETEC.Wonderland
 			
 			List<int> uidList = new List<int>();
 			for (int i = 0; i <= Controller.GetMaxUniqId(); i++) uidList.Add(i);
-			foreach (var c in _controllers) if(!notAssigned || !c.Value.Enabled) {
+			foreach (var c in _controllers) {
 				uidList.Remove(c.Key);
-				cStrList.Add(c.Key + " ~ " + c.Value.Name);
+				if(!notAssigned || !c.Value.Enabled) cStrList.Add(c.Key + " ~ " + c.Value.Name);
 			}
 			if (uidList.Count > 0) {
 				string removedControllers = "";

@@ -165,7 +165,7 @@ namespace EVLETEC.Wonderland
 		{
 			if(KeyboardInfos.AutoTranslationEnabled && KeyboardLayoutReference != KeyboardInfos.CurrentLayout)
 			{
-				_translates = new Dictionary<UnityEngine.KeyCode, UnityEngine.KeyCode>();
+				if(_translates == null) _translates = _keys.Keys.ToDictionary(k => k);
 				foreach(UnityEngine.KeyCode key in keys)
 				{
 					_keys.Add(KeyboardInfos.TranslateKeyToCurrentLayout(key, KeyboardLayoutReference), false);

@@ -159,7 +159,7 @@ namespace EVLETEC.Wonderland
 				KeyCode.Backslash,
 				KeyCode.BackQuote,
 				KeyCode.M,
-				KeyCode.BackQuote,
+				KeyCode.Exclaim,
 				KeyCode.Slash,
 				KeyCode.Period,
 				KeyCode.Comma
