@@ -153,6 +153,9 @@ namespace UnityEditor.SceneManagement
 
         public static bool MarkSceneDirty(Scene scene) => scene.IsValid();
 
+        // Dirtiness is plain, so no scene waits to be saved and the dialog is not needed.
+        public static bool SaveCurrentModifiedScenesIfUserWantsTo() => true;
+
         // The scene file is the engine's: the opened scene takes that path and name, empty.
         public static Scene OpenScene(string scenePath, OpenSceneMode mode = OpenSceneMode.Single)
         {

@@ -56,7 +56,7 @@ namespace EVLETEC.Wonderland
 			using (new GUILayout.HorizontalScope())
 			{
 				bool open = SceneManager.GetActiveScene().path == path;
-				if(GUILayout.Toggle(open, System.IO.Path.GetFileNameWithoutExtension(path), NetWindow.Link) && !open)
+				if(GUILayout.Toggle(open, System.IO.Path.GetFileNameWithoutExtension(path), NetWindow.Link) && !open && EditorSceneManager.SaveCurrentModifiedScenesIfUserWantsTo())
 				{
 					EditorSceneManager.OpenScene(path);
 				}
