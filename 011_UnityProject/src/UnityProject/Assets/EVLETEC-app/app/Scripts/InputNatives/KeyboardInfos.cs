@@ -159,7 +159,7 @@ namespace EVLETEC.Wonderland
 				KeyCode.Backslash,
 				KeyCode.BackQuote,
 				KeyCode.M,
-				KeyCode.Exclaim,
+				KeyCode.Minus,
 				KeyCode.Slash,
 				KeyCode.Period,
 				KeyCode.Comma
