@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using EVLETEC.Wonderland;
 using UnityEditor;
@@ -52,6 +53,58 @@ namespace Wonderland.Tests
         }
 
         class Unknown : StateBehaviour { }
+
+        class Stuck : StateBehaviour { public override Task Exit() => throw new InvalidOperationException("stuck"); }
+
+        class Gate : StateBehaviour
+        {
+            public TaskCompletionSource<bool> Open = new TaskCompletionSource<bool>();
+            public override Task Enter() => Open.Task;
+        }
+
+        class Machine : StateMachine { public CancellationTokenSource Pending => _pendingTransitionCts; }
+
+        [Fact]
+        public void FailedExitIsLoggedAndLeavesTheStateOff()
+        {
+            var machine = new GameObject("Machine").AddComponent<StateMachine>();
+            var stuck = new GameObject("Stuck").AddComponent<Stuck>();
+            var idle = new GameObject("Idle").AddComponent<Idle>();
+            stuck.transform.SetParent(machine.transform);
+            idle.transform.SetParent(machine.transform);
+            machine.FirstState = stuck;
+            Play();
+            Frames(2);
+            machine.ChangeState(idle);
+            Frames(2);
+            Assert.Same(idle, machine.CurrentState);
+            Assert.False(stuck.gameObject.activeSelf);
+            Assert.Single(Logs, l => l.StartsWith("[Exception]"));
+            Assert.Contains("[Exception] InvalidOperationException: stuck", Logs);
+        }
+
+        [Fact]
+        public void EarlierRequestKeepsTheNewerOnesTokenSource()
+        {
+            var machine = new GameObject("Machine").AddComponent<Machine>();
+            var first = new GameObject("First").AddComponent<Gate>();
+            var second = new GameObject("Second").AddComponent<Gate>();
+            first.transform.SetParent(machine.transform);
+            second.transform.SetParent(machine.transform);
+            Play();
+            var earlier = machine.ChangeState(first);
+            var newer = machine.ChangeState(second);
+            first.Open.SetResult(true);
+            Frames(1);
+            Assert.True(earlier.IsCompleted && !newer.IsCompleted);
+            Assert.NotNull(machine.Pending);
+            Assert.False(machine.Pending.IsCancellationRequested);
+            second.Open.SetResult(true);
+            Frames(1);
+            Assert.True(newer.IsCompleted);
+            Assert.Same(second, machine.CurrentState);
+            Assert.Null(machine.Pending);
+        }
 
         [Fact]
         public void InspectorShowsStatesInPlayMode()

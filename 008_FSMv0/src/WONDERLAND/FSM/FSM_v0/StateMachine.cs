@@ -146,20 +146,23 @@ namespace EVLETEC.Wonderland
                 _pendingTransitionCts.Cancel();
             }
 
+            var cts = new CancellationTokenSource();
+
             try 
             {
-                _pendingTransitionCts = new CancellationTokenSource(); 
+                _pendingTransitionCts = cts; 
                 _pendingTransition = ChangeStateInternal(state, _pendingTransitionCts.Token);
                 await _pendingTransition;
             }
             finally 
             {
-                if (_pendingTransitionCts != null)
-                {
-                    _pendingTransitionCts.Dispose();
-                }
+                cts.Dispose();
 
-                _pendingTransitionCts = null; 
+                //  A newer request owns the field now
+                if (_pendingTransitionCts == cts)
+                {
+                    _pendingTransitionCts = null; 
+                }
             }
         }
 
@@ -202,10 +205,18 @@ namespace EVLETEC.Wonderland
                     Debug.Log("[FSM] Exit " + CurrentState.GetType().Name);
                 }
 
-                await CurrentState.Exit();
+                if (CurrentState != null)
+                {
+                    await CurrentState.Exit();
+                }
+
                 SynchMonoState(CurrentState, false);
             }
-            catch { }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                SynchMonoState(CurrentState, false);
+            }
             finally
             {
                 LastState = CurrentState;
