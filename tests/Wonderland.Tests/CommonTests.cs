@@ -85,6 +85,14 @@ namespace Wonderland.Tests
             try { Assert.Equal(~(1 << 5), root.GetLayerMask()); }
             finally { Physics.IgnoreLayerCollision(4, 5, false); }
             Assert.Equal(-1, root.GetLayerMask2D());
+
+            // In play mode a removed component lives to the frame's end, as Destroy leaves it.
+            Play();
+            var marks = root.GetComponentsInChildren<Mark>(true);
+            Assert.True(root.RemoveComponent<Mark>() && c.parent.RemoveComponents<Mark>());
+            Assert.True(marks.Length == 2 && marks.All(m => m != null));
+            Frames(1);
+            Assert.True(marks.All(m => m == null));
         }
 
         [Fact]

@@ -182,7 +182,7 @@ namespace EVLETEC.Wonderland
             T m = comp.GetComponent<T>();
             if ( m != null)
             {
-                if ( Application.isEditor )
+                if ( Application.isEditor && !Application.isPlaying )
                     UnityEngine.Object.DestroyImmediate( m );
                 else
                     UnityEngine.Object.Destroy( m );
@@ -200,7 +200,7 @@ namespace EVLETEC.Wonderland
         {
             var m = comp.GetComponents<T>().ToList();
             
-            if ( Application.isEditor )
+            if ( Application.isEditor && !Application.isPlaying )
             {
                 foreach( T i in m )
                 {

@@ -205,6 +205,8 @@ namespace EVLETEC.Wonderland
 				return Size.Void;
 			if (type == typeof(bool))
 				return Size.Boolean;
+			if (type == typeof(byte))
+				return Size.Byte;
 			if (type == typeof(char))
 				return Size.Char;
 			if (type == typeof(Int16))

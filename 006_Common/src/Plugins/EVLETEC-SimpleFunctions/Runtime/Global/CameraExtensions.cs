@@ -82,6 +82,7 @@ namespace EVLETEC.Wonderland
 
                 RenderTexture.active = renderTexture;
                 result.ReadPixels(new Rect(0f, 0f, width, height), 0, 0);
+                result.Apply();
                     
                 camera.targetTexture = null;
                 RenderTexture.active = null;
@@ -100,6 +101,7 @@ namespace EVLETEC.Wonderland
                 camera.Render();
                 RenderTexture.active = camera.targetTexture;
                 result.ReadPixels(new Rect(0f, 0f, offscreenTarget.width, offscreenTarget.height), 0, 0);
+                result.Apply();
                 RenderTexture.active = null;
 
                 if (width != offscreenTarget.width || height != offscreenTarget.height)
@@ -143,6 +145,7 @@ namespace EVLETEC.Wonderland
                 result.SetPixels(colorsLayer0);
             }
             
+            result.Apply();
             return result;
         }
     }

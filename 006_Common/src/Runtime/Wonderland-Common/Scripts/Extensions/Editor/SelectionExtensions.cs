@@ -19,7 +19,7 @@ namespace EVLETEC.Wonderland
 
             foreach (var selection in selections)
             {
-                if (selection.GetComponent<T>() is null) continue;
+                if (selection.GetComponent(typeof(T)) == null) continue;
                 return true;
             }
 
