@@ -238,7 +238,7 @@ namespace EVLETEC.Wonderland {
                     ret.Namespace = ret.Namespace.Trim();
                     continue;
                 }
-                if (ret.ClassName.Length == 0 && line.IndexOf("class ") >= 0) {
+                if (ret.ClassName.Length == 0 && line.IndexOf("class ") >= 0 && !line.TrimStart().StartsWith("/") && !line.TrimStart().StartsWith("*")) {
                     classFatLine = line;
                     ret.ClassName = line;
                     ret.ClassName = ret.ClassName.Substring(line.IndexOf("class ") + 6).TrimStart();

@@ -112,7 +112,7 @@ namespace EVLETEC.Wonderland
                                            " because of the following missing dependencies:");
                             remains.ForEach(m =>
                             {
-                                var req = dependencies[m.Value].Select(d => (_initializedModules.Contains(d)
+                                var req = dependencies[m.Value].Select(d => (_initializedModules.Any(d.IsAssignableFrom)
                                                                                 ? "<color=green>"
                                                                                 : "<color=red>") + d.Name + "</color>")
                                     .ToArray();

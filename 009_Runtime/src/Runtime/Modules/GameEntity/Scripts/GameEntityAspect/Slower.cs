@@ -66,7 +66,10 @@ namespace EVLETEC.Wonderland
 
         void OnEnable()
         {
-            foreach(var go in GetComponent<GameEntitySensor>().GameEntitiesInside)
+            GameEntitySensor ges = GetComponent<GameEntitySensor>();
+            if(ges == null) return;
+
+            foreach(var go in ges.GameEntitiesInside)
             {
                 OnGameEntityEnter(go);
             }
