@@ -113,6 +113,7 @@ namespace Wonderland.Tests
         {
             var root = Set;
             var url = new Uri(root).AbsoluteUri;
+            Assert.Equal(new Uri(Path.Combine(Application.streamingAssetsPath, "Set")).AbsoluteUri, AssetBundlesUtility.GetStreamingFolder("Set"));
             Run(AssetBundles.Init(url));
             Assert.True(AssetBundles.Initialized);
             Assert.Equal(url + "/" + P, AssetBundles.SourceURL);
@@ -188,12 +189,26 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void ConcurrentLoadsWaitForASharedDependency()
+        {
+            var root = Set;
+            var manifest = Path.Combine(root, P, P); // extra -> common, as env
+            File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("\"a1\"", "\"a1\", \"dependencies\": [\"common\"]"));
+            Run(AssetBundles.Init(root));
+            Run(Task.WhenAll(AssetBundles.LoadBundle("env"), AssetBundles.LoadBundle("extra")));
+            Run(AssetBundles.LoadBundle("extra"));
+        }
+
+        [Fact]
         public void AFailedLoadLeavesNothingBehind()
         {
             var root = Set;
             var env = Path.Combine(root, P, "env");
             File.Move(env, env + ".away");
             Run(AssetBundles.Init(root));
+            var first = AssetBundles.LoadBundle("env");
+            Assert.Contains("Error while waiting for bundle env", Assert.ThrowsAny<Exception>(() => Run(AssetBundles.LoadBundle("env"))).Message);
+            Assert.True(first.IsFaulted);
             for (int i = 0; i < 2; i++)
                 Assert.Contains("WebRequest error", Assert.ThrowsAny<Exception>(() => Done(AssetBundles.LoadAsset<GameObject>("env", "Rock"))).Message);
             File.Move(env + ".away", env);
@@ -246,6 +261,27 @@ namespace Wonderland.Tests
             Assert.Contains(ABStandardManager.EEvent.VersionChecking, events);
             Assert.DoesNotContain(ABStandardManager.EEvent.Updating, events);
             Assert.Equal(5, _server.Got("GET").Length);
+        }
+
+        [Fact]
+        public void StandardManagerKeepsTheLocalCopyWhenAnUpdateFails()
+        {
+            var remote = Set;
+            _server = new Server(remote);
+            Assert.Equal(ABStandardManager.EStatus.Ok, Done(ABStandardManager.Init("Bundles", _server.Url)));
+            var env = Path.Combine(Application.streamingAssetsPath, "Bundles", P, "env");
+            var old = File.ReadAllText(env);
+            AssetBundles.Reset();
+
+            // The new env is missing on the server: the old one stays, and the next start fetches it.
+            WriteSet(remote, "e2");
+            File.Delete(Path.Combine(remote, P, "env"));
+            Assert.Equal(ABStandardManager.EStatus.Error, Done(ABStandardManager.Init("Bundles", _server.Url)));
+            Assert.Equal(old, File.ReadAllText(env));
+            WriteSet(remote, "e2");
+            File.AppendAllText(Path.Combine(remote, P, "env"), " ");
+            Assert.Equal(ABStandardManager.EStatus.Ok, Done(ABStandardManager.Init("Bundles", _server.Url)));
+            Assert.Equal(old + " ", File.ReadAllText(env));
         }
 
         [Fact]
@@ -367,6 +403,28 @@ namespace Wonderland.Tests
             Assert.Equal("", level.Loose.Bundle);
             Assert.Contains("env/Rock", EditorHost.Screen);
             Assert.Contains("AssetBundle not found", EditorHost.Screen);
+        }
+
+        [Fact]
+        public void OneAssetFieldDrawerKeepsEachFieldsOwnAsset()
+        {
+            Asset("Assets/Game/Rock.prefab", "env");
+            Asset("Assets/Game/Tree.prefab", "env");
+            var level = new GameObject("Level").AddComponent<Level>();
+            level.Prop.Path = "Assets/Game/Rock.prefab";
+            level.Loose.Path = "Assets/Game/Tree.prefab";
+            var fields = new SerializedObject(level);
+            var drawer = new AssetFieldEditor(); // one drawer for several fields, as Unity's for the elements of a list
+            void Draw(string field) => drawer.OnGUI(new Rect(0, 0, 300, 18), fields.FindProperty(field), new GUIContent(field));
+            Draw("Prop");
+            Draw("Loose");
+            Assert.Equal("Assets/Game/Tree.prefab", level.Loose.Path);
+
+            // A cleared field stays cleared.
+            EditorHost.Type("Rock", "");
+            Draw("Prop");
+            Draw("Prop");
+            Assert.Equal("", level.Prop.Path);
         }
     }
 }

@@ -101,8 +101,9 @@ namespace EVLETEC.Wonderland
 
                 UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Get(System.IO.Path.Combine(Url, AssetBundlesUtility.PlatformName).Replace("\\", "/"));
                 await www.SendWebRequest();
+                byte[] manifestData;
                 if (www.result == UnityEngine.Networking.UnityWebRequest.Result.Success && www.downloadHandler.data.Length > 0)
-                    System.IO.File.WriteAllBytes(System.IO.Path.Combine(this.Path, AssetBundlesUtility.PlatformName), www.downloadHandler.data);
+                    manifestData = www.downloadHandler.data;
                 else
                 {
                     Fatal = true;
@@ -130,13 +131,14 @@ namespace EVLETEC.Wonderland
                     if (!BundleVersionEquals(bundleName))
                     {
 
-                        Debug.Log("Removing " + System.IO.Path.Combine(this.Path, bundleName));
-                        File.Delete(System.IO.Path.Combine(this.Path, bundleName));
-
                         www = UnityEngine.Networking.UnityWebRequest.Get(System.IO.Path.Combine(Url, bundleName).Replace("\\", "/"));
                         await www.SendWebRequest();
                         if (www.result == UnityEngine.Networking.UnityWebRequest.Result.Success && www.downloadHandler.data.Length > 0)
+                        {
+                            Debug.Log("Removing " + System.IO.Path.Combine(this.Path, bundleName));
+                            File.Delete(System.IO.Path.Combine(this.Path, bundleName));
                             System.IO.File.WriteAllBytes(System.IO.Path.Combine(this.Path, bundleName), www.downloadHandler.data);
+                        }
                         else
                         {
                             Fatal = true;
@@ -148,6 +150,8 @@ namespace EVLETEC.Wonderland
                     }
                 }
 
+                // The manifest is saved once every bundle it lists is, so that an update cut short is made again
+                System.IO.File.WriteAllBytes(System.IO.Path.Combine(this.Path, AssetBundlesUtility.PlatformName), manifestData);
                 SetProgress(preprogress2 + 0.39f, EEvent.Downloaded);
                 bundle.Unload(true);
                 Uptodate = true;
@@ -202,6 +206,12 @@ namespace EVLETEC.Wonderland
                 {
                     SetProgress(0.32f, EEvent.Updating);
                     await Update();
+                    if (Fatal)
+                    {
+                        Log(EErr.UpdateFailed, "The update could not be downloaded.");
+                        SetProgress(1.0f, EEvent.FatalError);
+                        return;
+                    }
                     SetProgress(0.9f, EEvent.Updated);
                 }
                 try

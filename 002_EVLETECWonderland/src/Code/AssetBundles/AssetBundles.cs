@@ -232,6 +232,10 @@ namespace EVLETEC.Wonderland
                         foreach (var loadedBundle in bundlesToLoad)
                             _loadedBundles[loadedBundle].IsWaitingForDependencies = !string.IsNullOrEmpty(_manifest.GetAllDependencies(bundleName).FirstOrDefault(b => _loadedBundles[b].Bundle == null));
                     }
+
+                    // Dependencies that concurrent calls are still loading
+                    while (dependencies.Any(b => _loadedBundles[b].Bundle == null)) await Awaiters.NextFrame;
+                    bundlesToLoad.ForEach(b => _loadedBundles[b].IsWaitingForDependencies = false);
                 }
                 catch
                 {
@@ -248,6 +252,7 @@ namespace EVLETEC.Wonderland
                 while (lb.IsWaitingForDependencies)
                 {
                     await Awaiters.NextFrame;
+                    if (!_loadedBundles.ContainsValue(lb)) throw new Exception("Error while waiting for bundle " + bundleName + " to load.");
                 }
                 lb.RefCount++;
             }

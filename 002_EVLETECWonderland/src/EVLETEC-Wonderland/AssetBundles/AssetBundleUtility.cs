@@ -51,7 +51,7 @@ namespace EVLETEC.Wonderland
 
         public static string GetStreamingFolder(string pathInStreamingFolder = "")
         {
-            return $"{Path.Combine("file://", Application.streamingAssetsPath, pathInStreamingFolder)}".Replace("\\", "/");
+            return $"file://{Path.Combine(Application.streamingAssetsPath, pathInStreamingFolder)}".Replace("\\", "/");
         }
     }
 }

@@ -75,8 +75,8 @@ namespace EVLETEC.Wonderland
 
         public override int GetHashCode()
         {
-            var hash = Bundle.GetHashCode() ^ Asset.GetHashCode();
-            if(hash == 0) return Asset.GetHashCode();
+            var hash = (Bundle?.GetHashCode() ?? 0) ^ (Asset?.GetHashCode() ?? 0);
+            if(hash == 0) return Asset?.GetHashCode() ?? 0;
             return hash;
         }
     }

@@ -19,7 +19,7 @@ namespace EVLETEC.Wonderland
         public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
         {
             SerializedProperty scenePathField = property.FindPropertyRelative("Path");
-            if (_cache == null)
+            if (_cache == null || AssetDatabase.GetAssetPath(_cache) != scenePathField.stringValue)
             {
                 _cache = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(scenePathField.stringValue);
             }
