@@ -155,6 +155,10 @@ namespace Wonderland.Tests
             var copy = custom.Clone();
             copy.Data.Matrices[0].Value = 1;
             Assert.False(copy.Equals(custom));
+
+            // An offset goes through the matrix that acts after it: +0.5, then inverted.
+            invert.Mult(light);
+            Near(-0.5f, 0.5f, 0.5f, Apply(invert, Red));
         }
 
         [Fact]
@@ -256,10 +260,11 @@ namespace Wonderland.Tests
             Assert.True(anim.IsActive);
             // Halfway between +1 and the inversion: (1 - 2·0.5)·c + 0.5 + 0.5.
             Near(1, 1, 1, Apply(Matrices(cm)[0], Red));
-            // Past the last key the time loops to the first: 0.8 is a third of the way from 0.6 to 1.2.
-            Near(2 / 3f, 1, 1, Apply(anim.GenerateMatrix(0.8f), Red));
-            // Before the first key, 0.1 is 1.1 of that same loop, 5/6 of the way.
-            Near(5 / 3f, 1, 1, Apply(anim.GenerateMatrix(0.1f), Red));
+            // Past the last key the time loops to the first: 0.8 is a third of the way from 0.6 to 1.2,
+            // so +1/3, then 2/3 of the inversion: (c + 1/3)·(1 - 4/3) + 2/3.
+            Near(2 / 9f, 5 / 9f, 5 / 9f, Apply(anim.GenerateMatrix(0.8f), Red));
+            // Before the first key, 0.1 is 1.1 of that same loop, 5/6 of the way: (c + 5/6)·(1 - 1/3) + 1/6.
+            Near(25 / 18f, 13 / 18f, 13 / 18f, Apply(anim.GenerateMatrix(0.1f), Red));
         }
 
         [Fact]

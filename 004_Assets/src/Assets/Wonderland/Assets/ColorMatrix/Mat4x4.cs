@@ -298,9 +298,9 @@ namespace EVLETEC.Wonderland
                             mat2[j, 1] * mat1[1, i] +
                             mat2[j, 2] * mat1[2, i];
 
-            mat[3, 0] = mat1[3, 0] + mat2[3, 0]; /* translation */
-            mat[3, 1] = mat1[3, 1] + mat2[3, 1]; /* translation */
-            mat[3, 2] = mat1[3, 2] + mat2[3, 2]; /* translation */
+            mat[3, 0] = mat2[3, 0] * mat1[0, 0] + mat2[3, 1] * mat1[1, 0] + mat2[3, 2] * mat1[2, 0] + mat1[3, 0]; /* translation */
+            mat[3, 1] = mat2[3, 0] * mat1[0, 1] + mat2[3, 1] * mat1[1, 1] + mat2[3, 2] * mat1[2, 1] + mat1[3, 1]; /* translation */
+            mat[3, 2] = mat2[3, 0] * mat1[0, 2] + mat2[3, 1] * mat1[1, 2] + mat2[3, 2] * mat1[2, 2] + mat1[3, 2]; /* translation */
 
             if (!withRanges)
             {
