@@ -93,6 +93,14 @@ namespace Wonderland.Tests
             parent.GetComponent<ColorMatrixElement>().Saturation = 1;
             parentCm.UpdateMatrixImmediately();
             Near(0.1f, 1.1f, 0.1f, Apply(Matrices(cm)[1], Red));
+
+            // A child removed while its parent is disabled is no longer updated by the parent.
+            parentCm.enabled = false;
+            Object.DestroyImmediate(cm);
+            parentCm.enabled = true;
+            parent.GetComponent<ColorMatrixElement>().Saturation = 0;
+            parentCm.UpdateMatrixImmediately();
+            Near(0.1f, 1.1f, 0.1f, Apply(Matrices(child.transform)[1], Red));
         }
 
         [Fact]

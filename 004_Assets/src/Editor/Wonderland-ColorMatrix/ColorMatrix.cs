@@ -137,7 +137,7 @@ namespace EVLETEC.Wonderland
             foreach (var plugin in _plugins)
                 plugin.SafeDestroy(false);
 
-            if (_parent != null && _parent.isActiveAndEnabled)
+            if (_parent != null)
             {
                 _parent.OnUpdateMatrix -= UpdateMatrixImmediately;
                 _parent.OnDestroyMatrix -= OnDestroyParentMatrix;
@@ -151,7 +151,7 @@ namespace EVLETEC.Wonderland
             foreach (var plugin in _plugins)
                 plugin.OnDestroyParentColorMatrix();
 
-            if (_parent != null && _parent.isActiveAndEnabled)
+            if (_parent != null && isActiveAndEnabled)
             {
                 _parent.OnUpdateMatrix -= UpdateMatrixImmediately;
                 _parent.OnDestroyMatrix -= OnDestroyParentMatrix;
