@@ -145,6 +145,7 @@ namespace EVLETEC.Wonderland
                 }
             }
 
+            icon.Apply();
             return icon;
         }
 
