@@ -88,6 +88,7 @@ namespace EVLETEC.Wonderland {
 
 			ApplyColorMatrix(Target.GenMatrix());
 
+			Undo.RecordObject(target, "ColorMatrix Changed");
 			EditorGUI.BeginChangeCheck();
 			
 			bool largeDrawer = Screen.width > _largeScreenWidth;
@@ -109,9 +110,7 @@ namespace EVLETEC.Wonderland {
 				}
 			}
 
-			if (EditorGUI.EndChangeCheck()) {
-				Undo.RecordObject(target, "ColorMatrix Changed");
-			}
+			EditorGUI.EndChangeCheck();
 
 			if (!Target.Equals(oldValue)) {
 				OnValueUpdate.Invoke();

@@ -43,6 +43,7 @@ namespace EVLETEC.Wonderland
             Target.IsLocal = EditorGUILayout.Toggle("Local Instance", Target.IsLocal);
             if (oldLocalState != Target.IsLocal)
             {
+                DestroyImmediate(_editor);
                 _editor = null;
 
                 // Switch between local or global state

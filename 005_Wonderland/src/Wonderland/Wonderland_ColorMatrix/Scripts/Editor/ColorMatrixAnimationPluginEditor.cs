@@ -41,6 +41,12 @@ namespace EVLETEC.Wonderland
             _preview = TextureUtility.GetEmbeddedIcon("ColorMatrix_sliderRanges");
         }
 
+        private void OnDestroy()
+        {
+            foreach (var editor in _editors)
+                DestroyImmediate(editor);
+        }
+
         public override void OnInspectorGUI()
         {
             EditorGUI.BeginChangeCheck();
@@ -165,6 +171,7 @@ namespace EVLETEC.Wonderland
                 List<ColorMatrixAnimationPlugin.AnimationKey> keys = Target.AnimationKeyList.ToList();
                 keys.RemoveAt(rm);
                 _expanded.RemoveAt(rm);
+                DestroyImmediate(_editors[rm]);
                 _editors.RemoveAt(rm);
                 Target.AnimationKeyList = keys.ToArray();
                 Target.EditorSetDirty();
