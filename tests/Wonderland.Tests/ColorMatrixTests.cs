@@ -132,6 +132,10 @@ namespace Wonderland.Tests
             Assert.Equal(5f, Block(cm).GetFloat("_MatrixCount"));
             Assert.Equal(new[] { 0f, 1, 2, 3, 4 }, Matrices(cm).Select(x => x.m03));
             Assert.Equal(System.Tuple.Create(false, "Too much Matrices ranges (7 > 5)"), cm.GetStatusString());
+            // A layer of a range already there merges into it and keeps that range.
+            Layer(leaf, 7, data: new Data { Range = new Vector4(4, 0, 0, 50) });
+            cm.EditorUpdate();
+            Assert.Equal(new Vector4(4, 0, 0, 50), Matrices(cm)[4].GetColumn(3));
         }
 
         [Fact]

@@ -308,6 +308,7 @@ namespace EVLETEC.Wonderland
                 if (sub != null)
                 {
                     sub.Mult(cme.Matrix);
+                    sub.Column(3, cme.Matrix.Column(3));
                     foreach (var plugin in _plugins)
                         plugin.AfterLocalUpdate(cme, n, sub);
                 }
@@ -336,6 +337,7 @@ namespace EVLETEC.Wonderland
                     if (sub != null)
                     {
                         sub.Mult(psub);
+                        sub.Column(3, psub.Column(3));
                         foreach (var plugin in _plugins)
                             plugin.AfterUpdate(sub, false);
                     }
