@@ -137,7 +137,7 @@ namespace EVLETEC.Wonderland
             foreach (var plugin in _plugins)
                 plugin.SafeDestroy(false);
 
-            if (_parent != null && _parent.isActiveAndEnabled)
+            if (_parent != null)
             {
                 _parent.OnUpdateMatrix -= UpdateMatrixImmediately;
                 _parent.OnDestroyMatrix -= OnDestroyParentMatrix;
@@ -151,7 +151,7 @@ namespace EVLETEC.Wonderland
             foreach (var plugin in _plugins)
                 plugin.OnDestroyParentColorMatrix();
 
-            if (_parent != null && _parent.isActiveAndEnabled)
+            if (_parent != null && isActiveAndEnabled)
             {
                 _parent.OnUpdateMatrix -= UpdateMatrixImmediately;
                 _parent.OnDestroyMatrix -= OnDestroyParentMatrix;
@@ -308,6 +308,7 @@ namespace EVLETEC.Wonderland
                 if (sub != null)
                 {
                     sub.Mult(cme.Matrix);
+                    sub.Column(3, cme.Matrix.Column(3));
                     foreach (var plugin in _plugins)
                         plugin.AfterLocalUpdate(cme, n, sub);
                 }
@@ -336,6 +337,7 @@ namespace EVLETEC.Wonderland
                     if (sub != null)
                     {
                         sub.Mult(psub);
+                        sub.Column(3, psub.Column(3));
                         foreach (var plugin in _plugins)
                             plugin.AfterUpdate(sub, false);
                     }
