@@ -100,11 +100,17 @@ namespace Wonderland.Tests
             Assert.Equal("b", ConfigurationWindow.GetString("EdTest", "Only"));
             Assert.Equal("dflt", ConfigurationWindow.GetString("EdTest", "Text", "dflt"));
             Assert.Equal(1.5f, ConfigurationWindow.GetFloat("EdTest", "Ratio", 1.5f));
-            Assert.Empty(ConfigurationWindow.GetInts("EdTest", "Ids", new[] { 4 }));
+            Assert.Equal(new[] { 4 }, ConfigurationWindow.GetInts("EdTest", "Ids", new[] { 4 }));
+            Assert.Equal(new[] { "s" }, ConfigurationWindow.GetStrings("EdTest", "Names", new[] { "s" }));
+            Assert.Equal(new[] { 0.5f }, ConfigurationWindow.GetFloats("EdTest", "Ratios", new[] { 0.5f }));
+            Assert.Equal(new[] { true }, ConfigurationWindow.GetBools("EdTest", "Flags", new[] { true }));
             ReloadConfs();
             Assert.Equal("dflt", ConfigurationWindow.GetString("EdTest", "Text", "other"));
-            Assert.True(ConfigurationWindow.ValueExists("EdTest", "Ids"));
+            Assert.Equal(new[] { 4 }, ConfigurationWindow.GetInts("EdTest", "Ids"));
+            ReloadConfs(false);
             ConfigurationWindow.RemoveValue("EdTest", "Ids");
+            Assert.False(ConfigurationWindow.ValueExists("EdTest", "Ids"));
+            ReloadConfs(false);
             Assert.False(ConfigurationWindow.ValueExists("EdTest", "Ids"));
         }
 
@@ -155,6 +161,29 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void LogpadShowsNullItemsOfListsAndDictionaries()
+        {
+            var list = new List<string> { "a", null };
+            var map = new Dictionary<string, string> { { "k", null } };
+            Logpad.Log("Nulls.List", list);
+            Logpad.Log("Nulls.Map", map);
+            try
+            {
+                Menu("Wonderland/Logpad");
+                ClickFrame("Array[2]");
+                ClickFrame("Dictionary[1]");
+                Assert.Equal("Nulls|List|[x] Array[2]|0|a|1|null|Map|[x] Dictionary[1]|0|k : null", string.Join("|", EditorHost.Screen));
+            }
+            finally
+            {
+                Logpad.Remove("Nulls.List");
+                Logpad.Remove("Nulls.Map");
+                GC.KeepAlive(list);
+                GC.KeepAlive(map);
+            }
+        }
+
+        [Fact]
         public void ScreenshotWritesAPngAtTheConfiguredPath()
         {
             EditorApplication.ExecuteMenuItem("Wonderland/Screenshot");
@@ -199,6 +228,15 @@ namespace Wonderland.Tests
             ClickFrame("Remove");
             Assert.False(h2);
             Assert.True(h1);
+        }
+
+        [Fact]
+        public void LocalIdOfAComponentIsFoundPastUnreadableHeaders()
+        {
+            // The stand-in's GameObject has no m_LocalIdentfierInFile, so its local id reads 0.
+            File.WriteAllText("Assets/S.unity", "--- !u!1 &4294967296 stripped\nGameObject:\n--- !u!1 &0\nGameObject:\n  m_Component:\n  - component: {fileID: 42}\n");
+            UnityEditor.SceneManagement.EditorSceneManager.OpenScene("Assets/S.unity");
+            Assert.Equal(42, AssetsUtility.GetLocalIdInFile(new GameObject("G"), 0));
         }
 
         [Fact]
@@ -274,6 +312,69 @@ namespace Wonderland.Tests
             Object.DestroyImmediate(editor);
         }
 
+        [Serializable]
+        public class ShapeBox { public TypeRef Any; }
+
+        public class NestedTypeHolder : MonoBehaviour
+        {
+            public TypeRef Any = typeof(int);
+            public ShapeBox Box = new ShapeBox();
+        }
+
+        [Fact]
+        public void TypeRefDrawerWritesTheNestedFieldItWasOpenedFrom()
+        {
+            var holder = new GameObject("H").AddComponent<NestedTypeHolder>();
+            var editor = Editor.CreateEditor(holder);
+            Inspect(editor, "");
+            EditorHost.Frame();
+            ClickFrame("String");
+            Assert.Equal(typeof(string), holder.Box.Any.Type);
+            Assert.Equal(typeof(int), holder.Any.Type);
+            Object.DestroyImmediate(editor);
+        }
+
+        static void PopupKeys(params KeyCode[] keys)
+        {
+            var popup = Resources.FindObjectsOfTypeAll<TypeLibraryPopup>().Single();
+            foreach (var key in keys)
+            {
+                Event.current = new Event { type = EventType.KeyDown, keyCode = key };
+                typeof(TypeLibraryPopup).GetMethod("OnGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(popup, null);
+            }
+        }
+
+        [Fact]
+        public void TypePopupPicksTheHighlightedTypeWithEnter()
+        {
+            var holder = new GameObject("H").AddComponent<TypeHolder>();
+            var editor = Editor.CreateEditor(holder);
+            Inspect(editor, "");
+            EditorHost.Frame();
+            PopupKeys(KeyCode.DownArrow, KeyCode.Return);
+            Assert.Equal(typeof(Circle), holder.Shape.Type);
+            Inspect(editor, "Wonderland.Tests.EditorToolsTests+Circle");
+            EditorHost.Frame();
+            PopupKeys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+            Assert.Equal(typeof(Square), holder.Shape.Type);
+
+            // A search with fewer matches than the highlighted row, then one with none
+            Inspect(editor, "System.Int32");
+            EditorHost.Frame();
+            PopupKeys(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+            EditorHost.Type("Search", "EditorToolsTests+Square");
+            EditorHost.Frame();
+            PopupKeys(KeyCode.Return);
+            Assert.Equal(typeof(Square), holder.Any.Type);
+            Inspect(editor, "Wonderland.Tests.EditorToolsTests+Square#2");
+            EditorHost.Type("Search", "no such type");
+            EditorHost.Frame();
+            PopupKeys(KeyCode.DownArrow, KeyCode.Return);
+            Assert.Equal(typeof(Square), holder.Any.Type);
+            Assert.Empty(Resources.FindObjectsOfTypeAll<TypeLibraryPopup>());
+            Object.DestroyImmediate(editor);
+        }
+
         [Fact]
         public void AnimatorRuntimeInfosCopiesTheControllerStatesAndParameters()
         {
@@ -301,6 +402,9 @@ namespace Wonderland.Tests
 
             infos.SaveParameters = false;
             machine.states = machine.states.Take(1).ToArray();
+            Inspect(editor);
+            Assert.Single(infos.States);
+            animator.runtimeAnimatorController = null;
             Inspect(editor);
             Assert.Single(infos.States);
             foreach (var o in new Object[] { editor, controller, machine, states[0], states[1], clip }) Object.DestroyImmediate(o);

@@ -37,7 +37,7 @@ namespace EVLETEC.Wonderland
                 List<AnimatorRuntimeInfos.Parameter> paramlist = new List<AnimatorRuntimeInfos.Parameter>();
 
                 UnityEditor.Animations.AnimatorController controller = a.runtimeAnimatorController as UnityEditor.Animations.AnimatorController;
-                if(Target.SaveStates)
+                if(Target.SaveStates && controller != null)
                 {
                     for(int layerId=0;layerId<controller.layers.Length;layerId++)
                     {
@@ -54,7 +54,7 @@ namespace EVLETEC.Wonderland
                         }
                     }
                 }
-                if(Target.SaveParameters)
+                if(Target.SaveParameters && controller != null)
                 {
                     AnimatorControllerParameter[] parameters = controller.parameters;
                     for (int i = 0; i < parameters.Length; i++)
@@ -71,11 +71,11 @@ namespace EVLETEC.Wonderland
 
 
 
-                if (SaveList(statelist, paramlist))
+                if (controller != null && SaveList(statelist, paramlist))
                 {
+                    Undo.RecordObject(target, "AnimatorRuntimeInfos Changed");
                     Target.States = statelist.ToArray();
                     Target.Parameters = paramlist.ToArray();
-                    Undo.RecordObject(target, "AnimatorRuntimeInfos Changed");
                     PrefabUtility.RecordPrefabInstancePropertyModifications(target);
                     EditorUtility.SetDirty(target);
                 }

@@ -144,9 +144,7 @@ namespace EVLETEC.Wonderland
                         {
                             try
                             {
-                                currentGoId = int.Parse(file[i].Substring(_lineGOID.Length).Trim());
-
-                                if (currentGoId == parentlocalid)
+                                if (int.TryParse(file[i].Substring(_lineGOID.Length).Trim(), out currentGoId) && currentGoId == parentlocalid)
                                 {
                                     i++;
                                     //look for components

@@ -131,6 +131,7 @@ namespace EVLETEC.Wonderland
         }
 
         bool _preview = false;
+        bool _visible = false;
 
         public Action<bool> OnVisibilityChanged = null;
 
@@ -157,7 +158,8 @@ namespace EVLETEC.Wonderland
             }
 
             EditorGUILayout.BeginFadeGroup(_fgc.Value);
-            if (Visible)
+            _visible = Visible;
+            if (_visible)
             {
                 GUILayout.BeginVertical(Style.Container);
                 GUILayout.BeginVertical(Style.Content);
@@ -168,7 +170,7 @@ namespace EVLETEC.Wonderland
         {
             if (_fgc == null) return;
 
-            if (Visible)
+            if (_visible)
             {
                 GUILayout.EndVertical();
                 GUILayout.EndVertical();

@@ -66,7 +66,7 @@ namespace EVLETEC.Wonderland
         {
             int count = 0;
 
-            string dataPath = Application.dataPath.Replace("Assets", "");
+            string dataPath = Application.dataPath.Substring(0, Application.dataPath.Length - "Assets".Length);
 
             if (dllPath.IndexOf("Assembly-CSharp-Editor") >= 0
                 || dllPath.IndexOf("Editor") == -1
@@ -160,7 +160,7 @@ namespace EVLETEC.Wonderland
             string resourceListText = "<ItemGroup>";
             foreach (FileInfo fi in fileList)
             {
-                resourceListText += ("<EmbeddedResource Include=\"" + fi.FullName + "\"/>");
+                resourceListText += ("<EmbeddedResource Include=\"" + System.Security.SecurityElement.Escape(fi.FullName) + "\"/>");
                 count += 1;
             }
             resourceListText += ("</ItemGroup>");

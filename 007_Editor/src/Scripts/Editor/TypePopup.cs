@@ -135,6 +135,7 @@ namespace EVLETEC.Wonderland {
 			EditorGUI.BeginChangeCheck();
 			_searchString = typeof(EditorGUI).GetMethod("SearchField", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { searchRect, _searchString }) as string;
 			if (EditorGUI.EndChangeCheck()) {
+				_selectedItem = 0;
 				if (!string.IsNullOrEmpty(_searchString)) {
 					RebuildSearch();
 				}
@@ -168,7 +169,7 @@ namespace EVLETEC.Wonderland {
 				if (!string.IsNullOrEmpty(_searchString)) {
 					_selectedItem = Mathf.Clamp(_selectedItem + 1, 0, _searchResults.Count - 1);
 				} else {
-					_selectedItem = Mathf.Clamp(_selectedItem + 1, 0, _defaultTypes.Length - 1);
+					_selectedItem = Mathf.Clamp(_selectedItem + 1, 0, _defaultTypes.Length);
 				}
 				ev.Use();
 			}
@@ -178,7 +179,7 @@ namespace EVLETEC.Wonderland {
 				if (!string.IsNullOrEmpty(_searchString)) {
 					_selectedItem = Mathf.Clamp(_selectedItem - 1, 0, _searchResults.Count - 1);
 				} else {
-					_selectedItem = Mathf.Clamp(_selectedItem - 1, 0, _defaultTypes.Length - 1);
+					_selectedItem = Mathf.Clamp(_selectedItem - 1, 0, _defaultTypes.Length);
 				}
 				ev.Use();
 			}
@@ -186,9 +187,9 @@ namespace EVLETEC.Wonderland {
 			//Close
 			if (ev.keyCode == KeyCode.Return || ev.keyCode == KeyCode.KeypadEnter) {
 				if (!string.IsNullOrEmpty(_searchString)) {
-					_selectCallback?.Invoke(_allTypes[_searchResults[_selectedItem]]);
+					if (_searchResults.Count > 0) _selectCallback?.Invoke(_allTypes[_searchResults[_selectedItem]]);
 				} else {
-					_selectCallback?.Invoke(_defaultTypes[_selectedItem]);
+					_selectCallback?.Invoke(_selectedItem > 0 ? _defaultTypes[_selectedItem - 1] : null);
 				}
 				Close();
 				ev.Use();

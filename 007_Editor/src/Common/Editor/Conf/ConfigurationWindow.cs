@@ -53,7 +53,8 @@ namespace EVLETEC.Wonderland
 
         public static void RemoveValue(string module, string name)
         {
-            _Confs.RemoveAll(c => c.Module == module && c.Name == name);
+            _confs.RemoveAll(c => c.Module == module && c.Name == name);
+            Save();
         }
 
         public static bool ValueExists(string module, string name)
@@ -200,7 +201,7 @@ namespace EVLETEC.Wonderland
             }
             else
             {
-                var ss = new string[0];
+                var ss = defaultValue ?? new string[0];
                 SetValue(module, name, ss);
                 return ss;
             }
@@ -220,7 +221,7 @@ namespace EVLETEC.Wonderland
             }
             else
             {
-                var ss = new int[0];
+                var ss = defaultValue ?? new int[0];
                 SetValue(module, name, ss);
                 return ss;
             }
@@ -240,7 +241,7 @@ namespace EVLETEC.Wonderland
             }
             else
             {
-                var ss = new float[0];
+                var ss = defaultValue ?? new float[0];
                 SetValue(module, name, ss);
                 return ss;
             }
@@ -259,7 +260,7 @@ namespace EVLETEC.Wonderland
             }
             else
             {
-                var ss = new bool[0];
+                var ss = defaultValue ?? new bool[0];
                 SetValue(module, name, ss);
                 return ss;
             }

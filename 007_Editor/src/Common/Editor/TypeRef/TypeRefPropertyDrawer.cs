@@ -22,7 +22,7 @@ namespace EVLETEC.Wonderland
             if (GUI.Button(position, refName, EditorStyles.popup))
             {
                 Rect popupRect = new Rect(GUIUtility.GUIToScreenPoint(new Vector2(position.xMin, position.yMax)), new Vector2(position.width, 300));
-                OpenPopup(property.serializedObject.targetObject, property.name, popupRect);
+                OpenPopup(property.serializedObject.targetObject, property.propertyPath, popupRect);
             }
         }
 

@@ -296,7 +296,7 @@ namespace EVLETEC.Wonderland
                             GUI.color = Color.grey;
                             EditorGUILayout.LabelField(i.ToString(), EditorStyles.whiteMiniLabel, GUILayout.Width(20f));
                             GUI.color = Color.white;
-                            EditorGUILayout.LabelField(item.ToString());
+                            EditorGUILayout.LabelField((item ?? "null").ToString());
                         }
                         ++i;
                     }
@@ -319,7 +319,7 @@ namespace EVLETEC.Wonderland
                     }
                     foreach (var value in dic.Values)
                     {
-                        values.Add(value.ToString());
+                        values.Add((value ?? "null").ToString());
                     }
 
                     for (int i = 0; i < dic.Count; ++i)
