@@ -184,7 +184,7 @@ namespace Wonderland.Tests
                 LLPacket.DataAndMore Read(byte[] more, string bytes)
                 {
                     if (bytes != null) writer.GetStream().Write(Hex(bytes), 0, Hex(bytes).Length);
-                    Until(() => more.Length > 0 || stream.DataAvailable);
+                    Until(() => (bytes == null && more.Length > 0) || stream.DataAvailable);
                     return LLPacket.ReadStreamMsg(more, stream);
                 }
                 var ping = Read(new byte[0], "FF FF FF 7F");
@@ -196,6 +196,18 @@ namespace Wonderland.Tests
                 var second = Read(two.More, null);
                 Assert.Equal(Hex("0B 0C"), second.Data);
                 Assert.Empty(second.More);
+                var pings = Read(new byte[0], "FF FF FF 7F FF FF FF 7F");
+                Assert.True(pings.IsPing && pings.Data.Length == 0);
+                var length = Read(new byte[0], "02 00 00 00"); // a lone length is no ping; its message comes later
+                Assert.False(length.IsPing);
+                Assert.Equal(Hex("0B 0C"), Read(length.More, "0B 0C").Data);
+                var part = Read(new byte[0], "03 00 00 00 0A");
+                Assert.Empty(part.Data);
+                var whole = Read(part.More, "0B 0C 01 00 00 00 0D 01 00");
+                Assert.Equal(Hex("0A 0B 0C"), whole.Data);
+                var cut = Read(Read(whole.More, null).More, null); // the length after 0D is cut short
+                Assert.Equal(Hex("01 00"), cut.More);
+                Assert.Equal(Hex("0E"), Read(cut.More, "00 00 0E").Data);
             }
         }
 

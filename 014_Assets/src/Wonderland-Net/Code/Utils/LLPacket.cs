@@ -39,7 +39,7 @@ namespace EVLETEC.Wonderland.Networking
                 if (stream.DataAvailable)
                 {
                     size = stream.Read(data, 0, 65535);
-                    if (size == 4)
+                    if (size == 4 && UnityBitConverter.ToInt32(data, 0) == Int32.MaxValue)
                         return new DataAndMore() { IsPing = true, More = moreData };
                 }
 
@@ -52,14 +52,14 @@ namespace EVLETEC.Wonderland.Networking
                     size = data.Length;
                 }
 
-                if (UnityBitConverter.ToInt32(data, 0) == Int32.MaxValue)
+                if (size >= 4 && UnityBitConverter.ToInt32(data, 0) == Int32.MaxValue)
                 {
                     res.IsPing = true;
                     do
                     {
                         size -= 4;
                         data = data.ToList().GetRange(4, size).ToArray();
-                    } while (UnityBitConverter.ToInt32(data, 0) == Int32.MaxValue);
+                    } while (size >= 4 && UnityBitConverter.ToInt32(data, 0) == Int32.MaxValue);
                 }
 
                 if (size > 0)
@@ -67,6 +67,11 @@ namespace EVLETEC.Wonderland.Networking
                     
                     if (!msgPart)
                     {
+                        if (size < 4) // the length is not whole yet: kept for the next read
+                        {
+                            res.More = data;
+                            return res;
+                        }
                         var datasize = UnityBitConverter.ToInt32(data, 0);
                         byte[] result = new byte[data.Length - 4];
                         Array.Copy(data, 4, result, 0, result.Length); // copy = ipacket + data
@@ -79,6 +84,11 @@ namespace EVLETEC.Wonderland.Networking
                         {
                             res = ReadStreamMsg(new byte[0], stream, true, datasize - result.Length);
                             res.Data = UnityBitConverter.Concat(result, res.Data).ToArray();
+                            if (res.Data.Length < datasize) // the rest has not arrived yet: kept for the next read
+                            {
+                                res.More = UnityBitConverter.Concat(data.Take(4).ToArray(), res.Data).ToArray();
+                                res.Data = new byte[0];
+                            }
                         }
                         else
                         {
