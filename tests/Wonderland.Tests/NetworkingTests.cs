@@ -19,6 +19,8 @@ namespace Wonderland.Tests
         public class Foo { public string a = "x"; public int b = 1; public float C = 2; }
         public class Bar { public List<int> List = new List<int>(); public Dictionary<string, int> Map = new Dictionary<string, int>(); public Foo Foo = new Foo(); public Vector3 V; public Color Color; }
         public class Fixed { public int X; public float Y; }
+        public class Mixed { public const int Max = 3; [SerializeField] int hidden; public int[] Array; public List<string> Names; public Fixed Pos; public int Z; public int Hidden { get => hidden; set => hidden = value; } }
+        public struct Point { public int X, Y; }
 
         static byte[] Hex(string hex) => hex.Split(' ').Select(h => Convert.ToByte(h, 16)).ToArray();
 
@@ -126,6 +128,20 @@ namespace Wonderland.Tests
             Assert.Null(tooBig.Read<Fixed>());
             Assert.Equal(2, tooBig.Seek);
             Assert.Null(Packet.CreatePacket<int>(1, 1).Read<Fixed>());
+        }
+
+        [Fact]
+        public void ClassHeaderReadsSerializedPrivateFieldsArraysListsNestedClassesAndStructs()
+        {
+            var mixed = new Mixed { Hidden = 4, Array = new[] { 1, 2 }, Names = new List<string> { "a", "bcdefghij" }, Pos = new Fixed { X = 5 }, Z = 6 };
+            var back = Packet.CreatePacket(1, mixed).Read<Mixed>();
+            Assert.Equal((4, 5, 6), (back.Hidden, back.Pos.X, back.Z));
+            Assert.Equal(mixed.Array, back.Array);
+            Assert.Equal(mixed.Names, back.Names);
+            var point = new Point();
+            Packet.CreatePacket(1, new Point { X = 1, Y = 2 }).Read(ref point);
+            Assert.Equal((1, 2), (point.X, point.Y));
+            Assert.ThrowsAny<Exception>(() => Packet.CreatePacket(1, new Bar { Foo = { a = null } })); // not a stack overflow
         }
 
         [Fact]

@@ -201,7 +201,7 @@ namespace EVLETEC.Wonderland.Networking
                 _getValueFuncs.Add(BinaryData.GetValueFunc(type));
                 return;
             }
-            var fieldsInfos = type.GetFields().OrderBy(f => f.Name);
+            var fieldsInfos = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(f => f.Name);
             foreach (var info in fieldsInfos)
             {
                 if (info.IsPublic && info.IsNotSerialized)
@@ -236,6 +236,7 @@ namespace EVLETEC.Wonderland.Networking
 
         private int _minSize = 0;
         private int _maxSize = 0;
+        internal int MaxSize { get { return _maxSize; } }
 
         #region GetBytes
 
@@ -314,6 +315,7 @@ namespace EVLETEC.Wonderland.Networking
                     else if (ch._maxSize < byteSize)
                         throw new OperationCanceledException("[Networking] Received packet is too big");
                     
+                    object target = obj; // a struct is set through this one box, then copied back
                     for (int i = 0; i < ch._fields.Count; i++)
                     {
                         var val = ch._getValueFuncs[i](origin, seek);
@@ -322,8 +324,9 @@ namespace EVLETEC.Wonderland.Networking
                         if (val == null || val.Obj == null)
                             continue;
 
-                        ch._fields[i].SetValue(obj, val.Obj);
+                        ch._fields[i].SetValue(target, val.Obj);
                     }
+                    obj = (T)target;
                 }
             }
         }

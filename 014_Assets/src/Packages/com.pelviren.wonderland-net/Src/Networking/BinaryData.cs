@@ -288,7 +288,7 @@ namespace EVLETEC.Wonderland.Networking
 
         public static byte[] GetBytes(ICollection values)
         {
-            var type = values.GetType().GetGenericArguments()[0];
+            var type = values.GetType().IsArray ? values.GetType().GetElementType() : values.GetType().GetGenericArguments()[0];
 
             IEnumerable<byte> response = new List<byte>();
             CreateArrayHeader(ref response, values);
@@ -328,7 +328,8 @@ namespace EVLETEC.Wonderland.Networking
 
             try
             {
-                return GetBytes((dynamic)obj);
+                if (obj?.GetType() != typeof(T)) // else it binds back to this method
+                    return GetBytes((dynamic)obj);
             }
             catch { }
 
@@ -385,9 +386,9 @@ namespace EVLETEC.Wonderland.Networking
                         seek2 += 4;
                     }
 
-                    var typeV = type.GetGenericArguments()[0];
+                    var typeV = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
 
-                    var res = Activator.CreateInstance(type) as IList;
+                    var res = (type.IsArray ? Array.CreateInstance(typeV, totalLength) : Activator.CreateInstance(type)) as IList;
 
                     if (totalLength == 0)
                     {
@@ -396,13 +397,11 @@ namespace EVLETEC.Wonderland.Networking
 
                     ResultWithLength builder;
 
-                    var r = (origin.Length - (seek + seek2)) / totalLength;
-
                     for (int i = 0; i < totalLength; i++)
                     {
-                        builder = BinaryData.GetValueFunc(typeV).Invoke(origin.Take(r + seek + seek2).ToArray(), seek + seek2);
+                        builder = BinaryData.GetValueFunc(typeV).Invoke(origin, seek + seek2);
                         seek2 += builder.Length;
-                        res.Add(builder.Obj);
+                        if (type.IsArray) res[i] = builder.Obj; else res.Add(builder.Obj);
                     }
 
                     return new ResultWithLength(res, seek2);
@@ -431,7 +430,8 @@ namespace EVLETEC.Wonderland.Networking
                 {
                     var temp = Activator.CreateInstance(type);
                     var _seek = seek;
-                    ClassHeader.FromBytes(type, ref temp, origin, ref _seek);
+                    var size = ClassHeader.Get(type).MaxSize; // a fixed-size class reads its own bytes, not those after it
+                    ClassHeader.FromBytes(type, ref temp, size == int.MaxValue ? origin : origin.Take(seek + size).ToArray(), ref _seek);
                     return new ResultWithLength(temp, _seek - seek);
                 }
                 catch (Exception e)
