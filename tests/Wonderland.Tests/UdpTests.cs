@@ -94,6 +94,20 @@ namespace Wonderland.Tests
                 }
             }
 
+            // A client whose server is not there: it waits for an answer to its discovery.
+            public Host Alone() => Start(C, "client 10.231.0.1");
+
+            // Whether a UDP socket of the client's host is bound to the port.
+            public bool Bound(int port)
+            {
+                using (var p = Process.Start(new ProcessStartInfo("ip", $"netns exec {C} ss -Huln sport = :{port}") { UseShellExecute = false, RedirectStandardOutput = true }))
+                {
+                    var bound = p.StandardOutput.ReadToEnd().Trim().Length > 0;
+                    p.WaitForExit();
+                    return bound;
+                }
+            }
+
             Host Start(string ns, string args)
             {
                 var host = new Host($"netns exec {ns} mono \"{new Uri(typeof(UdpHost).Assembly.CodeBase).LocalPath}\" {args}", _hosts);
@@ -179,6 +193,22 @@ namespace Wonderland.Tests
             }
         }
 
+        [Fact]
+        public void StoppedClientReleasesItsPorts()
+        {
+            using (var hosts = new Hosts())
+            {
+                var client = hosts.Alone();
+                client.Stop();
+                client.Printed("disconnected");
+                Assert.False(hosts.Bound(9565) || hosts.Bound(9566));
+                (_, client) = hosts.Meet();
+                client.Stop();
+                client.Printed("disconnected");
+                Until(() => !hosts.Bound(9565) && !hosts.Bound(9566));
+            }
+        }
+
         static bool Bound(int port) => IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners().Any(e => e.Port == port);
 
         static void Sent(Task send) => Until(() => send.IsCompleted);
@@ -195,18 +225,16 @@ namespace Wonderland.Tests
             Sent(SimpleUdp.Send(new byte[0], "127.0.0.1", port));
             Sent(SimpleUdp.Send(new byte[] { 1, 2, 3 }, "127.0.0.1", port));
             Until(() => got.Count == 1);
-            bytes.Stop(); // over after the next datagram
-            Sent(SimpleUdp.Send(new byte[] { 4 }, "127.0.0.1", port));
+            bytes.Stop(); // the port is free at once
             Until(() => !Bound(port));
             // no address: the loop binds 127.0.0.1; strings are ASCII
             var text = SimpleUdp.Listen(port, (string s, IPEndPoint from) => { lock (got) got.Add(s); }, null);
             Until(() => Bound(port));
             Sent(SimpleUdp.Send("hello", new IPEndPoint(IPAddress.Loopback, port)));
-            Until(() => got.Count == 3);
+            Until(() => got.Count == 2);
             text.Stop();
-            Sent(SimpleUdp.Send("bye", "127.0.0.1", port));
             Until(() => !Bound(port));
-            Assert.Equal(new[] { "1,2,3", "4", "hello", "bye" }, got);
+            Assert.Equal(new[] { "1,2,3", "hello" }, got);
         }
 
         static void Is(float expected, float actual) => Assert.Equal(expected, actual, 3);

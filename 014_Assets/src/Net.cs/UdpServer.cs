@@ -68,7 +68,11 @@ namespace EVLETEC.Wonderland.Networking
 
             while (this?.Started == true)
             {
-                var r = await udp.ReceiveAsync();
+                var task = udp.ReceiveAsync();
+                await new WaitUntil(() => task.IsCompleted || !Started);
+                if (!task.IsCompleted)
+                    break;
+                var r = task.Result;
 
                 if (r.Buffer != null && r.Buffer.Length > 0)
                     ReceiveData(r.RemoteEndPoint, r.Buffer[0], r.Buffer.Length == 1 ? null : new Packet(0, r.Buffer, 1));
@@ -85,7 +89,11 @@ namespace EVLETEC.Wonderland.Networking
             
             while (this?.Started == true)
             {
-                var r = await udp.ReceiveAsync();
+                var task = udp.ReceiveAsync();
+                await new WaitUntil(() => task.IsCompleted || !Started);
+                if (!task.IsCompleted)
+                    break;
+                var r = task.Result;
 
                 if (r.Buffer != null && r.Buffer.Length == _keyClient.Length && UnityBitConverter.ToString(r.Buffer, 0, "EWNUClient".Length) == "EWNUClient")
                 {

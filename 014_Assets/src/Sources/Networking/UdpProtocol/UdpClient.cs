@@ -88,7 +88,11 @@ namespace EVLETEC.Wonderland.Networking
             StartingBroadcastLoop().WrapErrors();
             while (_server == null && Started)
             {
-                var recive = await serverRec.ReceiveAsync();
+                var task = serverRec.ReceiveAsync();
+                await new WaitUntil(() => task.IsCompleted || !Started);
+                if (!task.IsCompleted)
+                    break;
+                var recive = task.Result;
                 if (recive.Buffer != null && recive.Buffer.Length >= _keyServer.Length && UnityBitConverter.ToString(recive.Buffer, 0, "EWNUServer".Length) == "EWNUServer")
                 {
                     _server = new System.Net.Sockets.UdpClient();
@@ -129,7 +133,8 @@ namespace EVLETEC.Wonderland.Networking
 
             if (_server != null)
             {
-                _server.Send(new byte[] { 0x02 }, 1);
+                try { _server.Send(new byte[] { 0x02 }, 1); }
+                catch (SocketException) { } // the server's port is closed: it is gone already
                 _server.Close();
                 _server = null;
 
@@ -193,7 +198,11 @@ namespace EVLETEC.Wonderland.Networking
 
             while (_server != null && Started)
             {
-                var recive = await serverRec.ReceiveAsync();
+                var task = serverRec.ReceiveAsync();
+                await new WaitUntil(() => task.IsCompleted || _server == null || !Started);
+                if (_server == null || !task.IsCompleted)
+                    break;
+                var recive = task.Result;
 
                 if (recive.RemoteEndPoint.Address.Equals((_server.Client.RemoteEndPoint as IPEndPoint).Address) && recive.Buffer.Length > 0)
                 {

@@ -52,6 +52,7 @@ namespace EVLETEC.Wonderland.Networking {
             private Action<string, IPEndPoint> _callback2;
             public bool Running => _running;
             private bool _running = true;
+            private System.Net.Sockets.UdpClient _udp;
 
             public UdpLoop(int port, Action<byte[], IPEndPoint> callback, IPAddress IPAddress) {
                 _ipaddress = IPAddress; ;
@@ -68,10 +69,11 @@ namespace EVLETEC.Wonderland.Networking {
 
             public void Stop() {
                 _running = false;
+                _udp?.Close(); // ends the receive that waits for a datagram
             }
 
             private async Task ReceiveMsgLoop() {
-                System.Net.Sockets.UdpClient udp = new System.Net.Sockets.UdpClient();
+                System.Net.Sockets.UdpClient udp = _udp = new System.Net.Sockets.UdpClient();
                 udp.Client.Bind(new IPEndPoint(_ipaddress ?? IPAddress.Parse("127.0.0.1"), _port));
                 udp.EnableBroadcast = true;
                 while (this != null && _running) {
