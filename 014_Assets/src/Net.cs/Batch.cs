@@ -49,7 +49,7 @@ namespace EVLETEC.Wonderland.Networking
                         if (seek < 0 || packetsSize < 0 || l.Count < seek + packetsSize)
                         {
                             TcpServer.DebugLogErr("[Batch] Open batch error. -> Binary error\n - data size = " + l.Count + "\n - seek = " + seek + "\n - packets size = " + packetsSize);
-                            PacketsNumber = Packets.Count;
+                            PacketsNumber = Packets.Values.Sum(p => p.Count);
                             return;
                         }
 
@@ -59,7 +59,7 @@ namespace EVLETEC.Wonderland.Networking
                 }
             }
 
-            PacketsNumber = Packets.Count;
+            PacketsNumber = Packets.Values.Sum(p => p.Count);
         }
         public Batch(List<Packet> packets, uint forceUID = 0)
         {

@@ -54,6 +54,7 @@ namespace EVLETEC.Wonderland.Net
             {
                 _currentValue = value;
                 _lastVarSecondSlip = 0f;
+                _reduceErr = 0f; // an error measured before the value was set no longer applies
             }
         }
 
@@ -83,7 +84,7 @@ namespace EVLETEC.Wonderland.Net
                 return;
             }
 
-            Update(_lastPing);
+            Update(_lastPing - Time.deltaTime); // the stored ping has its deltaTime added already
         }
 
         public override void Update(float ping, float accuracy = 0.1f)
