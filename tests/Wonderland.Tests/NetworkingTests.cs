@@ -19,6 +19,8 @@ namespace Wonderland.Tests
         public class Foo { public string a = "x"; public int b = 1; public float C = 2; }
         public class Bar { public List<int> List = new List<int>(); public Dictionary<string, int> Map = new Dictionary<string, int>(); public Foo Foo = new Foo(); public Vector3 V; public Color Color; }
         public class Fixed { public int X; public float Y; }
+        public class Mixed { public const int Max = 3; [SerializeField] int hidden; public int[] Array; public List<string> Names; public Fixed Pos; public int Z; public int Hidden { get => hidden; set => hidden = value; } }
+        public struct Point { public int X, Y; }
 
         static byte[] Hex(string hex) => hex.Split(' ').Select(h => Convert.ToByte(h, 16)).ToArray();
 
@@ -129,6 +131,20 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void ClassHeaderReadsSerializedPrivateFieldsArraysListsNestedClassesAndStructs()
+        {
+            var mixed = new Mixed { Hidden = 4, Array = new[] { 1, 2 }, Names = new List<string> { "a", "bcdefghij" }, Pos = new Fixed { X = 5 }, Z = 6 };
+            var back = Packet.CreatePacket(1, mixed).Read<Mixed>();
+            Assert.Equal((4, 5, 6), (back.Hidden, back.Pos.X, back.Z));
+            Assert.Equal(mixed.Array, back.Array);
+            Assert.Equal(mixed.Names, back.Names);
+            var point = new Point();
+            Packet.CreatePacket(1, new Point { X = 1, Y = 2 }).Read(ref point);
+            Assert.Equal((1, 2), (point.X, point.Y));
+            Assert.ThrowsAny<Exception>(() => Packet.CreatePacket(1, new Bar { Foo = { a = null } })); // not a stack overflow
+        }
+
+        [Fact]
         public void IdsWriteTheirSizeAndReadWithTheReceiversSize()
         {
             Assert.Equal(Hex("03 02 01"), ClassHeader.GetBytes((IGID)new GID(0x010203)));
@@ -184,7 +200,7 @@ namespace Wonderland.Tests
                 LLPacket.DataAndMore Read(byte[] more, string bytes)
                 {
                     if (bytes != null) writer.GetStream().Write(Hex(bytes), 0, Hex(bytes).Length);
-                    Until(() => more.Length > 0 || stream.DataAvailable);
+                    Until(() => (bytes == null && more.Length > 0) || stream.DataAvailable);
                     return LLPacket.ReadStreamMsg(more, stream);
                 }
                 var ping = Read(new byte[0], "FF FF FF 7F");
@@ -196,6 +212,18 @@ namespace Wonderland.Tests
                 var second = Read(two.More, null);
                 Assert.Equal(Hex("0B 0C"), second.Data);
                 Assert.Empty(second.More);
+                var pings = Read(new byte[0], "FF FF FF 7F FF FF FF 7F");
+                Assert.True(pings.IsPing && pings.Data.Length == 0);
+                var length = Read(new byte[0], "02 00 00 00"); // a lone length is no ping; its message comes later
+                Assert.False(length.IsPing);
+                Assert.Equal(Hex("0B 0C"), Read(length.More, "0B 0C").Data);
+                var part = Read(new byte[0], "03 00 00 00 0A");
+                Assert.Empty(part.Data);
+                var whole = Read(part.More, "0B 0C 01 00 00 00 0D 01 00");
+                Assert.Equal(Hex("0A 0B 0C"), whole.Data);
+                var cut = Read(Read(whole.More, null).More, null); // the length after 0D is cut short
+                Assert.Equal(Hex("01 00"), cut.More);
+                Assert.Equal(Hex("0E"), Read(cut.More, "00 00 0E").Data);
             }
         }
 
