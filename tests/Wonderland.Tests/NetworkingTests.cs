@@ -200,6 +200,25 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void ClockClientAnswersWithItsOwnTime()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var server = new System.Net.Sockets.TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
+            using (var client = listener.AcceptTcpClient())
+            {
+                listener.Stop();
+                var clock = System.Threading.Tasks.Task.Run(() => new LLClock(client.GetStream()).Client());
+                var answers = new byte[8 * LLClock.TestsNumber];
+                server.GetStream().Write(answers, 0, answers.Length); // a server whose clock reads 0
+                for (int read = 0; read < answers.Length;) read += server.GetStream().Read(answers, read, answers.Length - read);
+                Assert.True(clock.Result);
+                double now = TimeUtils.GetRuntimeTimestamp().TotalMilliseconds;
+                for (int i = 0; i < answers.Length; i += 8) Assert.InRange(BitConverter.ToDouble(answers, i), now - 5000, now);
+            }
+        }
+
+        [Fact]
         public void TcpServerAndClientExchangeMessages()
         {
             Play();
@@ -207,12 +226,25 @@ namespace Wonderland.Tests
             var server = new TcpServer(port);
             var received = new List<(int, string)>();
             Assert.True(server.Listen((uid, data) => received.Add((uid, UnityBitConverter.ToString(data, 0)))));
+            var unhandled = new List<object>();
+            UnhandledExceptionEventHandler onUnhandled = (o, e) => unhandled.Add(e.ExceptionObject);
+            AppDomain.CurrentDomain.UnhandledException += onUnhandled;
+            var reset = new System.Net.Sockets.TcpClient("127.0.0.1", port) { LingerState = new LingerOption(true, 0) };
+            reset.GetStream().Write(new byte[] { 1 }, 0, 1);
+            reset.Close(); // a peer that resets during the handshake: its socket is closed, nothing is thrown
             var client = new TcpClient("localhost", port);
             var got = new List<string>();
             client.Listen(data => got.Add(UnityBitConverter.ToString(data, 0)));
             int session = Connect(server, client, received);
             Assert.Equal("hello", received[0].Item2);
             Assert.Equal(5f, client.Timeout);
+            var loop = Field(typeof(TcpClient), "_clientThread");
+            var second = new TcpClient("127.0.0.1", port);
+            Assert.True(Done(second.Connect()));
+            Assert.Same(loop, Field(typeof(TcpClient), "_clientThread")); // one loop thread reads every client
+            second.Close();
+            AppDomain.CurrentDomain.UnhandledException -= onUnhandled;
+            Assert.Empty(unhandled);
             Assert.True(server.IsClientConnected(session));
             server.Send(session, UnityBitConverter.GetBytes("world"));
             Until(() => { client.Update(); return got.Count == 1; }, 10);
@@ -243,6 +275,7 @@ namespace Wonderland.Tests
             client.Debug.Disconnected = false;
             Until(() => { client.Update(); server.Update(); return client.IsConnected; }, 10);
             Assert.True(server.IsClientConnected(session));
+            Assert.Equal(5f, client.Timeout);
             client.Send(UnityBitConverter.GetBytes("again"));
             Until(() => { client.Update(); server.Update(); return received.Count == 2; }, 10);
             Assert.Equal((session, "again"), received[1]);
@@ -255,6 +288,25 @@ namespace Wonderland.Tests
         }
 
         [Fact]
+        public void ClosingADroppedClientStopsItsReconnect()
+        {
+            Play();
+            int port = FreePort();
+            var server = new TcpServer(port);
+            var received = new List<(int, string)>();
+            server.Listen((uid, data) => received.Add((uid, UnityBitConverter.ToString(data, 0))));
+            var client = new TcpClient("127.0.0.1", port);
+            Connect(server, client, received);
+            client.Debug.Disconnected = true;
+            Until(() => { client.Update(); return !client.IsConnected; }, 10); // dropped: a reconnect is pending
+            client.Close();
+            Assert.True(client.IsStopped);
+            client.Debug.Disconnected = false;
+            server.Close();
+            Stopped(server);
+        }
+
+        [Fact]
         public void WebTcpClientTalksToTheServersWebPort()
         {
             Play();
@@ -262,6 +314,9 @@ namespace Wonderland.Tests
             var server = new TcpServer(port, wport);
             var received = new List<(int, string)>();
             server.Listen((uid, data) => received.Add((uid, UnityBitConverter.ToString(data, 0))));
+            var refused = new WebTcpClient("127.0.0.1", FreePort()) { Timeout = 0.5f }.Connect();
+            Until(() => refused.IsCompleted, 20);
+            Assert.False(refused.Result);
             var client = new WebTcpClient("localhost", wport);
             var got = new List<byte[]>();
             client.Listen(got.Add);
@@ -277,8 +332,38 @@ namespace Wonderland.Tests
             Until(() => { client.Update(); server.Update(); return got.Count == 2 && client.Latency > 0; }, 10);
             Assert.Equal("world", UnityBitConverter.ToString(got[0], 0));
             Assert.Equal(big, UnityBitConverter.ToString(got[1], 0));
+            var huge = new string('y', 40000); // over 65535 bytes: 64-bit frame lengths both ways
+            client.Send(UnityBitConverter.GetBytes(huge));
+            server.Send(received[0].Item1, UnityBitConverter.GetBytes(huge));
+            Until(() => { client.Update(); server.Update(); return got.Count == 3 && received.Count == 2; }, 10);
+            Assert.Equal((huge, huge), (UnityBitConverter.ToString(got[2], 0), received[1].Item2));
             client.Close();
             server.Close(received[0].Item1);
+            server.Close();
+            Stopped(server);
+        }
+
+        [Fact]
+        public void WebClientReconnectsWithItsKey()
+        {
+            Play();
+            int wport = FreePort();
+            var server = new TcpServer(-1, wport);
+            var received = new List<(int, string)>();
+            server.Listen((uid, data) => received.Add((uid, UnityBitConverter.ToString(data, 0))));
+            var client = new WebTcpClient("127.0.0.1", wport);
+            Assert.True(Done(client.Connect()));
+            client.Send(UnityBitConverter.GetBytes("hello"));
+            Until(() => { server.Update(); return received.Count == 1; }, 10);
+            int session = received[0].Item1;
+            Until(() => { server.Update(); return !client.IsConnected; }, 10); // no Update, no pings: the server drops it
+            Until(() => { client.Update(); server.Update(); return client.IsConnected; }, 10);
+            GC.Collect();
+            GC.WaitForPendingFinalizers(); // the handshake's own session is gone, the socket stays
+            client.Send(UnityBitConverter.GetBytes("again"));
+            Until(() => { client.Update(); server.Update(); return received.Count == 2; }, 10);
+            Assert.Equal((session, "again"), received[1]);
+            client.Close();
             server.Close();
             Stopped(server);
         }
@@ -369,8 +454,9 @@ namespace Wonderland.Tests
             Assert.Equal(2, server.GetUnknowns().Count);
 
             var answer = ann.Send(Packet.CreatePacket<int>(10, 7), clientNet);
-            Pump(() => answer.IsCompleted, serverCloud, clientCloud);
-            Assert.Equal("ann7", answer.Result.ReadPrimitive<string>());
+            var second = ann.Send(Packet.CreatePacket<int>(10, 8), clientNet); // same code, same batch
+            Pump(() => answer.IsCompleted && second.IsCompleted, serverCloud, clientCloud);
+            Assert.Equal(("ann7", "ann8"), (answer.Result.ReadPrimitive<string>(), second.Result.ReadPrimitive<string>()));
 
             var got = new List<(string, int)>();
             foreach (var peer in clientCloud.Peers)
@@ -410,6 +496,24 @@ namespace Wonderland.Tests
             Pump(() => waiting.IsCompleted, serverCloud, clientCloud);
             Assert.Null(waiting.Result);
             Assert.Equal(NetworkError.WrongHost, errors[1]);
+            Close(serverCloud, clientCloud);
+        }
+
+        [Fact]
+        public void ARejectedPeerLeftToTheCollectorLeavesOnTheMainThread()
+        {
+            Play();
+            int port = FreePort();
+            var serverCloud = new Cloud();
+            var clientCloud = new Cloud();
+            serverCloud.CreatePeer(port);
+            serverCloud.OnUnknownPeerConnected += (peer, config) => peer.Reject();
+            var threads = new List<int>();
+            serverCloud.OnPeerDisconnected += peer => threads.Add(Thread.CurrentThread.ManagedThreadId);
+            var client = clientCloud.CreatePeer("127.0.0.1", port);
+            Pump(() => client.IsCompleted, serverCloud, clientCloud);
+            Pump(() => { GC.Collect(); GC.WaitForPendingFinalizers(); return threads.Count > 0; }, serverCloud);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, threads.Single());
             Close(serverCloud, clientCloud);
         }
 
@@ -468,6 +572,7 @@ namespace Wonderland.Tests
             Until(() => { window.Update(); return window.GetInMessageNumber(0.01f) == 0; });
             Assert.Equal((2, 30), (window.GetTotalInMessageNumber(), window.GetTotalInMessageSize()));
             Assert.Equal(2, window.GetInMessageNumber(10));
+            Assert.Equal((15, 0), (window.GetAverageSizePerInMessage(), window.GetAverageSizePerOutMessage()));
         }
     }
 }

@@ -75,7 +75,8 @@ namespace EVLETEC.Wonderland.Networking
 
             await _socket.Connect();
 
-            await new WaitUntil(() => IsConnected || IsStopped);
+            var timeout = Time.unscaledTime + Timeout;
+            await new WaitUntil(() => IsConnected || IsStopped || Time.unscaledTime > timeout);
             return IsConnected;
         }
 
@@ -114,7 +115,7 @@ namespace EVLETEC.Wonderland.Networking
                     IsStopped = true;
                     return;
                 }
-                WriteAsync(ping).WrapErrors();
+                WriteAsync(UnityBitConverter.GetBytes(TimeUtils.GetRuntimeTimestamp().TotalMilliseconds)).WrapErrors();
             }
 
             IsConnected = true;
@@ -151,8 +152,10 @@ namespace EVLETEC.Wonderland.Networking
             IsConnected = false;
             IsStopped = false;
             _socket.OnOpen += ReConnect;
+            await _socket.Connect();
 
-            await new WaitUntil(() => IsConnected || IsStopped);
+            var timeout = Time.unscaledTime + Timeout;
+            await new WaitUntil(() => IsConnected || IsStopped || Time.unscaledTime > timeout);
 
             if (!IsConnected)
                 await Reconnect();
@@ -169,8 +172,6 @@ namespace EVLETEC.Wonderland.Networking
 
         async Task __ReConnect()
         {
-            await _socket.Connect();
-
             _socket.OnMessage -= OnReceive;
             _socket.OnMessage += OnReceive;
 

@@ -290,7 +290,7 @@ namespace EVLETEC.Wonderland.Networking
             {
                 if (tcp != null)
                 {
-                    tcp.GetStream().Close();
+                    if (tcp.Connected) tcp.GetStream().Close();
                     tcp.Close();
                 }
             }
@@ -420,7 +420,7 @@ namespace EVLETEC.Wonderland.Networking
                         _sessions.In = lst;
                     }
                 }
-                else if (retsize == TcpSession.SessionKeyMsgLength)
+                else if (data.Length == TcpSession.SessionKeyMsgLength)
                 {
                     var uid = UnityBitConverter.ToString(data, 0);
                     ITcpSession s;
@@ -432,11 +432,12 @@ namespace EVLETEC.Wonderland.Networking
 
                     if (s != null && s.CanReconnect == true)
                     {
-                        stream.Write(new Byte[] { (byte)1 }, 0, 1);
+                        stream.Write(session.Encode(new Byte[] { (byte)1 }), 0, 3);
                         s.Reconnect(tcp);
+                        session.Reconnect(null); // the socket is s's now: the handshake session must not close it
                     }
                     else
-                        stream.Write(new Byte[] { (byte)0 }, 0, 1);
+                        stream.Write(session.Encode(new Byte[] { (byte)0 }), 0, 3);
                 }
                 else if (retsize != 0)
                 {
@@ -452,7 +453,7 @@ namespace EVLETEC.Wonderland.Networking
             {
                 if (tcp != null)
                 {
-                    tcp.GetStream().Close();
+                    if (tcp.Connected) tcp.GetStream().Close();
                     tcp.Close();
                     DebugLogWarn("[TcpServer] Client rejected, unexpected error\n" + ex);
                 }

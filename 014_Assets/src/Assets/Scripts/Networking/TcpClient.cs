@@ -19,13 +19,16 @@ namespace EVLETEC.Wonderland.Networking
         public float RecoDelay { get; protected set; }
         public float Timeout
         {
-            get { return _client.ReceiveTimeout / 1000f; }
+            get { return _timeout; }
             set
             {
+                _timeout = value;
                 _client.ReceiveTimeout = Mathf.RoundToInt(value * 1000);
                 _client.SendTimeout = _client.ReceiveTimeout;
             }
         }
+
+        private float _timeout;
 
         public bool IsConnected { get; protected set; }
         public bool IsStopped { get { return _stopped; } }
@@ -106,7 +109,7 @@ namespace EVLETEC.Wonderland.Networking
                 clients.Add(this);
                 _clients.In = clients;
 
-                if (_clientThread == null || _clientThread.ThreadState != ThreadState.Running)
+                if (_clientThread == null || !_clientThread.IsAlive)
                 {
                     _clientThread = new Thread(ThreadedLoop);
                     _clientThread.IsBackground = true;
@@ -161,7 +164,7 @@ namespace EVLETEC.Wonderland.Networking
                 clients.Add(this);
                 _clients.In = clients;
 
-                if (_clientThread.ThreadState != ThreadState.Running)
+                if (!_clientThread.IsAlive)
                 {
                     _clientThread = new Thread(ThreadedLoop);
                     _clientThread.IsBackground = true;
@@ -232,8 +235,8 @@ namespace EVLETEC.Wonderland.Networking
 
         public void Close()
         {
-            if (_client == null || !_client.Connected) return;
             _stopped = true;
+            if (_client == null || !_client.Connected) return;
             IsConnected = false;
             List<TcpClient> clients = _clients.In;
             clients.Remove(this);
@@ -465,12 +468,12 @@ namespace EVLETEC.Wonderland.Networking
 
         public int GetAverageSizePerInMessage()
         {
-            return GetTotalAverageInMessageSize() / GetTotalAverageInMessageNumber();
+            return GetTotalInMessageNumber() > 0 ? GetTotalInMessageSize() / GetTotalInMessageNumber() : 0;
         }
 
         public int GetAverageSizePerOutMessage()
         {
-            return GetTotalAverageOutMessageSize() / GetTotalAverageOutMessageNumber();
+            return GetTotalOutMessageNumber() > 0 ? GetTotalOutMessageSize() / GetTotalOutMessageNumber() : 0;
         }
 
         //UPDATE

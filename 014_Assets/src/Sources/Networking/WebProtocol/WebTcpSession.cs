@@ -72,8 +72,8 @@ namespace EVLETEC.Wonderland.Networking
 
         public void Reconnect(System.Net.Sockets.TcpClient client)
         {
-            _client = client;
             PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
+            _client = client;
         }
         public void Close()
         {
@@ -101,7 +101,7 @@ namespace EVLETEC.Wonderland.Networking
                 }
                 else
                 {
-                    head = UnityBitConverter.Concat(new byte[][] { new byte[] { 0x82, 127 }, UnityBitConverter.GetBytes((ulong)buf.Length) }).ToArray();
+                    head = UnityBitConverter.Concat(new byte[][] { new byte[] { 0x82, 127 }, UnityBitConverter.GetBytes((ulong)buf.Length).Reverse().ToArray() }).ToArray();
                 }
             }
 
@@ -118,6 +118,11 @@ namespace EVLETEC.Wonderland.Networking
             {
                 maskCount = (buf[2] << 8) | buf[3];
                 index = 4;
+            }
+            else if (maskCount == 127 && buf.Length >= 10)
+            {
+                maskCount = (buf[6] << 24) | (buf[7] << 16) | (buf[8] << 8) | buf[9];
+                index = 10;
             }
             if (fin && buf.Length >= index + 4 + maskCount)
             {

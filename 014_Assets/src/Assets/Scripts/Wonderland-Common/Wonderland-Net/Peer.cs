@@ -197,10 +197,11 @@ namespace EVLETEC.Wonderland.Networking
         }
         // ==============
 
-        // Disconnect Peer if destroyed
+        // Disconnect Peer if destroyed (posted to the context it was created on, not run on the finalizer thread)
+        private System.Threading.SynchronizationContext _context = System.Threading.SynchronizationContext.Current;
         ~Peer()
         {
-            Disconnect();
+            if (!_stopped) _context?.Post(_ => Disconnect(), null);
         }
 
         // === Disconnect ===
@@ -489,7 +490,7 @@ namespace EVLETEC.Wonderland.Networking
                                     Packet response = rPackets.FirstOrDefault(p => p.Code.Equals(packet.Code) && !p.HasResponse);
                                     if (response != null)
                                     {
-                                        packet.HasResponse = true;
+                                        packet.HasResponse = response.HasResponse = true;
                                         packet.Response = response;
                                         if (!hasAnswer)
                                         {

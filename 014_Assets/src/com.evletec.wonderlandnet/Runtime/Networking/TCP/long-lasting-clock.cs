@@ -86,7 +86,7 @@ namespace EVLETEC.Wonderland.Networking {
                 for (int i = 0; i < TestsNumber; i++) {
                     if (_stream.Read(bytes, 0, sizeof(double)) != sizeof(double))
                         return false;
-                    _stream.Write(bytes, 0, sizeof(double));
+                    _stream.Write(UnityBitConverter.GetBytes(TimeUtils.GetRuntimeTimestamp().TotalMilliseconds), 0, sizeof(double));
                 }
                 return true;
             } catch (Exception e) {
