@@ -392,7 +392,7 @@ namespace EVLETEC.Wonderland.Networking
 
                 /* == Import data and decode == */
                 byte[] data = new Byte[tcp.Available];
-                int retsize = stream.Read(data, 0, tcp.Available);
+                int retsize = stream.Read(data, 0, data.Length);
                 data = session.Decode(data);
 
                 if (data.Length == 1)

@@ -16,6 +16,7 @@ namespace EVLETEC.Wonderland.Networking {
 
 		public static string CreateKey() {
 			var key = "";
+			lock (_alreadyUsed)
 			using (var rnd = RandomNumberGenerator.Create()) {
 				var one = new byte[1];
 				do {
@@ -37,7 +38,7 @@ namespace EVLETEC.Wonderland.Networking {
 		}
 
 		public static void RemoveKey(string key) {
-			_alreadyUsed.Remove(key);
+			lock (_alreadyUsed) _alreadyUsed.Remove(key);
 		}
 
 		public const float PingMaxInterval = 3f;

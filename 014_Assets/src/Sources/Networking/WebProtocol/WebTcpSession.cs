@@ -44,7 +44,7 @@ namespace EVLETEC.Wonderland.Networking
             NetworkStream ns = _client.GetStream();
 
             byte[] bytes = new byte[client.Available];
-            ns.Read(bytes, 0, client.Available);
+            ns.Read(bytes, 0, bytes.Length);
             string webData = Encoding.UTF8.GetString(bytes);
 
             if (Regex.IsMatch(webData, "^GET", RegexOptions.IgnoreCase))

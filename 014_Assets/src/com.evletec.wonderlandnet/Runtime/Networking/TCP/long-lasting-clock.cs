@@ -64,7 +64,7 @@ namespace EVLETEC.Wonderland.Networking {
                     }
 
                     byte[] bytes = new byte[client.Available];
-                    _stream.Read(bytes, 0, client.Available);
+                    _stream.Read(bytes, 0, bytes.Length);
                     bytes = decoder(bytes);
                     if (bytes.Length != sizeof(double))
                         return false;
