@@ -33,6 +33,17 @@ namespace Wonderland.Tests
             return port;
         }
 
+        // Two connected loopback sockets: the one that dialled, then the one accepted.
+        static (System.Net.Sockets.TcpClient, System.Net.Sockets.TcpClient) SocketPair()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var dialled = new System.Net.Sockets.TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            var accepted = listener.AcceptTcpClient();
+            listener.Stop();
+            return (dialled, accepted);
+        }
+
         static object Field(object owner, string name) => (owner as Type ?? owner.GetType())
             .GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(owner is Type ? null : owner);
 
@@ -190,12 +201,10 @@ namespace Wonderland.Tests
         [Fact]
         public void LLPacketStripsPingsAndKeepsWhatFollowsAFrame()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            using (var writer = new System.Net.Sockets.TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
-            using (var reader = listener.AcceptTcpClient())
+            var (writer, reader) = SocketPair();
+            using (writer)
+            using (reader)
             {
-                listener.Stop();
                 var stream = reader.GetStream();
                 LLPacket.DataAndMore Read(byte[] more, string bytes)
                 {
@@ -230,12 +239,10 @@ namespace Wonderland.Tests
         [Fact]
         public void ClockClientAnswersWithItsOwnTime()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            using (var server = new System.Net.Sockets.TcpClient("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port))
-            using (var client = listener.AcceptTcpClient())
+            var (server, client) = SocketPair();
+            using (server)
+            using (client)
             {
-                listener.Stop();
                 var clock = System.Threading.Tasks.Task.Run(() => new LLClock(client.GetStream()).Client());
                 var answers = new byte[8 * LLClock.TestsNumber];
                 server.GetStream().Write(answers, 0, answers.Length); // a server whose clock reads 0
