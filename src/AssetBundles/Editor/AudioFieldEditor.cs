@@ -1,0 +1,11 @@
+using UnityEditor;
+using UnityEngine;
+
+namespace EVLETEC.Wonderland
+{
+    [CustomPropertyDrawer(typeof(AudioField), true)]
+    public class AudioFieldEditor : AssetFieldEditor
+    {
+
+    }
+}
