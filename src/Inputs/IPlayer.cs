@@ -4,62 +4,6 @@ using System;
 
 namespace EVLETEC.Wonderland
 {
-	public static class Controller
-	{
-		private static int _nextId = 0;
-		public static int GetUniqId()
-		{
-			return _nextId++;
-		}
-		public static int GetMaxUniqId()
-		{
-			return _nextId-1;
-		}
-	}
-
-	/// <summary>
-	/// description d'un contôleur commun à tout les joueurs. c'est en quelque sorte un joystick broadcast flexible.
-	/// pour chaque key on associe un code clavier.
-	/// </summary>
-	/// <typeparam name="KeyType"></typeparam>
-	public interface IController<KeyType>
-	{
-		/// <summary>
-		/// Notify when this key is pressed
-		/// </summary>
-		event Action<KeyType> OnButtonPressed;
-		/// <summary>
-		/// Notify when this key is release
-		/// </summary>
-		event Action<KeyType> OnButtonRelease;
-
-		/// <summary>
-		/// A two components axe
-		/// </summary>
-		UnityEngine.Vector2 Axis1{ get; }
-
-		/// <summary>
-		/// Update the joystick
-		/// </summary>
-		void Update();
-		/// <summary>
-		/// return the joystick unique id (but for the whole app...)
-		/// </summary>
-		int GetUid();
-		/// <summary>
-		/// Return joystick id (for this platform...)
-		/// </summary>
-		int Id{get;}
-		/// <summary>
-		/// Return the joystick name
-		/// </summary>
-		string Name{get;}
-		/// <summary>
-		/// Create a new KeyCode bridge
-		/// </summary>
-		void RefreshKeyBridge(List<KeyType> keyList);
-	}
-
 	/// <summary>
 	///description d'un objet destiné à être contrôlé par un joueur. Ses actions possibles sont liées à des actions clavier via un controlleur.
 	/// </summary>
@@ -110,19 +54,6 @@ namespace EVLETEC.Wonderland
 		/// Release an action launched 
 		/// </summary>
 		void ActionRelease(ActionType type);
-	}
-
-	/// <summary>
-	/// associer un ou plusieurs contrôlleur à une instance de ActionPlayer
-	/// ou utiliser les délégués Axe, onxx :)
-	/// </summary>
-	/// <typeparam name="ActionType"></typeparam>
-	public interface IAction<ActionType> where ActionType : struct, System.IComparable, System.IFormattable
-	{
-		///<summary>Do the action</summary>
-		void DoIt();
-		///<summary>Stop execution or restore to reset state</summary>
-		void StopIt();
 	}
 
 }
