@@ -12,15 +12,4 @@ namespace EVLETEC.Wonderland
             Types = types;
         }
     }
-
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public class RequireOptionnalModuleAttribute : Attribute
-    {
-        public Type[] Types { get; protected set; }
-
-        public RequireOptionnalModuleAttribute(params Type[] types)
-        {
-            Types = types;
-        }
-    }
 }
