@@ -13,8 +13,8 @@ namespace EVLETEC.Wonderland
         public static Func<Type, bool> GetGizmosVisibility_injection;
         public static Action<Type, bool> SetIconVisibility_injection;
         public static Func<Type, bool> GetIconVisibility_injection;
-        public static Action<UnityEngine.Object, Texture2D> SetEditorIcon1_injection;
-        public static Action<UnityEngine.Object, string> SetEditorIcon2_injection;
+        public static Action<UnityEngine.Object, Texture2D> SetEditorIconTexture_injection;
+        public static Action<UnityEngine.Object, string> SetEditorIconPath_injection;
         public static Func<UnityEngine.Object, Texture2D> GetEditorIcon_injection;
         public static Func<UnityEngine.Object, Texture2D> GetEditorPreview_injection;
         public static Action<UnityEngine.Object> RemoveEditorIcon_injection;
@@ -56,7 +56,7 @@ namespace EVLETEC.Wonderland
         /// </summary>
         public static void SetIcon( this UnityEngine.Object obj , Texture2D texture )
         {
-            SetEditorIcon1_injection?.Invoke( obj , texture );
+            SetEditorIconTexture_injection?.Invoke( obj , texture );
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace EVLETEC.Wonderland
         /// </summary>
         public static void SetIcon( this UnityEngine.Object obj , string texturePath )
         {
-            SetEditorIcon2_injection?.Invoke( obj , texturePath );
+            SetEditorIconPath_injection?.Invoke( obj , texturePath );
         }
 
         /// <summary>

@@ -14,8 +14,8 @@ namespace EVLETEC.Wonderland
             GameObjectExtensions.GetGizmosVisibility_injection  = GizmosUtility.GetGizmosVisibility;
             GameObjectExtensions.SetIconVisibility_injection    = GizmosUtility.SetIconVisibility;
             GameObjectExtensions.GetIconVisibility_injection    = GizmosUtility.GetIconVisibility;
-            GameObjectExtensions.SetEditorIcon1_injection       = GizmosUtility.SetIcon;
-            GameObjectExtensions.SetEditorIcon2_injection       = GizmosUtility.SetIcon;
+            GameObjectExtensions.SetEditorIconTexture_injection = GizmosUtility.SetIcon;
+            GameObjectExtensions.SetEditorIconPath_injection    = GizmosUtility.SetIcon;
             GameObjectExtensions.GetEditorIcon_injection        = GizmosUtility.GetIcon;
             GameObjectExtensions.GetEditorPreview_injection     = GizmosUtility.GetPreview;
             GameObjectExtensions.RemoveEditorIcon_injection     = GizmosUtility.RemoveIcon;
