@@ -179,13 +179,13 @@ namespace EVLETEC.Wonderland
         /// </summary>
         public static bool RemoveComponent< T >( this Component comp ) where T : Component
         {
-            T m = comp.GetComponent<T>();
-            if ( m != null)
+            T component = comp.GetComponent<T>();
+            if ( component != null)
             {
                 if ( Application.isEditor && !Application.isPlaying )
-                    UnityEngine.Object.DestroyImmediate( m );
+                    UnityEngine.Object.DestroyImmediate( component );
                 else
-                    UnityEngine.Object.Destroy( m );
+                    UnityEngine.Object.Destroy( component );
                 return true;
             }
             return false;
@@ -198,23 +198,23 @@ namespace EVLETEC.Wonderland
 
         public static bool RemoveComponents< T >( this Component comp ) where T : Component
         {
-            var m = comp.GetComponents<T>().ToList();
+            var components = comp.GetComponents<T>().ToList();
             
             if ( Application.isEditor && !Application.isPlaying )
             {
-                foreach( T i in m )
+                foreach( T component in components )
                 {
-                    UnityEngine.Object.DestroyImmediate( i );
+                    UnityEngine.Object.DestroyImmediate( component );
                 }
             }
             else
             {
-                foreach( T i in m )
+                foreach( T component in components )
                 {
-                    UnityEngine.Object.Destroy( i );
+                    UnityEngine.Object.Destroy( component );
                 }
             }
-            return m.Count > 0;
+            return components.Count > 0;
         }
 
         public static bool RemoveComponents< T >( this GameObject go ) where T : Component
