@@ -23,21 +23,21 @@ namespace EVLETEC.Wonderland
                     nTexture.Apply();
                     return nTexture;
                 }
-                width = Mathf.RoundToInt( texture.width * ( ( float )height / ( float )texture.height ) );
+                width = Mathf.RoundToInt( texture.width * ( ( float )height / texture.height ) );
             }
             else if (height <= 0)
             {
-                height = Mathf.RoundToInt( texture.height * ( ( float )width / ( float )texture.width ) );
+                height = Mathf.RoundToInt( texture.height * ( ( float )width / texture.width ) );
             }
 
-            var bilinear = type == ETexture2DScale.Linear || ( type != ETexture2DScale.Point && ( float )texture.width / ( float ) width < 1.0f );
+            var bilinear = type == ETexture2DScale.Linear || ( type != ETexture2DScale.Point && ( float )texture.width / width < 1.0f );
 
             Color[] texColors = texture.GetPixels();
             Texture2D   nTexture2 = new Texture2D( width , height );
             Color[]     newColors = nTexture2.GetPixels();
             int         w1 = texture.width;
-            float       wratio = ( float )texture.width / ( float ) width;
-            float       hratio = ( float )texture.height / ( float ) height;
+            float       wratio = ( float )texture.width / width;
+            float       hratio = ( float )texture.height / height;
 
             await Task.Run(() =>
             {
@@ -49,11 +49,11 @@ namespace EVLETEC.Wonderland
                     for (int y = 0; y < height; y++)
                     {
                         int     newWy = y * width;
-                        int     origWy = Mathf.FloorToInt(( float )y * hratio) * w1;
+                        int     origWy = Mathf.FloorToInt(y * hratio) * w1;
                         int     prevSample = origWy;
                         for (int x = 0; x < width; x++)
                         {
-                            int origX = Mathf.FloorToInt(( float ) x * wratio);
+                            int origX = Mathf.FloorToInt(x * wratio);
                             int sample = origWy + origX;
                             if ( prevSample != sample )
                             {
@@ -77,10 +77,10 @@ namespace EVLETEC.Wonderland
                     for (int y = 0; y < height; y++)
                     {
                         int newWy = y * width;
-                        int origWy = Mathf.FloorToInt(( float )y * hratio) * w1;
+                        int origWy = Mathf.FloorToInt(y * hratio) * w1;
                         for (int x = 0; x < width; x++)
                         {
-                            newColors[ newWy + x ] = texColors[ Mathf.FloorToInt( ( float ) x * wratio ) + origWy ];
+                            newColors[ newWy + x ] = texColors[ Mathf.FloorToInt( x * wratio ) + origWy ];
                         }
                     }
                 }
