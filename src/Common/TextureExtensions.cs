@@ -33,8 +33,8 @@ namespace EVLETEC.Wonderland
             var bilinear = type == ETexture2DScale.Linear || ( type != ETexture2DScale.Point && ( float )texture.width / width < 1.0f );
 
             Color[] texColors = texture.GetPixels();
-            Texture2D   nTexture2 = new Texture2D( width , height );
-            Color[]     newColors = nTexture2.GetPixels();
+            Texture2D   newTexture = new Texture2D( width , height );
+            Color[]     newColors = newTexture.GetPixels();
             int         w1 = texture.width;
             float       wratio = ( float )texture.width / width;
             float       hratio = ( float )texture.height / height;
@@ -86,9 +86,9 @@ namespace EVLETEC.Wonderland
                 }
             });
 
-            nTexture2.SetPixels( newColors );
-            nTexture2.Apply();
-            return nTexture2;
+            newTexture.SetPixels( newColors );
+            newTexture.Apply();
+            return newTexture;
         }
 
         static Color BlendColors( Color c1 , Color c2 , float rat )
