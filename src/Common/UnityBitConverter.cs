@@ -216,11 +216,11 @@ namespace EVLETEC.Wonderland
 			if (type == typeof(Int64))
 				return Size.Int64;
 			if (type == typeof(UInt16))
-				return Size.Int16;
+				return Size.UInt16;
 			if (type == typeof(UInt32))
-				return Size.Int32;
+				return Size.UInt32;
 			if (type == typeof(UInt64))
-				return Size.Int64;
+				return Size.UInt64;
 			if (type == typeof(float))
 				return Size.Single;
 			if (type == typeof(double))
@@ -245,7 +245,7 @@ namespace EVLETEC.Wonderland
 		{
 			if (size == Size.Void)
 				return typeof(void);
-			if (size == Size.Boolean)
+			if (size == Size.Byte)
 				return typeof(byte);
 			if (size == Size.Boolean)
 				return typeof(bool);
@@ -257,11 +257,11 @@ namespace EVLETEC.Wonderland
 				return typeof(Int32);
 			if (size == Size.Int64)
 				return typeof(Int64);
-			if (size == Size.Int16)
+			if (size == Size.UInt16)
 				return typeof(UInt16);
-			if (size == Size.Int32)
+			if (size == Size.UInt32)
 				return typeof(UInt32);
-			if (size == Size.Int64)
+			if (size == Size.UInt64)
 				return typeof(UInt64);
 			if (size == Size.Single)
 				return typeof(float);
