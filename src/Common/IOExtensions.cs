@@ -15,9 +15,9 @@ namespace EVLETEC.Wonderland
 
 			files = files.Concat(directory.GetFiles()).ToList();
 
-			foreach (var taskdir in directory.GetDirectories())
+			foreach (var subdirectory in directory.GetDirectories())
 			{
-				files = files.Concat(GetFilesRecursively(taskdir)).ToList();
+				files = files.Concat(GetFilesRecursively(subdirectory)).ToList();
 			}
 			return files;
 		}
