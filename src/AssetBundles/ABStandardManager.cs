@@ -113,7 +113,7 @@ namespace EVLETEC.Wonderland
 
                 Progress(0.01f, EEvent.Downloading);
                 var preprogress2 = ProgressValue;
-                var verinc = 0.39f / manifest.GetAllAssetBundles().Length;
+                var progressPerBundle = 0.39f / manifest.GetAllAssetBundles().Length;
                 foreach (var bundleName in manifest.GetAllAssetBundles())
                 {
                     if (!IsInsideFolder(Path, System.IO.Path.Combine(Path, bundleName)))
@@ -146,7 +146,7 @@ namespace EVLETEC.Wonderland
                             return;
                         }
 
-                        Progress(verinc, EEvent.Downloading);
+                        Progress(progressPerBundle, EEvent.Downloading);
                     }
                 }
 
@@ -429,9 +429,8 @@ namespace EVLETEC.Wonderland
         private Dictionary<string, Hash128> GetHashList(AssetBundleManifest manifest)
         {
             var result = new Dictionary<string, Hash128>();
-            var assets = manifest.GetAllAssetBundles();
 
-            foreach (var bundleName in assets)
+            foreach (var bundleName in manifest.GetAllAssetBundles())
                 result[bundleName] = manifest.GetAssetBundleHash(bundleName);
 
             return result;

@@ -17,11 +17,11 @@ namespace EVLETEC.Wonderland
             var cachedVersions = new List<Hash128>();
             Caching.GetCachedVersions(bundleName, cachedVersions);
             
-            return cachedVersions.OrderByDescending(suspect => 
+            return cachedVersions.OrderByDescending(version => 
             {
                 return File.GetLastWriteTime(Path.Combine(
                     Caching.defaultCache.path
-                    , $"{bundleName}/{suspect}/__data"));
+                    , $"{bundleName}/{version}/__data"));
             }).ToList();
         }
 
