@@ -26,9 +26,9 @@ namespace EVLETEC.Wonderland
         {
             WonderlandEditor.Inject<string>(typeof(AssetBundlesUtility), "_getCurrentPlatformNameEditor", new Func<string>(GetCurrentPlatformNameEditor), BindingFlags.Static | BindingFlags.NonPublic);
             WonderlandEditor.Inject<bool>(typeof(AssetBundles), "_getSimulateInEditor", new Func<bool>(() => SimulateInEditor), BindingFlags.Static | BindingFlags.NonPublic);
-            WonderlandEditor.Inject(typeof(AssetBundles), "_loadAssetSimulate", (object)new Func<Type, string, string, Object>(LoadAsset), BindingFlags.Static | BindingFlags.NonPublic);
-            WonderlandEditor.Inject(typeof(AssetBundles), "_loadAllAssetsSimulate", (object)new Func<Type, string, Object[]>(LoadAllAssets), BindingFlags.Static | BindingFlags.NonPublic);
-            WonderlandEditor.Inject(typeof(AssetBundles), "_loadScene", (object)new Func<string, string, LoadSceneMode, Task>(LoadScene), BindingFlags.Static | BindingFlags.NonPublic);
+            WonderlandEditor.Inject(typeof(AssetBundles), "_loadAssetSimulate", new Func<Type, string, string, Object>(LoadAsset), BindingFlags.Static | BindingFlags.NonPublic);
+            WonderlandEditor.Inject(typeof(AssetBundles), "_loadAllAssetsSimulate", new Func<Type, string, Object[]>(LoadAllAssets), BindingFlags.Static | BindingFlags.NonPublic);
+            WonderlandEditor.Inject(typeof(AssetBundles), "_loadScene", new Func<string, string, LoadSceneMode, Task>(LoadScene), BindingFlags.Static | BindingFlags.NonPublic);
         }
 
         private static readonly string kSimulateInEditor = typeof(AssetBundles).FullName + ".SimulateInEditor";
@@ -179,7 +179,7 @@ namespace EVLETEC.Wonderland
             EditorUtility.RevealInFinder(File.Exists(infoPath) ? infoPath : Caching.defaultCache.path);
         }
 
-        [MenuItem(_menuRoot + "Reveal Data Path", false, 60)]
+        [MenuItem(_menuRoot + "Reveal Data Path", false, _menuPriority)]
         public static void RevealDataPath()
         {
             EditorUtility.RevealInFinder(Application.dataPath);

@@ -18,10 +18,10 @@ namespace EVLETEC.Wonderland
 
         public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
         {
-            SerializedProperty scenePathField = property.FindPropertyRelative("Path");
-            if (_cache == null || AssetDatabase.GetAssetPath(_cache) != scenePathField.stringValue)
+            SerializedProperty pathField = property.FindPropertyRelative("Path");
+            if (_cache == null || AssetDatabase.GetAssetPath(_cache) != pathField.stringValue)
             {
-                _cache = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(scenePathField.stringValue);
+                _cache = AssetDatabase.LoadAssetAtPath<UnityEngine.Object>(pathField.stringValue);
             }
 
             // Using BeginProperty / EndProperty on the parent property means that
@@ -35,11 +35,11 @@ namespace EVLETEC.Wonderland
             if (WithBundle)
                 position.height -= 15;
 
-            scenePathField.stringValue = GetAssetPath(position, _cache);
+            pathField.stringValue = GetAssetPath(position, _cache);
 
             if (WithBundle)
                 position.y += GetPropertyHeight(property, label) - 18;
-            AssetBundleField(property, scenePathField, position, EditorGUI.EndChangeCheck());
+            AssetBundleField(property, pathField, position, EditorGUI.EndChangeCheck());
 
             EditorGUI.EndProperty();
 
@@ -47,7 +47,7 @@ namespace EVLETEC.Wonderland
 
         private const double _updateDelay = 2;
         private static double _lastCacheUpdate = 0;
-        private static bool _assetBundleExists = ReflectionHelpers.NamespaceExists("AssetBundleBrowser");
+        private static bool _assetBundleBrowserExists = ReflectionHelpers.NamespaceExists("AssetBundleBrowser");
         private static Dictionary<string, BundledAsset> _assetsCache;
 
         public override float GetPropertyHeight(SerializedProperty property, GUIContent label)
@@ -60,7 +60,7 @@ namespace EVLETEC.Wonderland
             return 17;
         }
 
-        private void AssetBundleField(SerializedProperty property, SerializedProperty scenePathField, Rect position, bool changed)
+        private void AssetBundleField(SerializedProperty property, SerializedProperty pathField, Rect position, bool changed)
         {
             if (WithBundle)
             {
@@ -81,20 +81,20 @@ namespace EVLETEC.Wonderland
 
                 Rect newPosition = new Rect(position.x, position.y, position.width, position.height);
 
-                if (changed && scenePathField != null && !string.IsNullOrEmpty(scenePathField.stringValue))
+                if (changed && pathField != null && !string.IsNullOrEmpty(pathField.stringValue))
                 {
                     _cache = null;
 
                     BundledAsset target = new BundledAsset();
 
-                    if (_assetsCache.ContainsKey(scenePathField.stringValue))
+                    if (_assetsCache.ContainsKey(pathField.stringValue))
                     {
-                        target = _assetsCache[scenePathField.stringValue];
+                        target = _assetsCache[pathField.stringValue];
                     }
                     else if (_lastCacheUpdate + _updateDelay < EditorApplication.timeSinceStartup)
                     {
                         _assetsCache = null;
-                        AssetBundleField(property, scenePathField, position, true);
+                        AssetBundleField(property, pathField, position, true);
 
                         return;
                     }
@@ -128,9 +128,9 @@ namespace EVLETEC.Wonderland
             {
                 if (_lastCacheUpdate + _updateDelay < EditorApplication.timeSinceStartup)
                 {
-                    _assetBundleExists = ReflectionHelpers.NamespaceExists("AssetBundleBrowser");
+                    _assetBundleBrowserExists = ReflectionHelpers.NamespaceExists("AssetBundleBrowser");
 
-                    if (_assetBundleExists)
+                    if (_assetBundleBrowserExists)
                     {
                         _lastCacheUpdate = 0;
                     }
@@ -142,7 +142,7 @@ namespace EVLETEC.Wonderland
             }
         }
 
-        protected bool WithBundle => _assetBundleExists;
+        protected bool WithBundle => _assetBundleBrowserExists;
     }
 }
 
