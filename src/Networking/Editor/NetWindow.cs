@@ -156,26 +156,26 @@ namespace EVLETEC.Wonderland
 				{
 					// tab choice
 					int chooseTab = -1;
-					int content = 0;
+					int tab = 0;
 					foreach(INetWindowContent cont in _contents)
 					{
 						string style = "ButtonMid";
-						if(content == 0) style = "ButtonLeft";
-						else if(content == _contents.Count-1) style = "ButtonRight";
+						if(tab == 0) style = "ButtonLeft";
+						else if(tab == _contents.Count-1) style = "ButtonRight";
 						Color oldColor = GUI.color;
 						if(!cont.IsActive)
 						{
 							GUI.color = new Color(1f,0.9f,0.9f);
 						}
-						if(GUILayout.Toggle(_actualTab==content, new GUIContent(" "+cont.Title,cont.MinIcon), new GUIStyle(style)))
+						if(GUILayout.Toggle(_actualTab==tab, new GUIContent(" "+cont.Title,cont.MinIcon), new GUIStyle(style)))
 						{
-							if(_actualTab != content)
+							if(_actualTab != tab)
 							{
-								chooseTab = content;
+								chooseTab = tab;
 							}
 						}
 						GUI.color = oldColor;
-						content++;
+						tab++;
 					}
 					// change tab
 					if(chooseTab >= 0)

@@ -109,15 +109,15 @@ namespace EVLETEC.Wonderland
                 servers[key].Peers.Add(peer);
             }
 
-            bool downline = true;
+            bool firstServer = true;
             foreach (var srv in servers)
             {
                 GUILayout.Space(10.0f);
-                if (downline)
+                if (firstServer)
                 {
                     GUILayout.Space(5.0f);
                     GUILayout.Label("Clients", EditorStyles.largeLabel);
-                    downline = false;
+                    firstServer = false;
                 }
 
                 var server = srv.Value;

@@ -60,8 +60,8 @@ namespace EVLETEC.Wonderland
 			// separator
 			EditorGUILayout.LabelField("Builds", EditorStyles.boldLabel);
 			int hor = 5;
-			int colsize = 2;
-			int colwidth = Mathf.FloorToInt((Screen.width-32) * (1f/colsize) - (hor + 3));
+			int colcount = 2;
+			int colwidth = Mathf.FloorToInt((Screen.width-32) * (1f/colcount) - (hor + 3));
 			using (new GUILayout.HorizontalScope())
 			{
 				GUILayout.Space(5);
@@ -252,14 +252,14 @@ namespace EVLETEC.Wonderland
 		}
 
 		// build a release server
-		private void BuildRelSer(BuildTarget bt, string scene, string ext)
+		private void BuildRelSer(BuildTarget bt, string scene, string suffix)
 		{
-			string finalPath = EditorUtility.SaveFolderPanel("Choose Location of Built Server", PlayerPrefs.GetString("Wonderland_Net_"+ext, ""), "");
+			string finalPath = EditorUtility.SaveFolderPanel("Choose Location of Built Server", PlayerPrefs.GetString("Wonderland_Net_"+suffix, ""), "");
 			if (string.IsNullOrEmpty(finalPath)) return;
-			PlayerPrefs.SetString("Wonderland_Net_"+ext, finalPath);
+			PlayerPrefs.SetString("Wonderland_Net_"+suffix, finalPath);
 			PlayerPrefs.Save();
 			BuildPlayerOptions buildPlayerOptions = new BuildPlayerOptions();
-			buildPlayerOptions.locationPathName = finalPath+"/"+PlayerSettings.productName+"_"+ext+".exe";
+			buildPlayerOptions.locationPathName = finalPath+"/"+PlayerSettings.productName+"_"+suffix+".exe";
 			buildPlayerOptions.target = bt;
 			buildPlayerOptions.options = BuildOptions.EnableHeadlessMode;	// headless build
 			buildPlayerOptions.scenes = new string[] { System.IO.Path.Combine(ConfigurationWindow.GetString("Net", "PathReleaseScenes"),scene+".unity") };	// only server scene
