@@ -114,9 +114,9 @@ namespace EVLETEC.Wonderland
                         var component = GetComponent(OverrideRenderer.Type);
                         if (component != null)
                         {
-                            var getMaterial = OverrideRenderer.Type.GetProperty("material");
+                            var materialProperty = OverrideRenderer.Type.GetProperty("material");
                             _ovMaterial = Instantiate(_ovMaterialDefault);
-                            getMaterial.SetValue(component, _ovMaterial);
+                            materialProperty.SetValue(component, _ovMaterial);
                         }
                     }
                     catch { }
@@ -202,15 +202,15 @@ namespace EVLETEC.Wonderland
                     try
                     {
                         var component = GetComponent(OverrideRenderer.Type);
-                        var getMaterial = OverrideRenderer.Type.GetProperty("material");
-                        var material = getMaterial.GetValue(component) as Material;
+                        var materialProperty = OverrideRenderer.Type.GetProperty("material");
+                        var material = materialProperty.GetValue(component) as Material;
 
                         if (_ovMaterialDefault != null)
                         {
                             if (material != _ovMaterial)
                             {
                                 _ovMaterial = Instantiate(_ovMaterialDefault);
-                                getMaterial.SetValue(component, _ovMaterial);
+                                materialProperty.SetValue(component, _ovMaterial);
                             }
 
                             UpdateMatrixImmediately();
@@ -218,8 +218,8 @@ namespace EVLETEC.Wonderland
                         else if (!material.name.EndsWith("(Clone)"))
                         {
                             var newMaterial = material;
-                            var prGetDefault = OverrideRenderer.Type.GetProperty("defaultMaterial");
-                            var defaultMaterial = (prGetDefault ?? getMaterial).GetValue(component) as Material;
+                            var defaultMaterialProperty = OverrideRenderer.Type.GetProperty("defaultMaterial");
+                            var defaultMaterial = (defaultMaterialProperty ?? materialProperty).GetValue(component) as Material;
 
                             if (ShaderReplaceList != null && defaultMaterial != null && newMaterial.shader == defaultMaterial.shader)
                             {
@@ -230,7 +230,7 @@ namespace EVLETEC.Wonderland
 
                             _ovMaterialDefault = newMaterial;
                             _ovMaterial = Instantiate(_ovMaterialDefault);
-                            getMaterial.SetValue(component, _ovMaterial);
+                            materialProperty.SetValue(component, _ovMaterial);
                         }
                     }
                     catch { }
@@ -294,9 +294,9 @@ namespace EVLETEC.Wonderland
                 plugin.BeforeUpdate();
 
             Matrices = new List<Mat4x4>();
-            var ccss = GetComponents<ColorMatrixElement>().OrderBy(c => c.Index);
+            var elements = GetComponents<ColorMatrixElement>().OrderBy(c => c.Index);
             int n = 0;
-            foreach (var cme in ccss)
+            foreach (var cme in elements)
             {
                 cme.UpdateMatrix(null);
 

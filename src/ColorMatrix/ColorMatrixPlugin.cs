@@ -78,28 +78,28 @@ namespace EVLETEC.Wonderland
 
         public ColorMatrixElement FindColorMatrix(int index)
         {
-            var cces = GetComponents<ColorMatrixElement>().ToList().OrderBy(c => c.Index);
-            foreach (var cce in cces)
-                if (cce.Index == index)
-                    return cce;
+            var elements = GetComponents<ColorMatrixElement>().ToList().OrderBy(c => c.Index);
+            foreach (var element in elements)
+                if (element.Index == index)
+                    return element;
 
             return null;
         }
 
         public ColorMatrixElement FindColorMatrix(string name)
         {
-            foreach (var cce in GetComponents<ColorMatrixElement>())
-                if (cce.NameInInspector == name)
-                    return cce;
+            foreach (var element in GetComponents<ColorMatrixElement>())
+                if (element.NameInInspector == name)
+                    return element;
 
             return null;
         }
 
         public int FindColorMatrixIndex(string name)
         {
-            foreach (var cce in GetComponents<ColorMatrixElement>())
-                if (cce.NameInInspector == name)
-                    return cce.Index;
+            foreach (var element in GetComponents<ColorMatrixElement>())
+                if (element.NameInInspector == name)
+                    return element.Index;
 
             return -1;
         }
