@@ -108,12 +108,12 @@ namespace EVLETEC.Wonderland
 			if (IsActive && ColorMatrix != null && ColorMatrix.Matrices != null)
 			{
 				Matrix4x4 matrix = GenerateMatrix(_lastPosition);
-				Mat4x4 mergableMat4 = ColorMatrix.Matrices.FirstOrDefault(m => ColorMatrix.Mergable(m, (Mat4x4)matrix));
+				Mat4x4 mergableMat4 = ColorMatrix.Matrices.FirstOrDefault(m => ColorMatrix.Mergable(m, matrix));
 
 				if (mergableMat4 != null)
 					mergableMat4.Mult(matrix);
 				else
-					ColorMatrix.Matrices.Add((Mat4x4)matrix);
+					ColorMatrix.Matrices.Add(matrix);
 			}
 		}
 

@@ -51,10 +51,9 @@ namespace EVLETEC.Wonderland
 
         private void OnValidate()
         {
-            ColorMatrix m = GetComponent<ColorMatrix>();
-            if (m == null)
+            if (GetComponent<ColorMatrix>() == null)
             {
-                hideFlags = 0;
+                hideFlags = HideFlags.None;
             }
         }
 

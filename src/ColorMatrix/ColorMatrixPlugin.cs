@@ -9,7 +9,7 @@ namespace EVLETEC.Wonderland
     public abstract class ColorMatrixPlugin : MonoBehaviour, IManagedComponent, IIndexabled
     {
         [SerializeField, HideInInspector()]
-        protected int _index = (0);
+        protected int _index = 0;
 #pragma warning disable 0108
 
         [NonSerialized, HideInInspector()]
