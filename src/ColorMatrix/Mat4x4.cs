@@ -86,9 +86,6 @@ namespace EVLETEC.Wonderland
                 for (int j = 0; j < 4; j++)
                 {
                     _mat[i, j] = values[i * 4 + j];
-                    _mat[i, j] = values[i * 4 + j];
-                    _mat[i, j] = values[i * 4 + j];
-                    _mat[i, j] = values[i * 4 + j];
                 }
             }
         }
