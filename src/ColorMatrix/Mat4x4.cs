@@ -200,40 +200,40 @@ namespace EVLETEC.Wonderland
         public void HueRotate(float rot, bool simple = true)
         {
             Matrix4x4 mat = Matrix4x4.identity;
-            float a = Mathf.Sqrt(2f);
+            float magnitude = Mathf.Sqrt(2f);
             {
-                float v0 = 1 / a;
-                float v1 = 1 / a;
-                mat = Xrotatemat(mat, v0, v1);
+                float xSin = 1 / magnitude;
+                float xCos = 1 / magnitude;
+                mat = Xrotatemat(mat, xSin, xCos);
 
-                a = Mathf.Sqrt(3f);
+                magnitude = Mathf.Sqrt(3f);
 
-                float v4 = -1 / a;
-                float v5 = (Mathf.Sqrt(2f) / a);
-                mat = Yrotatemat(mat, v4, v5);
+                float ySin = -1 / magnitude;
+                float yCos = (Mathf.Sqrt(2f) / magnitude);
+                mat = Yrotatemat(mat, ySin, yCos);
 
-                float v6 = 0f;
-                float v7 = 0f;
+                float shearX = 0f;
+                float shearY = 0f;
 
                 if (!simple)
                 {
                     var actual = Xformpnt(mat, new Vector3(_luminance[0], _luminance[1], _luminance[2]));
-                    v6 = actual.x / actual.z;
-                    v7 = actual.y / actual.z;
-                    mat = Zshearmat(mat, v6, v7);
+                    shearX = actual.x / actual.z;
+                    shearY = actual.y / actual.z;
+                    mat = Zshearmat(mat, shearX, shearY);
                 }
 
-                float val1 = Mathf.Sin(rot * Mathf.Deg2Rad);
-                float val2 = Mathf.Cos(rot * Mathf.Deg2Rad);
-                mat = Zrotatemat(mat, val1, val2);
+                float zSin = Mathf.Sin(rot * Mathf.Deg2Rad);
+                float zCos = Mathf.Cos(rot * Mathf.Deg2Rad);
+                mat = Zrotatemat(mat, zSin, zCos);
 
                 if (!simple)
                 {
-                    mat = Zshearmat(mat, -v6, -v7);
+                    mat = Zshearmat(mat, -shearX, -shearY);
                 }
 
-                mat = Yrotatemat(mat, -v4, v5);
-                mat = Xrotatemat(mat, -v0, v1);
+                mat = Yrotatemat(mat, -ySin, yCos);
+                mat = Xrotatemat(mat, -xSin, xCos);
                 Mult(mat);
             }
         }
@@ -334,14 +334,14 @@ namespace EVLETEC.Wonderland
         //    Returns given matrix Y-rotated by angle whose sine is rs and cosine
         // is rc.
         {
-            Matrix4x4 smat = Matrix4x4.identity;
+            Matrix4x4 rmat = Matrix4x4.identity;
 
-            smat.m00 = rc;
-            smat.m02 = -rs;
-            smat.m20 = rs;
-            smat.m22 = rc;
+            rmat.m00 = rc;
+            rmat.m02 = -rs;
+            rmat.m20 = rs;
+            rmat.m22 = rc;
 
-            return Matrixmult(smat, mat);
+            return Matrixmult(rmat, mat);
         }
 
         static Matrix4x4 Zrotatemat(Matrix4x4 mat, float rs, float rc)
