@@ -55,7 +55,7 @@ namespace EVLETEC.Wonderland
                 ColorMatrix parent = Target.FindInheritColorMatrix();
                 if (parent != null && parent.GetComponent<ColorMatrixThemePlugin>() != null)
                 {
-                    var varThemeInfo = parent.GetComponent<ColorMatrixThemePlugin>().getInfos();
+                    var themeInfo = parent.GetComponent<ColorMatrixThemePlugin>().getInfos();
                     List<ColorMatrixElement> lstColorMatrix = parent.GetComponents<ColorMatrixElement>().OrderBy((e) => e.Index).ToList();
 
                     // Defined themes
@@ -70,14 +70,14 @@ namespace EVLETEC.Wonderland
                     List<int> newCheckedConditions = new List<int>();
                     for (int i = 0; i < lstColorMatrix.Count; i++)
                     {
-                        if (varThemeInfo.Item1 == i)
+                        if (themeInfo.Item1 == i)
                         {
-                            GUI.color = new Color(0, 1, (1 - varThemeInfo.Item2));
+                            GUI.color = new Color(0, 1, (1 - themeInfo.Item2));
                         }
 
-                        if (varThemeInfo.Item3 == i)
+                        if (themeInfo.Item3 == i)
                         {
-                            GUI.color = new Color(0, 1, (1 - varThemeInfo.Item4));
+                            GUI.color = new Color(0, 1, (1 - themeInfo.Item4));
                         }
 
                         if (EditorGUILayout.ToggleLeft(lstColorMatrix[i].NameInInspector, checkedConditions.Contains(i), EditorStyles.whiteLabel))

@@ -544,11 +544,11 @@ namespace EVLETEC.Wonderland {
 						using (new GUILayout.HorizontalScope(GUILayout.ExpandWidth(true))) {
 							EditorGUILayout.LabelField(matrixName, GUILayout.MinWidth(100f));
 
-							float oldClosenessValue = GUILayout.HorizontalSlider(Target.Data.Matrices[i].Value, 0, 1,
+							float newValue = GUILayout.HorizontalSlider(Target.Data.Matrices[i].Value, 0, 1,
 								GUILayout.Width(75f));
-							oldClosenessValue = Mathf.Clamp(EditorGUILayout.FloatField(oldClosenessValue, GUILayout.MaxWidth(40f)), 0f, 1f);
-							if (oldClosenessValue != Target.Data.Matrices[i].Value) {
-								Target.Data.Matrices[i] = new ScriptableColorMatrix.SubMatrix(Target.Data.Matrices[i].Key, oldClosenessValue);
+							newValue = Mathf.Clamp(EditorGUILayout.FloatField(newValue, GUILayout.MaxWidth(40f)), 0f, 1f);
+							if (newValue != Target.Data.Matrices[i].Value) {
+								Target.Data.Matrices[i] = new ScriptableColorMatrix.SubMatrix(Target.Data.Matrices[i].Key, newValue);
 							
 							}
 
