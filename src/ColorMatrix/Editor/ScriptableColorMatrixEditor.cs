@@ -721,7 +721,7 @@ namespace EVLETEC.Wonderland {
 		#endregion
 
 		private void ApplyColorMatrix(Mat4x4 matrix) {
-			_cmPreviewMaterial.SetMatrixArray("_ColorMatrices", new Matrix4x4[1] { (Matrix4x4)matrix });
+			_cmPreviewMaterial.SetMatrixArray("_ColorMatrices", new Matrix4x4[1] { matrix });
 			_cmPreviewMaterial.SetFloat("_MatrixCount", 1);
 			_cmPreviewMaterial.SetFloat("_DebugCM", _debugRange ? 1 : 0);
 		}
