@@ -49,7 +49,7 @@ namespace EVLETEC.Wonderland.Networking {
             int firstIndex = 0;
             int dataSize = 0;
             while (firstIndex < data.Count) {
-                dataSize = Mathf.Min(data.Count - firstIndex, 255);
+                dataSize = Mathf.Min(data.Count - firstIndex, byte.MaxValue);
                 _sendEvent(new Batch(data.GetRange(firstIndex, dataSize), ForceBatchUID));
                 firstIndex += dataSize;
             }

@@ -74,7 +74,7 @@ namespace EVLETEC.Wonderland.Networking {
 
             private async Task ReceiveMsgLoop() {
                 System.Net.Sockets.UdpClient udp = _udp = new System.Net.Sockets.UdpClient();
-                udp.Client.Bind(new IPEndPoint(_ipaddress ?? IPAddress.Parse("127.0.0.1"), _port));
+                udp.Client.Bind(new IPEndPoint(_ipaddress ?? IPAddress.Loopback, _port));
                 udp.EnableBroadcast = true;
                 while (this != null && _running) {
                     UdpReceiveResult result = await udp.ReceiveAsync();

@@ -101,7 +101,7 @@ namespace EVLETEC.Wonderland.Networking
                     return false;
                 }
 
-                LLClock clock = new LLClock(stream, 5);
+                LLClock clock = new LLClock(stream, LLClock.TestsNumber);
                 if (!clock.Client()) return false;
 
                 IsConnected = true;

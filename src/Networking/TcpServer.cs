@@ -244,7 +244,7 @@ namespace EVLETEC.Wonderland.Networking
                     session = new TcpSession(tcp, SessionTimeout);
                     var keyData = UnityBitConverter.GetBytes(session.Key);
                     stream.Write(keyData, 0, keyData.Length);
-                    var clockSync = new LLClock(stream, 5);
+                    var clockSync = new LLClock(stream, LLClock.TestsNumber);
                     if (clockSync.Server() == false)
                     {
                         tcp.GetStream().Close();
@@ -400,7 +400,7 @@ namespace EVLETEC.Wonderland.Networking
                     var send = session.Encode(UnityBitConverter.GetBytes(session.Key));
                     stream.Write(send, 0, send.Length);
 
-                    var clockSync = new LLClock(stream, 5);
+                    var clockSync = new LLClock(stream, LLClock.TestsNumber);
                     if (clockSync.WebServer(tcp, session.Decode, session.Encode) == false)
                     {
                         if (tcp != null)

@@ -58,7 +58,7 @@ namespace EVLETEC.Wonderland.Networking
             Timeout = timeout;
 
             _keyClient = UnityBitConverter.GetBytes(Keyword);
-            _keyServer = UnityBitConverter.GetBytes("EWNUServer");
+            _keyServer = UnityBitConverter.GetBytes(UdpServer.Keyword);
         }
         ~UdpClient()
         {
@@ -93,7 +93,7 @@ namespace EVLETEC.Wonderland.Networking
                 if (!task.IsCompleted)
                     break;
                 var recive = task.Result;
-                if (recive.Buffer != null && recive.Buffer.Length >= _keyServer.Length && UnityBitConverter.ToString(recive.Buffer, 0, "EWNUServer".Length) == "EWNUServer")
+                if (recive.Buffer != null && recive.Buffer.Length >= _keyServer.Length && UnityBitConverter.ToString(recive.Buffer, 0, UdpServer.Keyword.Length) == UdpServer.Keyword)
                 {
                     _server = new System.Net.Sockets.UdpClient();
                     _server.Connect(new IPEndPoint(recive.RemoteEndPoint.Address, MsgPort));
@@ -125,7 +125,7 @@ namespace EVLETEC.Wonderland.Networking
                     recive = task.Result;
                 }
 
-                if (recive.Buffer != null && recive.Buffer.Length >= _keyServer.Length && recive.RemoteEndPoint.Address.ToString() == serverAddress && UnityBitConverter.ToString(recive.Buffer, 0, "EWNUServer".Length) == "EWNUServer")
+                if (recive.Buffer != null && recive.Buffer.Length >= _keyServer.Length && recive.RemoteEndPoint.Address.ToString() == serverAddress && UnityBitConverter.ToString(recive.Buffer, 0, UdpServer.Keyword.Length) == UdpServer.Keyword)
                 {
                     timeout = Time.unscaledTime + Timeout;
                 }
@@ -133,7 +133,7 @@ namespace EVLETEC.Wonderland.Networking
 
             if (_server != null)
             {
-                try { _server.Send(new byte[] { 0x02 }, 1); }
+                try { _server.Send(new byte[] { UdpPeer.CmdDisconnect }, 1); }
                 catch (SocketException) { } // the server's port is closed: it is gone already
                 _server.Close();
                 _server = null;
@@ -169,7 +169,7 @@ namespace EVLETEC.Wonderland.Networking
 
                     foreach (var packet in packets)
                     {
-                        byte[] data = new byte[] { 0x03 };
+                        byte[] data = new byte[] { UdpPeer.CmdMsg };
                         data = data.Concat(packet.Data).ToArray();
                         _server.Send(data, data.Length);
                     }
@@ -184,7 +184,7 @@ namespace EVLETEC.Wonderland.Networking
                     else
                     {
                         _nextForceConnect = Time.unscaledTime + Timeout * 0.5f;
-                        _server.Send(new byte[] { 0x01 }, 1);
+                        _server.Send(new byte[] { UdpPeer.CmdConnect }, 1);
                     }
                 }
                 await new WaitForUpdate();

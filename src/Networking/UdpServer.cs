@@ -35,7 +35,7 @@ namespace EVLETEC.Wonderland.Networking
             MsgPort = msgPort;
             Timeout = timeout;
 
-            _keyClient = UnityBitConverter.GetBytes("EWNUClient");
+            _keyClient = UnityBitConverter.GetBytes(UdpClient.Keyword);
             _keyServer = UnityBitConverter.GetBytes(Keyword);
         }
 
@@ -95,7 +95,7 @@ namespace EVLETEC.Wonderland.Networking
                     break;
                 var r = task.Result;
 
-                if (r.Buffer != null && r.Buffer.Length == _keyClient.Length && UnityBitConverter.ToString(r.Buffer, 0, "EWNUClient".Length) == "EWNUClient")
+                if (r.Buffer != null && r.Buffer.Length == _keyClient.Length && UnityBitConverter.ToString(r.Buffer, 0, UdpClient.Keyword.Length) == UdpClient.Keyword)
                 {
                     var sender = new System.Net.Sockets.UdpClient();
                     sender.Connect(r.RemoteEndPoint.Address, BroadcastPort);

@@ -106,7 +106,7 @@ namespace EVLETEC.Wonderland.Networking
                 IsStopped = true;
                 return;
             }
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < LLClock.TestsNumber; i++)
             {
                 var ping = await ReadAsync(); //read ping
                 if (ping.Length != 8)
