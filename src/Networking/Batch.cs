@@ -86,7 +86,7 @@ namespace EVLETEC.Wonderland.Networking
                     Data = Data.Concat(UnityBitConverter.GetBytes((byte)groupsSize.Count()));
                     foreach(var u in groupsSize)
                     {
-                        Data = Data.Concat(UnityBitConverter.GetBytes((int)u.Key));
+                        Data = Data.Concat(UnityBitConverter.GetBytes(u.Key));
                         Data = Data.Concat(UnityBitConverter.GetBytes((byte)u.Count()));
                         
                         foreach (var p in u)

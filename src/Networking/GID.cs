@@ -81,13 +81,11 @@ namespace EVLETEC.Wonderland
             else if (NetDataType == Type.uint24)
             {
                 byte[] r = BitConverter.GetBytes(Value);
-                byte _ = r[3];
                 return new byte[] { r[0], r[1], r[2] };
             }
             else if (NetDataType == Type.uint16)
             {
                 byte[] r = BitConverter.GetBytes(Value);
-                byte _ = r[2];
                 return new byte[] { r[0], r[1] };
             }
             return new byte[0];

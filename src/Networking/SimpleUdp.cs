@@ -55,7 +55,7 @@ namespace EVLETEC.Wonderland.Networking {
             private System.Net.Sockets.UdpClient _udp;
 
             public UdpLoop(int port, Action<byte[], IPEndPoint> callback, IPAddress IPAddress) {
-                _ipaddress = IPAddress; ;
+                _ipaddress = IPAddress;
                 _port = port;
                 _callback = callback;
                 Task.Run(ReceiveMsgLoop);

@@ -229,9 +229,8 @@ namespace EVLETEC.Wonderland.Networking
             StartHandshake(() => HandleClient(accepted));
         }
 
-        private void HandleClient(System.Net.Sockets.TcpClient client)
+        private void HandleClient(System.Net.Sockets.TcpClient tcp)
         {
-            System.Net.Sockets.TcpClient tcp = client;
             TcpSession session = null;
 
             try
@@ -273,11 +272,11 @@ namespace EVLETEC.Wonderland.Networking
 
                     if (s != null && s.CanReconnect == true)
                     {
-                        stream.Write(new Byte[] { (byte)1 }, 0, 1);
+                        stream.Write(new Byte[] { 1 }, 0, 1);
                         s.Reconnect(tcp);
                     }
                     else
-                        stream.Write(new Byte[] { (byte)0 }, 0, 1);
+                        stream.Write(new Byte[] { 0 }, 0, 1);
                 }
                 else if (retsize != 0)
                 {
@@ -310,9 +309,8 @@ namespace EVLETEC.Wonderland.Networking
             StartHandshake(() => HandleWebClient(accepted));
         }
 
-        private void HandleWebClient(System.Net.Sockets.TcpClient client)
+        private void HandleWebClient(System.Net.Sockets.TcpClient tcp)
         {
-            System.Net.Sockets.TcpClient tcp = client;
             WebTcpSession session = null;
 
             try
@@ -432,12 +430,12 @@ namespace EVLETEC.Wonderland.Networking
 
                     if (s != null && s.CanReconnect == true)
                     {
-                        stream.Write(session.Encode(new Byte[] { (byte)1 }), 0, 3);
+                        stream.Write(session.Encode(new Byte[] { 1 }), 0, 3);
                         s.Reconnect(tcp);
                         session.Reconnect(null); // the socket is s's now: the handshake session must not close it
                     }
                     else
-                        stream.Write(session.Encode(new Byte[] { (byte)0 }), 0, 3);
+                        stream.Write(session.Encode(new Byte[] { 0 }), 0, 3);
                 }
                 else if (retsize != 0)
                 {

@@ -74,7 +74,7 @@ namespace EVLETEC.Wonderland.Networking.NativeWebSocket
                     } while (!result.EndOfMessage);
                     if (result.MessageType == WebSocketMessageType.Close)
                     {
-                        code = (WebSocketCloseCode)(int)(result.CloseStatus ?? 0);
+                        code = (WebSocketCloseCode)(result.CloseStatus ?? 0);
                         break;
                     }
                     OnMessage?.Invoke(message.ToArray());
