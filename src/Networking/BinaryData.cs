@@ -379,11 +379,11 @@ namespace EVLETEC.Wonderland.Networking
                 return (origin, seek) =>
                 {
                     int totalLength = UnityBitConverter.To_byte(origin, seek);
-                    var seek2 = 1;
+                    var offset = 1;
                     if (totalLength == 253)
                     {
-                        totalLength = UnityBitConverter.To_int(origin, seek + seek2);
-                        seek2 += 4;
+                        totalLength = UnityBitConverter.To_int(origin, seek + offset);
+                        offset += 4;
                     }
 
                     var typeV = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
@@ -392,19 +392,19 @@ namespace EVLETEC.Wonderland.Networking
 
                     if (totalLength == 0)
                     {
-                        return new ResultWithLength(res, seek2);
+                        return new ResultWithLength(res, offset);
                     }
 
                     ResultWithLength builder;
 
                     for (int i = 0; i < totalLength; i++)
                     {
-                        builder = BinaryData.GetValueFunc(typeV).Invoke(origin, seek + seek2);
-                        seek2 += builder.Length;
+                        builder = BinaryData.GetValueFunc(typeV).Invoke(origin, seek + offset);
+                        offset += builder.Length;
                         if (type.IsArray) res[i] = builder.Obj; else res.Add(builder.Obj);
                     }
 
-                    return new ResultWithLength(res, seek2);
+                    return new ResultWithLength(res, offset);
                 };
             }
 
@@ -429,10 +429,10 @@ namespace EVLETEC.Wonderland.Networking
                 try
                 {
                     var temp = Activator.CreateInstance(type);
-                    var _seek = seek;
+                    var position = seek;
                     var size = ClassHeader.Get(type).MaxSize; // a fixed-size class reads its own bytes, not those after it
-                    ClassHeader.FromBytes(type, ref temp, size == int.MaxValue ? origin : origin.Take(seek + size).ToArray(), ref _seek);
-                    return new ResultWithLength(temp, _seek - seek);
+                    ClassHeader.FromBytes(type, ref temp, size == int.MaxValue ? origin : origin.Take(seek + size).ToArray(), ref position);
+                    return new ResultWithLength(temp, position - seek);
                 }
                 catch (Exception e)
                 {

@@ -56,14 +56,14 @@ namespace EVLETEC.Wonderland.Networking {
 
 		#region Network
 		public Network CreateNetwork(USGID id) {
-			var tmp = GetNetwork(id);
-			if (tmp != null) {
-				return tmp;
+			var network = GetNetwork(id);
+			if (network != null) {
+				return network;
 			}
-			tmp = new Network(this, id);
-			this.Networks.Add(tmp);
-			this._networkCache[tmp.ID] = tmp;
-			return tmp;
+			network = new Network(this, id);
+			this.Networks.Add(network);
+			this._networkCache[network.ID] = network;
+			return network;
 		}
 		public void RemoveNetwork(USGID id) {
 			this.Networks.RemoveAll(n => n.ID.Equals(id));

@@ -60,16 +60,16 @@ namespace EVLETEC.Wonderland.Networking {
 		public async Task<Packet> Send(Packet packet, float priority = 0.2f, float timeout = -1) {
 			packet.Code = this.Code;
 			packet.Network = this.Network.ID;
-			Task<Packet> tmp = null;
+			Task<Packet> answer = null;
 			if (!this.Broken) {
-				tmp = this.Listen(timeout);
+				answer = this.Listen(timeout);
 			}
 			this.Network.Send(packet, this.Peer, priority).WrapErrors();
 
 			if (this.Broken) {
 				return null; // fails fast
 			}
-			return await tmp;
+			return await answer;
 		}
 
 		public void Dispose() {
