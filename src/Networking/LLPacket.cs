@@ -27,7 +27,7 @@ namespace EVLETEC.Wonderland.Networking
         {
             return ReadStreamMsg(moreData, stream, false, 0);
         }
-        private static DataAndMore ReadStreamMsg(byte[] moreData, NetworkStream stream, bool msgPart, int lpacket)
+        private static DataAndMore ReadStreamMsg(byte[] moreData, NetworkStream stream, bool msgPart, int leftToRead)
         {
             var res = new DataAndMore();
 
@@ -109,20 +109,20 @@ namespace EVLETEC.Wonderland.Networking
                     }
                     else
                     {
-                        if (lpacket == size)
+                        if (leftToRead == size)
                         {
                             res.Data = data.ToArray();
                         }
-                        else if (lpacket - size > 0)
+                        else if (leftToRead - size > 0)
                         {
-                            res = ReadStreamMsg(new byte[0], stream, true, lpacket - size);
+                            res = ReadStreamMsg(new byte[0], stream, true, leftToRead - size);
                             res.Data = UnityBitConverter.Concat(data, res.Data).ToArray();
                         }
                         else
                         {
-                            res.Data = data.Take(lpacket).ToArray();
-                            res.More = new byte[size - lpacket];
-                            Array.Copy(data, lpacket, res.More, 0, res.More.Length);
+                            res.Data = data.Take(leftToRead).ToArray();
+                            res.More = new byte[size - leftToRead];
+                            Array.Copy(data, leftToRead, res.More, 0, res.More.Length);
                         }
                     }
                 }

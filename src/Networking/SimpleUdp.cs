@@ -49,7 +49,7 @@ namespace EVLETEC.Wonderland.Networking {
             private int _port;
             private IPAddress _ipaddress;
             private Action<byte[], IPEndPoint> _callback;
-            private Action<string, IPEndPoint> _callback2;
+            private Action<string, IPEndPoint> _stringCallback;
             public bool Running => _running;
             private bool _running = true;
             private System.Net.Sockets.UdpClient _udp;
@@ -63,7 +63,7 @@ namespace EVLETEC.Wonderland.Networking {
             public UdpLoop(int port, Action<string, IPEndPoint> callback, IPAddress IPAddress) {
                 _ipaddress = IPAddress;
                 _port = port;
-                _callback2 = callback;
+                _stringCallback = callback;
                 Task.Run(ReceiveMsgLoop);
             }
 
@@ -82,7 +82,7 @@ namespace EVLETEC.Wonderland.Networking {
                         if (_callback != null)
                             _callback(result.Buffer, result.RemoteEndPoint);
                         else
-                            _callback2(Encoding.ASCII.GetString(result.Buffer), result.RemoteEndPoint);
+                            _stringCallback(Encoding.ASCII.GetString(result.Buffer), result.RemoteEndPoint);
                     }
                 }
                 udp.Close();

@@ -262,12 +262,12 @@ namespace EVLETEC.Wonderland.Networking
                 }
                 else if (retsize == TcpSession.SessionKeyMsgLength)
                 {
-                    var uid = UnityBitConverter.ToString(key, 0);
+                    var sessionKey = UnityBitConverter.ToString(key, 0);
                     ITcpSession s;
                     lock (_sessionsLock)
                     {
                         var lst = _sessions.In;
-                        s = lst.Find(sess => sess.Key == uid);
+                        s = lst.Find(sess => sess.Key == sessionKey);
                     }
 
                     if (s != null && s.CanReconnect == true)
@@ -316,11 +316,11 @@ namespace EVLETEC.Wonderland.Networking
             try
             {
                 var stream = tcp.GetStream();
-                float jauge = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
+                float deadline = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
 
                 while (!stream.DataAvailable)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -334,7 +334,7 @@ namespace EVLETEC.Wonderland.Networking
 
                 while (tcp.Available < 3)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -356,11 +356,11 @@ namespace EVLETEC.Wonderland.Networking
                     return;
                 }
 
-                jauge = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
+                deadline = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
 
                 while (!stream.DataAvailable)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -375,7 +375,7 @@ namespace EVLETEC.Wonderland.Networking
 
                 while (tcp.Available < 3)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -420,12 +420,12 @@ namespace EVLETEC.Wonderland.Networking
                 }
                 else if (data.Length == TcpSession.SessionKeyMsgLength)
                 {
-                    var uid = UnityBitConverter.ToString(data, 0);
+                    var sessionKey = UnityBitConverter.ToString(data, 0);
                     ITcpSession s;
                     lock (_sessionsLock)
                     {
                         var lst = _sessions.In;
-                        s = lst.Find(sess => sess.Key == uid);
+                        s = lst.Find(sess => sess.Key == sessionKey);
                     }
 
                     if (s != null && s.CanReconnect == true)

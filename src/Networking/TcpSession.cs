@@ -114,18 +114,18 @@ namespace EVLETEC.Wonderland.Networking {
 			if (!stream.CanRead) return;
 			this.CloseTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + this._sessionTimeout;
 
-			var dmp = LLPacket.ReadStreamMsg(this._moreData, stream);
+			var data = LLPacket.ReadStreamMsg(this._moreData, stream);
 
-			this._moreData = dmp.More;
-			if (dmp.IsPing) {
+			this._moreData = data.More;
+			if (data.IsPing) {
 				// send pong
 				var b = UnityBitConverter.GetBytes(int.MaxValue);
 				stream.Write(b, 0, 4);
 				this.PingTimestamp = TimeUtils.GetMilleniumTimestamp().TotalSeconds + PingMaxInterval;
 			}
-			if (dmp.Data.Length != 0) {
+			if (data.Data.Length != 0) {
 				lock (this) {
-					this._messages.Add(dmp.Data);
+					this._messages.Add(data.Data);
 				}
 			}
 		}

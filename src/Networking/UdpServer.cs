@@ -154,7 +154,7 @@ namespace EVLETEC.Wonderland.Networking
             }
         }
 
-        void ReceiveData(IPEndPoint endPoint, byte msgData, Packet packet)
+        void ReceiveData(IPEndPoint endPoint, byte msgType, Packet packet)
         {
             int id = int.Parse(endPoint.Address.ToString().Split('.').Last());
 
@@ -169,7 +169,7 @@ namespace EVLETEC.Wonderland.Networking
                 OnConnected(peer);
             }
 
-            if (!peer.ReceiveData(msgData, packet))
+            if (!peer.ReceiveData(msgType, packet))
             {
                 RemovePeer(peer);
                 return;

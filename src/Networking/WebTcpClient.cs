@@ -83,10 +83,10 @@ namespace EVLETEC.Wonderland.Networking
         void FirstConnect()
         {
             _socket.OnOpen -= FirstConnect;
-            __FirstConnect().WrapErrors();
+            FirstHandshake().WrapErrors();
         }
 
-        async Task __FirstConnect()
+        async Task FirstHandshake()
         {
             _socket.OnMessage -= OnReceive;
             _socket.OnMessage += OnReceive;
@@ -151,7 +151,7 @@ namespace EVLETEC.Wonderland.Networking
 
             IsConnected = false;
             IsStopped = false;
-            _socket.OnOpen += ReConnect;
+            _socket.OnOpen += OnReopen;
             await _socket.Connect();
 
             var timeout = Time.unscaledTime + Timeout;
@@ -164,13 +164,13 @@ namespace EVLETEC.Wonderland.Networking
             return IsConnected;
         }
 
-        void ReConnect()
+        void OnReopen()
         {
-            _socket.OnOpen -= ReConnect;
-            __ReConnect().WrapErrors();
+            _socket.OnOpen -= OnReopen;
+            ReopenHandshake().WrapErrors();
         }
 
-        async Task __ReConnect()
+        async Task ReopenHandshake()
         {
             _socket.OnMessage -= OnReceive;
             _socket.OnMessage += OnReceive;

@@ -50,8 +50,8 @@ namespace EVLETEC.Wonderland.Networking
             if (Regex.IsMatch(webData, "^GET", RegexOptions.IgnoreCase))
             {
                 string key = Regex.Match(webData, "Sec-WebSocket-Key: (.*)").Groups[1].Value.Trim() + RFCMagicString;
-                byte[] base64HashedKey = System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key));
-                string accept = Convert.ToBase64String(base64HashedKey);
+                byte[] hashedKey = System.Security.Cryptography.SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(key));
+                string accept = Convert.ToBase64String(hashedKey);
 
                 byte[] response = Encoding.UTF8.GetBytes("HTTP/1.1 101 Switching Protocols\r\nConnection: Upgrade\r\nUpgrade: websocket\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
 
@@ -111,22 +111,22 @@ namespace EVLETEC.Wonderland.Networking
         {
             bool fin = (buf[1] & 0x80) != 0;
 
-            int maskCount = buf[1] - 0x80;
+            int payloadLength = buf[1] - 0x80;
 
             int index = 2;
-            if (maskCount == 126 && buf.Length >= 4)
+            if (payloadLength == 126 && buf.Length >= 4)
             {
-                maskCount = (buf[2] << 8) | buf[3];
+                payloadLength = (buf[2] << 8) | buf[3];
                 index = 4;
             }
-            else if (maskCount == 127 && buf.Length >= 10)
+            else if (payloadLength == 127 && buf.Length >= 10)
             {
-                maskCount = (buf[6] << 24) | (buf[7] << 16) | (buf[8] << 8) | buf[9];
+                payloadLength = (buf[6] << 24) | (buf[7] << 16) | (buf[8] << 8) | buf[9];
                 index = 10;
             }
-            if (fin && buf.Length >= index + 4 + maskCount)
+            if (fin && buf.Length >= index + 4 + payloadLength)
             {
-                byte[] message = new byte[maskCount];
+                byte[] message = new byte[payloadLength];
 
                 byte[] mask = new byte[]
                 {
@@ -137,11 +137,11 @@ namespace EVLETEC.Wonderland.Networking
                 };
                 index += 4;
 
-                for (int i = 0; i < maskCount; i++)
+                for (int i = 0; i < payloadLength; i++)
                 {
                     message[i] = (byte)(buf[index + i] ^ mask[i % 4]);
                 }
-                _moreData = buf.Skip(index + maskCount).ToArray();
+                _moreData = buf.Skip(index + payloadLength).ToArray();
 
                 return message;
             }
