@@ -229,9 +229,8 @@ namespace EVLETEC.Wonderland.Networking
             StartHandshake(() => HandleClient(accepted));
         }
 
-        private void HandleClient(System.Net.Sockets.TcpClient client)
+        private void HandleClient(System.Net.Sockets.TcpClient tcp)
         {
-            System.Net.Sockets.TcpClient tcp = client;
             TcpSession session = null;
 
             try
@@ -244,7 +243,7 @@ namespace EVLETEC.Wonderland.Networking
                     session = new TcpSession(tcp, SessionTimeout);
                     var keyData = UnityBitConverter.GetBytes(session.Key);
                     stream.Write(keyData, 0, keyData.Length);
-                    var clockSync = new LLClock(stream, 5);
+                    var clockSync = new LLClock(stream, LLClock.TestsNumber);
                     if (clockSync.Server() == false)
                     {
                         tcp.GetStream().Close();
@@ -263,21 +262,21 @@ namespace EVLETEC.Wonderland.Networking
                 }
                 else if (retsize == TcpSession.SessionKeyMsgLength)
                 {
-                    var uid = UnityBitConverter.ToString(key, 0);
+                    var sessionKey = UnityBitConverter.ToString(key, 0);
                     ITcpSession s;
                     lock (_sessionsLock)
                     {
                         var lst = _sessions.In;
-                        s = lst.Find(sess => sess.Key == uid);
+                        s = lst.Find(sess => sess.Key == sessionKey);
                     }
 
                     if (s != null && s.CanReconnect == true)
                     {
-                        stream.Write(new Byte[] { (byte)1 }, 0, 1);
+                        stream.Write(new Byte[] { 1 }, 0, 1);
                         s.Reconnect(tcp);
                     }
                     else
-                        stream.Write(new Byte[] { (byte)0 }, 0, 1);
+                        stream.Write(new Byte[] { 0 }, 0, 1);
                 }
                 else if (retsize != 0)
                 {
@@ -310,19 +309,18 @@ namespace EVLETEC.Wonderland.Networking
             StartHandshake(() => HandleWebClient(accepted));
         }
 
-        private void HandleWebClient(System.Net.Sockets.TcpClient client)
+        private void HandleWebClient(System.Net.Sockets.TcpClient tcp)
         {
-            System.Net.Sockets.TcpClient tcp = client;
             WebTcpSession session = null;
 
             try
             {
                 var stream = tcp.GetStream();
-                float jauge = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
+                float deadline = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
 
                 while (!stream.DataAvailable)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -336,7 +334,7 @@ namespace EVLETEC.Wonderland.Networking
 
                 while (tcp.Available < 3)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -358,11 +356,11 @@ namespace EVLETEC.Wonderland.Networking
                     return;
                 }
 
-                jauge = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
+                deadline = TimeUtils.GetMilleniumTimestamp().Seconds + SessionTimeout;
 
                 while (!stream.DataAvailable)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -377,7 +375,7 @@ namespace EVLETEC.Wonderland.Networking
 
                 while (tcp.Available < 3)
                 {
-                    if (TimeUtils.GetMilleniumTimestamp().Seconds > jauge)
+                    if (TimeUtils.GetMilleniumTimestamp().Seconds > deadline)
                     {
                         if (tcp != null)
                         {
@@ -400,7 +398,7 @@ namespace EVLETEC.Wonderland.Networking
                     var send = session.Encode(UnityBitConverter.GetBytes(session.Key));
                     stream.Write(send, 0, send.Length);
 
-                    var clockSync = new LLClock(stream, 5);
+                    var clockSync = new LLClock(stream, LLClock.TestsNumber);
                     if (clockSync.WebServer(tcp, session.Decode, session.Encode) == false)
                     {
                         if (tcp != null)
@@ -422,22 +420,22 @@ namespace EVLETEC.Wonderland.Networking
                 }
                 else if (data.Length == TcpSession.SessionKeyMsgLength)
                 {
-                    var uid = UnityBitConverter.ToString(data, 0);
+                    var sessionKey = UnityBitConverter.ToString(data, 0);
                     ITcpSession s;
                     lock (_sessionsLock)
                     {
                         var lst = _sessions.In;
-                        s = lst.Find(sess => sess.Key == uid);
+                        s = lst.Find(sess => sess.Key == sessionKey);
                     }
 
                     if (s != null && s.CanReconnect == true)
                     {
-                        stream.Write(session.Encode(new Byte[] { (byte)1 }), 0, 3);
+                        stream.Write(session.Encode(new Byte[] { 1 }), 0, 3);
                         s.Reconnect(tcp);
                         session.Reconnect(null); // the socket is s's now: the handshake session must not close it
                     }
                     else
-                        stream.Write(session.Encode(new Byte[] { (byte)0 }), 0, 3);
+                        stream.Write(session.Encode(new Byte[] { 0 }), 0, 3);
                 }
                 else if (retsize != 0)
                 {

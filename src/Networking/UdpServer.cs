@@ -35,7 +35,7 @@ namespace EVLETEC.Wonderland.Networking
             MsgPort = msgPort;
             Timeout = timeout;
 
-            _keyClient = UnityBitConverter.GetBytes("EWNUClient");
+            _keyClient = UnityBitConverter.GetBytes(UdpClient.Keyword);
             _keyServer = UnityBitConverter.GetBytes(Keyword);
         }
 
@@ -95,7 +95,7 @@ namespace EVLETEC.Wonderland.Networking
                     break;
                 var r = task.Result;
 
-                if (r.Buffer != null && r.Buffer.Length == _keyClient.Length && UnityBitConverter.ToString(r.Buffer, 0, "EWNUClient".Length) == "EWNUClient")
+                if (r.Buffer != null && r.Buffer.Length == _keyClient.Length && UnityBitConverter.ToString(r.Buffer, 0, UdpClient.Keyword.Length) == UdpClient.Keyword)
                 {
                     var sender = new System.Net.Sockets.UdpClient();
                     sender.Connect(r.RemoteEndPoint.Address, BroadcastPort);
@@ -154,7 +154,7 @@ namespace EVLETEC.Wonderland.Networking
             }
         }
 
-        void ReceiveData(IPEndPoint endPoint, byte msgData, Packet packet)
+        void ReceiveData(IPEndPoint endPoint, byte msgType, Packet packet)
         {
             int id = int.Parse(endPoint.Address.ToString().Split('.').Last());
 
@@ -169,7 +169,7 @@ namespace EVLETEC.Wonderland.Networking
                 OnConnected(peer);
             }
 
-            if (!peer.ReceiveData(msgData, packet))
+            if (!peer.ReceiveData(msgType, packet))
             {
                 RemovePeer(peer);
                 return;
