@@ -87,21 +87,21 @@ namespace EVLETEC.Wonderland {
                         object[] objs = methodInfo.GetCustomAttributes(prebuildAttribute, true);
                         if (objs.Length == 0)
                             continue;
-                        InheritPrebuildAttribute gatt = objs[0] as InheritPrebuildAttribute;
+                        InheritPrebuildAttribute attribute = objs[0] as InheritPrebuildAttribute;
                         if (attributesIndexes[prebuildAttribute] == 0) {
-                            string before = gatt.Before(scriptInfo);
+                            string before = attribute.Before(scriptInfo);
                             if (before.Length > 0) {
                                 scriptInfo.Content.Insert(insertAt++, before);
                             }
                         }
-                        string str = gatt.GetContent(methodInfo, scriptInfo, methodID, ScriptInfos.ElementId++);
+                        string str = attribute.GetContent(methodInfo, scriptInfo, methodID, ScriptInfos.ElementId++);
                         if (str.Length > 0) {
                             scriptInfo.Content.Insert(insertAt++, str);
                         }
                         methodID++;
                         attributesIndexes[prebuildAttribute]++;
                         if (attributesIndexes[prebuildAttribute] == attributesCount[prebuildAttribute]) {
-                            string after = gatt.After(scriptInfo);
+                            string after = attribute.After(scriptInfo);
                             if (after.Length > 0) {
                                 scriptInfo.Content.Insert(insertAt++, after);
                             }
@@ -130,21 +130,21 @@ namespace EVLETEC.Wonderland {
                     object[] objs = fieldInfo.GetCustomAttributes(prebuildAttribute, true);
                     if (objs.Length == 0)
                         continue;
-                    InheritPrebuildAttribute gatt = objs[0] as InheritPrebuildAttribute;
+                    InheritPrebuildAttribute attribute = objs[0] as InheritPrebuildAttribute;
                     if (attributesIndexes[prebuildAttribute] == 0) {
-                        string before = gatt.Before(scriptInfo);
+                        string before = attribute.Before(scriptInfo);
                         if (before.Length > 0) {
                             scriptInfo.Content.Insert(insertAt++, before);
                         }
                     }
-                    string str = gatt.GetContent(fieldInfo, scriptInfo, fieldID, ScriptInfos.ElementId++);
+                    string str = attribute.GetContent(fieldInfo, scriptInfo, fieldID, ScriptInfos.ElementId++);
                     if (str.Length > 0) {
                         scriptInfo.Content.Insert(insertAt++, str);
                     }
                     fieldID++;
                     attributesIndexes[prebuildAttribute]++;
                     if (attributesIndexes[prebuildAttribute] == attributesCount[prebuildAttribute]) {
-                        string after = gatt.After(scriptInfo);
+                        string after = attribute.After(scriptInfo);
                         if (after.Length > 0) {
                             scriptInfo.Content.Insert(insertAt++, after);
                         }
