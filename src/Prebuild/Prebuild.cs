@@ -227,7 +227,7 @@ namespace EVLETEC.Wonderland {
             };
             string[] lines = File.ReadAllLines(filePath);
 
-            string classFatLine = "";
+            string classLine = "";
 
             foreach (string line in lines) {
                 if (ret.Namespace.Length == 0 && line.StartsWith("namespace ")) {
@@ -238,12 +238,12 @@ namespace EVLETEC.Wonderland {
                     continue;
                 }
                 if (ret.ClassName.Length == 0 && line.IndexOf("class ") >= 0 && !line.TrimStart().StartsWith("/") && !line.TrimStart().StartsWith("*")) {
-                    classFatLine = line;
+                    classLine = line;
                     ret.ClassName = line;
                     ret.ClassName = ret.ClassName.Substring(line.IndexOf("class ") + 6).TrimStart();
-                    int endClassFat = ret.ClassName.IndexOf(' ');
-                    if (endClassFat > 0) {
-                        ret.ClassName = ret.ClassName.Substring(0, endClassFat);
+                    int classNameEnd = ret.ClassName.IndexOf(' ');
+                    if (classNameEnd > 0) {
+                        ret.ClassName = ret.ClassName.Substring(0, classNameEnd);
                     } else {
                         ret.ClassName = ret.ClassName.TrimEnd();
                     }
@@ -266,7 +266,7 @@ namespace EVLETEC.Wonderland {
                         ret.RegionStartAt++;
                         ret.HeaderSize++;
                     }
-                    ret.WriteContent(classFatLine);
+                    ret.WriteContent(classLine);
                     ret.RegionStartAt++;
                     ret.HeaderSize++;
                 }
