@@ -41,8 +41,8 @@ namespace EVLETEC.Wonderland
 				Prebuild.PrepareContent(scriptInfo);
 				Prebuild.WriteContent(scriptInfo);
 			}
-			var elapsedTime = TimeUtils.GetTimestamp();
-			Debug.Log("[" + elapsedTime.Hours + ":" + elapsedTime.Minutes + ":" + elapsedTime.Seconds + "] Prebuild Done => " + PrebuildPath);
+			var timestamp = TimeUtils.GetTimestamp();
+			Debug.Log("[" + timestamp.Hours + ":" + timestamp.Minutes + ":" + timestamp.Seconds + "] Prebuild Done => " + PrebuildPath);
 
 			//Reload project
 			AssetDatabase.Refresh();
