@@ -87,21 +87,21 @@ namespace EVLETEC.Wonderland {
                         object[] objs = methodInfo.GetCustomAttributes(prebuildAttribute, true);
                         if (objs.Length == 0)
                             continue;
-                        InheritPrebuildAttribute gatt = objs[0] as InheritPrebuildAttribute;
+                        InheritPrebuildAttribute attribute = objs[0] as InheritPrebuildAttribute;
                         if (attributesIndexes[prebuildAttribute] == 0) {
-                            string before = gatt.Before(scriptInfo);
+                            string before = attribute.Before(scriptInfo);
                             if (before.Length > 0) {
                                 scriptInfo.Content.Insert(insertAt++, before);
                             }
                         }
-                        string str = gatt.GetContent(methodInfo, scriptInfo, methodID, ScriptInfos.ElementId++);
+                        string str = attribute.GetContent(methodInfo, scriptInfo, methodID, ScriptInfos.ElementId++);
                         if (str.Length > 0) {
                             scriptInfo.Content.Insert(insertAt++, str);
                         }
                         methodID++;
                         attributesIndexes[prebuildAttribute]++;
                         if (attributesIndexes[prebuildAttribute] == attributesCount[prebuildAttribute]) {
-                            string after = gatt.After(scriptInfo);
+                            string after = attribute.After(scriptInfo);
                             if (after.Length > 0) {
                                 scriptInfo.Content.Insert(insertAt++, after);
                             }
@@ -130,21 +130,21 @@ namespace EVLETEC.Wonderland {
                     object[] objs = fieldInfo.GetCustomAttributes(prebuildAttribute, true);
                     if (objs.Length == 0)
                         continue;
-                    InheritPrebuildAttribute gatt = objs[0] as InheritPrebuildAttribute;
+                    InheritPrebuildAttribute attribute = objs[0] as InheritPrebuildAttribute;
                     if (attributesIndexes[prebuildAttribute] == 0) {
-                        string before = gatt.Before(scriptInfo);
+                        string before = attribute.Before(scriptInfo);
                         if (before.Length > 0) {
                             scriptInfo.Content.Insert(insertAt++, before);
                         }
                     }
-                    string str = gatt.GetContent(fieldInfo, scriptInfo, fieldID, ScriptInfos.ElementId++);
+                    string str = attribute.GetContent(fieldInfo, scriptInfo, fieldID, ScriptInfos.ElementId++);
                     if (str.Length > 0) {
                         scriptInfo.Content.Insert(insertAt++, str);
                     }
                     fieldID++;
                     attributesIndexes[prebuildAttribute]++;
                     if (attributesIndexes[prebuildAttribute] == attributesCount[prebuildAttribute]) {
-                        string after = gatt.After(scriptInfo);
+                        string after = attribute.After(scriptInfo);
                         if (after.Length > 0) {
                             scriptInfo.Content.Insert(insertAt++, after);
                         }
@@ -227,7 +227,7 @@ namespace EVLETEC.Wonderland {
             };
             string[] lines = File.ReadAllLines(filePath);
 
-            string classFatLine = "";
+            string classLine = "";
 
             foreach (string line in lines) {
                 if (ret.Namespace.Length == 0 && line.StartsWith("namespace ")) {
@@ -238,12 +238,12 @@ namespace EVLETEC.Wonderland {
                     continue;
                 }
                 if (ret.ClassName.Length == 0 && line.IndexOf("class ") >= 0 && !line.TrimStart().StartsWith("/") && !line.TrimStart().StartsWith("*")) {
-                    classFatLine = line;
+                    classLine = line;
                     ret.ClassName = line;
                     ret.ClassName = ret.ClassName.Substring(line.IndexOf("class ") + 6).TrimStart();
-                    int endClassFat = ret.ClassName.IndexOf(' ');
-                    if (endClassFat > 0) {
-                        ret.ClassName = ret.ClassName.Substring(0, endClassFat);
+                    int classNameEnd = ret.ClassName.IndexOf(' ');
+                    if (classNameEnd > 0) {
+                        ret.ClassName = ret.ClassName.Substring(0, classNameEnd);
                     } else {
                         ret.ClassName = ret.ClassName.TrimEnd();
                     }
@@ -266,7 +266,7 @@ namespace EVLETEC.Wonderland {
                         ret.RegionStartAt++;
                         ret.HeaderSize++;
                     }
-                    ret.WriteContent(classFatLine);
+                    ret.WriteContent(classLine);
                     ret.RegionStartAt++;
                     ret.HeaderSize++;
                 }
