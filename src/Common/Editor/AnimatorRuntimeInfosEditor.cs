@@ -10,8 +10,8 @@ namespace EVLETEC.Wonderland
     [CustomEditor(typeof(AnimatorRuntimeInfos))]
     public class AnimatorRuntimeInfosEditor : Editor
     {
-        FadeGroupContainer _fgc;
-        FadeGroupContainer _fgc2;
+        FadeGroupContainer _statesFgc;
+        FadeGroupContainer _parametersFgc;
         AnimatorRuntimeInfos Target
         {
             get { return target as AnimatorRuntimeInfos; }
@@ -19,8 +19,8 @@ namespace EVLETEC.Wonderland
 
         void OnEnable()
         {
-            _fgc = new FadeGroupContainer(this, "Title");
-            _fgc2 = new FadeGroupContainer(this, "Title");
+            _statesFgc = new FadeGroupContainer(this, "Title");
+            _parametersFgc = new FadeGroupContainer(this, "Title");
         }
 
         public override void OnInspectorGUI()
@@ -30,13 +30,13 @@ namespace EVLETEC.Wonderland
             serializedObject.ApplyModifiedProperties();
             
 
-            Animator a = Target.GetComponent<Animator>(); 
-            if (a != null)
+            Animator animator = Target.GetComponent<Animator>(); 
+            if (animator != null)
             {
                 List<AnimatorRuntimeInfos.State> statelist = new List<AnimatorRuntimeInfos.State>();
                 List<AnimatorRuntimeInfos.Parameter> paramlist = new List<AnimatorRuntimeInfos.Parameter>();
 
-                UnityEditor.Animations.AnimatorController controller = a.runtimeAnimatorController as UnityEditor.Animations.AnimatorController;
+                UnityEditor.Animations.AnimatorController controller = animator.runtimeAnimatorController as UnityEditor.Animations.AnimatorController;
                 if(Target.SaveStates && controller != null)
                 {
                     for(int layerId=0;layerId<controller.layers.Length;layerId++)
@@ -71,7 +71,7 @@ namespace EVLETEC.Wonderland
 
 
 
-                if (controller != null && SaveList(statelist, paramlist))
+                if (controller != null && ListsChanged(statelist, paramlist))
                 {
                     Undo.RecordObject(target, "AnimatorRuntimeInfos Changed");
                     Target.States = statelist.ToArray();
@@ -82,15 +82,15 @@ namespace EVLETEC.Wonderland
 
                 if(Target.SaveStates)
                 {
-                    _fgc.Label = Target.States.Length + " States";
-                    using (var f = new FadeGroupScope(_fgc))
+                    _statesFgc.Label = Target.States.Length + " States";
+                    using (var f = new FadeGroupScope(_statesFgc))
                     {
                         if (f.Visible)
                         {
                             IEnumerable<IGrouping<int, AnimatorRuntimeInfos.State>> groups = Target.States.GroupBy(s => s.LayerId);
                             foreach (var g in groups)
                             {
-                                EditorGUILayout.LabelField("[" + g.Key + "] " + (a.isInitialized ? a.GetLayerName(g.Key) : "Layer " + g.Key), EditorStyles.boldLabel);
+                                EditorGUILayout.LabelField("[" + g.Key + "] " + (animator.isInitialized ? animator.GetLayerName(g.Key) : "Layer " + g.Key), EditorStyles.boldLabel);
                                 EditorGUI.indentLevel++;
                                 foreach (AnimatorRuntimeInfos.State state in g)
                                 {
@@ -104,8 +104,8 @@ namespace EVLETEC.Wonderland
                 
                 if(Target.SaveParameters)
                 {
-                    _fgc2.Label = Target.Parameters.Length + " Parameters";
-                    using (var f = new FadeGroupScope(_fgc2))
+                    _parametersFgc.Label = Target.Parameters.Length + " Parameters";
+                    using (var f = new FadeGroupScope(_parametersFgc))
                     {
                         if (f.Visible)
                         {
@@ -130,7 +130,7 @@ namespace EVLETEC.Wonderland
             }
         }
 
-        bool SaveList(List<AnimatorRuntimeInfos.State> statelist, List<AnimatorRuntimeInfos.Parameter> paramlist)
+        bool ListsChanged(List<AnimatorRuntimeInfos.State> statelist, List<AnimatorRuntimeInfos.Parameter> paramlist)
         {
             if (Target.SaveStates)
             {
