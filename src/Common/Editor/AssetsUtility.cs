@@ -154,10 +154,7 @@ namespace EVLETEC.Wonderland
                                         {
                                             i += (index + 1);
 
-                                            int m_Component = int.Parse(file[i].Substring(file[i].IndexOf(_lineComponent) + _lineComponent.Length).Trim(' ', '}', ']'));
-
-
-                                            return m_Component;
+                                            return int.Parse(file[i].Substring(file[i].IndexOf(_lineComponent) + _lineComponent.Length).Trim(' ', '}', ']'));
 
                                         }
 
