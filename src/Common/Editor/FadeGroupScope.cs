@@ -29,7 +29,7 @@ namespace EVLETEC.Wonderland
             }
         }
 
-        bool _preview = false;
+        bool _wasOpened = false;
         bool _visible = false;
 
         public Action<bool> OnVisibilityChanged = null;
@@ -43,7 +43,7 @@ namespace EVLETEC.Wonderland
             if (!isCheckbox) GUILayout.Space(14f);
             GUILayout.BeginVertical();
 
-            _preview = _fgc.Opened;
+            _wasOpened = _fgc.Opened;
             if (isCheckbox)
             {
                 _fgc.Opened = EditorGUILayout.ToggleLeft(_fgc.Label, _fgc.Opened);
@@ -79,7 +79,7 @@ namespace EVLETEC.Wonderland
             GUILayout.EndHorizontal();
             if (Visible) GUILayout.Space(_fgc.Value * 14f);
 
-            if (_preview != _fgc.Opened && OnVisibilityChanged != null)
+            if (_wasOpened != _fgc.Opened && OnVisibilityChanged != null)
             {
                 OnVisibilityChanged(_fgc.Opened);
             }

@@ -101,22 +101,22 @@ namespace EVLETEC.Wonderland
                 return -1;
             }
 
-            XmlNode foo = project.FirstChild;
-            while ((foo = foo.NextSibling) != null) //each ItemGroup
+            XmlNode node = project.FirstChild;
+            while ((node = node.NextSibling) != null) //each ItemGroup
             {
-                if (foo.FirstChild != null && foo.FirstChild.Name == "Compile")
+                if (node.FirstChild != null && node.FirstChild.Name == "Compile")
                 {
-                    foo = foo.FirstChild;
+                    node = node.FirstChild;
                     break;
                 }
             }
 
-            if (foo == null)
+            if (node == null)
             {
                 return 0;
             }
 
-            string projectPath = foo.Attributes.GetNamedItem("Include").Value;
+            string projectPath = node.Attributes.GetNamedItem("Include").Value;
 
             int editorFolderIndex = projectPath.IndexOf("Editor" + Path.DirectorySeparatorChar);
 
@@ -144,12 +144,12 @@ namespace EVLETEC.Wonderland
             //From here everything is changed
 
             //Save first to remove from memory all dlls
-            foo = project.FirstChild;
-            while ((foo = foo.NextSibling) != null) //each ItemGroup
+            node = project.FirstChild;
+            while ((node = node.NextSibling) != null) //each ItemGroup
             {
-                if (foo.FirstChild != null && foo.FirstChild.Name == "EmbeddedResource")
+                if (node.FirstChild != null && node.FirstChild.Name == "EmbeddedResource")
                 {
-                    foo.ParentNode.RemoveChild(foo);
+                    node.ParentNode.RemoveChild(node);
                     break;
                 }
             }

@@ -55,7 +55,7 @@ namespace EVLETEC.Wonderland
             return screenshotPath;
         }
 
-        private static void RequestScreenshot(string name)
+        private static void RequestScreenshot(string path)
         {
             if (_requestedPath.Length > 0)
             {
@@ -67,7 +67,7 @@ namespace EVLETEC.Wonderland
                 {
                     Debug.Log("Hovering the game window to take the screenshot");
                 }
-                _requestedPath = name;
+                _requestedPath = path;
                 _requestedFrame = 0;
                 UnityEditor.EditorApplication.update += RequestScreenshotRoutine;
             }

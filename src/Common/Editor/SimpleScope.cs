@@ -11,16 +11,16 @@ namespace EVLETEC.Wonderland
 		{
 			GUILayout.BeginVertical(Style.Container, options);
 			GUILayoutOption expandHeight = GUILayout.ExpandHeight(true);
-			bool flag = false;
+			bool expandsHeight = false;
 			foreach (GUILayoutOption option in options)
 			{
 				if (Style.GUILayoutOptionEquals(option, expandHeight))
 				{
-					flag = true;
+					expandsHeight = true;
 					break;
 				}
 			}
-			if (flag)
+			if (expandsHeight)
 			{
 				GUILayout.BeginVertical(Style.Content, GUILayout.ExpandHeight(true));
 			}

@@ -12,7 +12,7 @@ namespace EVLETEC.Wonderland
 
         private static readonly Dictionary<string, Texture2D> _embeddedTextures = new Dictionary<string, Texture2D>();
         private static List<string> _ignoredLibs = new string[]{"mscorlib","System"}.ToList();
-        private static Dictionary<string, Texture> _bitex_cache = new Dictionary<string, Texture>();
+        private static Dictionary<string, Texture> _builtInTextures = new Dictionary<string, Texture>();
 
         /// <summary>
         /// Gets the texture embedded on a resource file
@@ -63,7 +63,7 @@ namespace EVLETEC.Wonderland
         /// <param name="name">Texture name.</param>
         public static Texture GetBuiltInTexture(string name)
         {
-            if(!_bitex_cache.ContainsKey(name))
+            if(!_builtInTextures.ContainsKey(name))
             {
                 List<Object> builtInTextures = new List<Object>(Resources.FindObjectsOfTypeAll(typeof(Texture)));
                 
@@ -72,15 +72,15 @@ namespace EVLETEC.Wonderland
                     Texture t = (Texture)o;
                     if (t.name == name)
                     {
-                        _bitex_cache[name] = t;
+                        _builtInTextures[name] = t;
                     }
                 }
                 Texture found;
-                return _bitex_cache.TryGetValue(name, out found) ? found : null;
+                return _builtInTextures.TryGetValue(name, out found) ? found : null;
             }
             else
             {
-                return _bitex_cache[name];
+                return _builtInTextures[name];
             }
         }
     }

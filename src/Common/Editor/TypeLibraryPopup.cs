@@ -21,8 +21,8 @@ namespace EVLETEC.Wonderland {
 		string[] _allTypeNamesLower; // to speed up `Contains` operations
 
 		internal static void ShowIgnore(Rect pos, List<string> assemblyNamesFilter, Action<Type> selectCallback) {
-			var we = ScriptableObject.CreateInstance<TypeLibraryPopup>();
-			we.InitIgnore(pos, assemblyNamesFilter, selectCallback);
+			var popup = ScriptableObject.CreateInstance<TypeLibraryPopup>();
+			popup.InitIgnore(pos, assemblyNamesFilter, selectCallback);
 		}
 
 		void InitIgnore(Rect pos, List<string> assemblyNamesFilter, Action<Type> createCallback) {
@@ -44,8 +44,8 @@ namespace EVLETEC.Wonderland {
 		}
 
 		internal static void ShowAssemblies(Rect pos, List<string> assemblyNamesFilter, Action<Type> selectCallback) {
-			var we = ScriptableObject.CreateInstance<TypeLibraryPopup>();
-			we.InitAssemblies(pos, assemblyNamesFilter, selectCallback);
+			var popup = ScriptableObject.CreateInstance<TypeLibraryPopup>();
+			popup.InitAssemblies(pos, assemblyNamesFilter, selectCallback);
 		}
 
 		void InitAssemblies(Rect pos, List<string> assemblyNamesFilter, Action<Type> createCallback) {
@@ -67,8 +67,8 @@ namespace EVLETEC.Wonderland {
 		}
 
 		internal static void ShowTypes(Rect pos, List<string> typeNamesFilter, Action<Type> selectCallback) {
-			var we = ScriptableObject.CreateInstance<TypeLibraryPopup>();
-			we.InitTypes(pos, typeNamesFilter, selectCallback);
+			var popup = ScriptableObject.CreateInstance<TypeLibraryPopup>();
+			popup.InitTypes(pos, typeNamesFilter, selectCallback);
 		}
 
 		void InitTypes(Rect pos, List<string> typeNamesFilter, Action<Type> createCallback) {
@@ -96,8 +96,8 @@ namespace EVLETEC.Wonderland {
 		}
 
 		internal static void ShowInheritance(Rect pos, Type parent, Action<Type> selectCallback) {
-			var we = ScriptableObject.CreateInstance<TypeLibraryPopup>();
-			we.InitInheritance(pos, parent, selectCallback);
+			var popup = ScriptableObject.CreateInstance<TypeLibraryPopup>();
+			popup.InitInheritance(pos, parent, selectCallback);
 		}
 
 		void InitInheritance(Rect pos, Type parent, Action<Type> createCallback) {

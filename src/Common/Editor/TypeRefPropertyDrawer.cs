@@ -10,13 +10,13 @@ namespace EVLETEC.Wonderland
     {
         public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
         {
-            SerializedProperty _ref = property.FindPropertyRelative("_ref");
+            SerializedProperty refProperty = property.FindPropertyRelative("_ref");
             position = EditorGUI.PrefixLabel(position, label);
-            string refName = _ref.stringValue;
-            int i = _ref.stringValue.IndexOf(',');
+            string refName = refProperty.stringValue;
+            int i = refProperty.stringValue.IndexOf(',');
             if (i > 0)
             {
-                refName = _ref.stringValue.Substring(0, i);
+                refName = refProperty.stringValue.Substring(0, i);
             }
 
             if (GUI.Button(position, refName, EditorStyles.popup))

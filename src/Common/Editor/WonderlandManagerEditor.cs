@@ -81,11 +81,11 @@ namespace EVLETEC.Wonderland
 
             public void PreDraw()
             {
-                IManagedComponent manageComponent = null;
+                IManagedComponent managedComponent = null;
 
                 try
                 {
-                    manageComponent = (IManagedComponent)_component;
+                    managedComponent = (IManagedComponent)_component;
                 }
                 catch
                 {
@@ -95,16 +95,16 @@ namespace EVLETEC.Wonderland
 
                 if (_icon == null)
                 {
-                    var overrideIcon = manageComponent.EditorIcon;
+                    var overrideIcon = managedComponent.EditorIcon;
                     if (overrideIcon == null)
                     {
-                        overrideIcon = TextureUtility.GetEmbeddedIcon(manageComponent.IconPath);
+                        overrideIcon = TextureUtility.GetEmbeddedIcon(managedComponent.IconPath);
                     }
 
                     _icon = Style.CreateTabIcon(overrideIcon);
                 }
 
-                GUIContent content = new GUIContent(" " + manageComponent.EditorTitle, _icon);
+                GUIContent content = new GUIContent(" " + managedComponent.EditorTitle, _icon);
 
                 GUILayout.Box(content, Style.TabTitle);
 
@@ -308,14 +308,14 @@ namespace EVLETEC.Wonderland
                         reorder.OnDragBegin =	()			=> _refreshData = false;
                         reorder.OnDragEnd =		()			=> _refreshData = true;
 
-                        var editos = editorPair.Value.ToList();
+                        var editors = editorPair.Value.ToList();
 
                         if (reorderable) {
-                            editos = editos.OrderBy((comp)=> (comp.Key as IIndexabled).Index).ToList();
+                            editors = editors.OrderBy((comp)=> (comp.Key as IIndexabled).Index).ToList();
                         }
 
                         // Draw the items
-                        foreach (var component in editos)
+                        foreach (var component in editors)
                         {
                             using (new GUILayout.HorizontalScope())
                             {
