@@ -29,10 +29,10 @@ namespace EVLETEC.Wonderland
         {
             while (true)
             {
-                foreach (var go in sensor.GameEntitiesInside)
+                foreach (var ge in sensor.GameEntitiesInside)
                 {
-                    if (go == null) continue;
-                    Damageable d = go.GetComponent<Damageable>();
+                    if (ge == null) continue;
+                    Damageable d = ge.GetComponent<Damageable>();
                     if (d != null && d.enabled)
                     {
                         OnHit(d);

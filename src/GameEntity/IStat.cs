@@ -5,7 +5,7 @@ namespace EVLETEC.Wonderland
 {
     public interface IStat : IManagedComponent
     {
-        bool Add(StatModifier stat);
+        bool Add(StatModifier mod);
         bool Remove(StatModifier mod);
         List<StatModifier> Modifiers { get; }
         void OnRefresh(); 

@@ -69,9 +69,9 @@ namespace EVLETEC.Wonderland
             GameEntitySensor ges = GetComponent<GameEntitySensor>();
             if(ges == null) return;
 
-            foreach(var go in ges.GameEntitiesInside)
+            foreach(var ge in ges.GameEntitiesInside)
             {
-                OnGameEntityEnter(go);
+                OnGameEntityEnter(ge);
             }
         }
 
