@@ -46,15 +46,15 @@ namespace EVLETEC.Wonderland
 
         #region PROPERTIES
 
-        protected override Type[] ManagedTypes => new Type[2] { typeof(IStat), typeof(GameEntityAspect) };
+        protected override Type[] ManagedTypes => new Type[] { typeof(IStat), typeof(GameEntityAspect) };
 
-        protected override string[] TitlesInInspector => new string[2] { "Stats", "Aspects" };
+        protected override string[] TitlesInInspector => new string[] { "Stats", "Aspects" };
 
         protected GameEntity Element => target as GameEntity;
 
-        protected List<IStat> Stats => (Element.GetComponents<IStat>()).ToList<IStat>();
+        protected List<IStat> Stats => Element.GetComponents<IStat>().ToList();
 
-        protected List<GameEntityAspect> Aspects => (Element.GetComponents<GameEntityAspect>()).ToList<GameEntityAspect>();
+        protected List<GameEntityAspect> Aspects => Element.GetComponents<GameEntityAspect>().ToList();
         #endregion
 
         #region METHODS
