@@ -61,8 +61,7 @@ namespace EVLETEC.Wonderland
 			if (_kas.ContainsValue(act)) {
 
 				foreach (var kv in _kas) {
-					var actionFromDict = kv.Value;
-					if (actionFromDict.CompareTo(act) == 0) return kv.Key;
+					if (kv.Value.CompareTo(act) == 0) return kv.Key;
 				}
 			}
 			return default(KeyType);
@@ -71,8 +70,7 @@ namespace EVLETEC.Wonderland
 		public string GetKeyString(ActionType act) { if (_kas.ContainsValue(act)) {
 
 				foreach (var kv in _kas) {
-					var actionFromDict = kv.Value;
-					if (actionFromDict.CompareTo(act) == 0) return kv.Key.ToString();
+					if (kv.Value.CompareTo(act) == 0) return kv.Key.ToString();
 				}
 			}
 			return "Unknown";
